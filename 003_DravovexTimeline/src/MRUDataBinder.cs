@@ -349,7 +349,7 @@ namespace Dravovex.Timeline
                     {
                         foreach (MRUInfo mruInfo in fileMRUList)
                         {
-                            MRUEntity entity = m_MRULocalFileCollection.AddEntity(mruInfo.FilePath);
+                            MRUEntity entity = m_MRULocalFileCollection.AddEntity(mruInfo.FilePath, false);
                             if (null != entity)
                             {
                                 entity.AccessCount += mruInfo.AccessCount;

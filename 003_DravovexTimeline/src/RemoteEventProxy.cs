@@ -59,7 +59,7 @@ namespace Dravovex.Timeline
                 (System.Windows.Threading.DispatcherPriority.Normal,
                 new System.Threading.ThreadStart(() =>
                 {
-                        target.MRULocalFileCollection.AddEntity(FilePath);
+                        target.MRULocalFileCollection.AddEntity(FilePath, false);
                 }));
         }
 

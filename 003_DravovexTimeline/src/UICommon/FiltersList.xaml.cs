@@ -148,7 +148,7 @@ namespace Dravovex.Timeline.UICommon
                     strFilters = Setting.m_InvalidFilter;
                 }
                 MRUDataController.GlobalDataSource.ClearFilter();
-                MRUDataController.GlobalDataSource.CurrentFilter(new MRUFilter(strFilters, MRUFilterType.MRURegularExpression));
+                MRUDataController.GlobalDataSource.CurrentFilter(new MRUFilter(strFilters, MRUFilterType.BasedOnExtensions));
             }
         }
 
@@ -178,7 +178,7 @@ namespace Dravovex.Timeline.UICommon
         public void BeginFilter(String strFilters, bool isNeedAnimation)
         {
             MRUDataController.GlobalDataSource.ClearFilter();
-            MRUDataController.GlobalDataSource.CurrentFilter(new MRUFilter(strFilters.ToLower(), MRUFilterType.MRURegularExpression));
+            MRUDataController.GlobalDataSource.CurrentFilter(new MRUFilter(strFilters.ToLower(), MRUFilterType.BasedOnExtensions));
 
             TimelineMainWin timelineWin = Application.Current.MainWindow as TimelineMainWin;
             if ((timelineWin != null) && isNeedAnimation)
@@ -567,7 +567,7 @@ namespace Dravovex.Timeline.UICommon
                 // and redraw the filter strip each time.
                 foreach (MRUEntity curNewEntity in MRUDataController.GlobalDataSource.MRUFileCollection)
                 {
-                    if (curNewEntity.EntityType != MRUEntityType.Folder)
+                    if (curNewEntity.EntityType != MRUEntityType.FOLDER_TYPE)
                     {
                         bool bNewAppFound = true;
                         ArrayList openWithList = GetOpenWithList(curNewEntity.FileExt);

@@ -1,0 +1,9 @@
+namespace Dravovex.DataProcess
+{
+    public enum MRUFilterType
+    {
+        BasedOnExtensions,
+        BasedOnDateSpan,
+        BasedOnApplication
+    }
+}
