@@ -7,8 +7,8 @@ using System.Windows.Threading;
 
 using System.Threading;
 
+using Dravovex.Common;
 using Dravovex.Timeline.UICommon;
-using Dravovex.Timeline.UIProcessor.CompactUIHelper;
 
 namespace Dravovex.Timeline
 {
@@ -18,7 +18,7 @@ namespace Dravovex.Timeline
         {
             // Lood brush resource before create main window
             ResourceDictionary colorResource = new ResourceDictionary();
-            colorResource.Source = new Uri("Theme/CommonStyle.xaml", UriKind.Relative);
+            colorResource.Source = new Uri("UICommon/CommonStyle.xaml", UriKind.Relative);
             this.Resources.MergedDictionaries.Add(colorResource);
 
             // ImageResource.xaml

@@ -12,7 +12,7 @@ using System.Security.Principal;
 using System.ComponentModel;
 using System.Windows.Data;
 using System.Windows.Input;
-using MRUDataBinder;
+using static Dravovex.Timeline.MRUDataBinder;
 using  System.Runtime.Remoting;
 
 using System.Diagnostics;

@@ -22,14 +22,11 @@ using System.Windows.Threading;
 using System.Diagnostics.CodeAnalysis;
 
 using Microsoft.Win32;
-using DP;
 
 using Dravovex.Common;
 using Dravovex.Timeline.UICommon;
 using Dravovex.Timeline.UIProcessor;
-using Dravovex.UITemplate;
 
-using Dravovex.Timeline.UIProcessor.DynamicBackground;
 
 using Size = System.Windows.Size;
 using Point = System.Windows.Point;

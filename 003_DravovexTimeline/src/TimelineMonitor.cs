@@ -3,9 +3,7 @@ using System.Windows;
 using System.Windows.Forms;
 using System.Timers;
 using Dravovex.Common;
-using Dravovex.Common.WinApiWrapper;
 using WinFormsScreen = System.Windows.Forms.Screen;
-using Dravovex.Skin;
 using Dravovex.DataProcess;
 
 namespace Dravovex.Timeline

@@ -4,7 +4,6 @@ using System.Windows.Controls;
 using System.Windows.Media.Animation;
 using System.Windows.Controls.Primitives;
 
-using Dravovex.Timeline.UIControl;
 using Microsoft.Windows.Controls;
 
 namespace Dravovex.Timeline.UICommon

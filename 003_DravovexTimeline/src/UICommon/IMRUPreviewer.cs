@@ -2,7 +2,6 @@ using System;
 using System.Windows;
 using System.Runtime.InteropServices;
 using System.Windows.Interop;
-using Dravovex.Common.WinApiWrapper;
 
 namespace Dravovex.Timeline.UICommon
 {

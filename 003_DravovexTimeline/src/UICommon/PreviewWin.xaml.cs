@@ -7,7 +7,6 @@ using System.Windows.Input;
 using System.Windows.Threading;
 
 using Dravovex.DataProcess;
-using Dravovex.Timeline.UIControl;
 using Wma = System.Windows.Media.Animation;
 
 namespace Dravovex.Timeline.UICommon

@@ -2,7 +2,6 @@ using System;
 using System.Windows.Forms;
 using System.Drawing;
 using Dravovex.Common;
-using Dravovex.Common.WinApiWrapper;
 
 namespace Dravovex.Timeline.UICommon
 {

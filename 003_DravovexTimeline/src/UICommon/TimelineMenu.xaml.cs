@@ -5,7 +5,7 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media.Animation;
 using System.Windows.Threading;
-using DataProcess;
+using Dravovex.DataProcess;
 
 namespace Dravovex.Timeline.UICommon
 {

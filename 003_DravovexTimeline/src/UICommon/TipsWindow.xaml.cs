@@ -15,8 +15,6 @@ using System.Windows.Media.Effects;
 using System.Windows.Media.Imaging;
 using System.Windows.Threading;
 using Dravovex.Common;
-using ThumbnailGeneratorNS;
-using Dravovex.Timeline.MainBoard.UICommon;
 using Application = System.Windows.Application;
 using Color = System.Drawing.Color;
 using Cursor = System.Windows.Input.Cursor;
@@ -161,7 +159,7 @@ namespace Dravovex.Timeline.UICommon
                 }
                 else
                 {
-                    actualScreen = ScreenHelper.FindScreen(ref Timeline.MainBoard.UICommon.Setting.ScreenIndex);
+                    actualScreen = ScreenHelper.FindScreen(ref Setting.ScreenIndex);
                 }
 
                 Size ratioToDefaultDpi = new Size(1, 1);
@@ -365,7 +363,7 @@ namespace Dravovex.Timeline.UICommon
             {
                 if (instance == null)
                 {
-                    Screen screen = ScreenHelper.FindScreen(ref Timeline.MainBoard.UICommon.Setting.ScreenIndex);
+                    Screen screen = ScreenHelper.FindScreen(ref Setting.ScreenIndex);
                     Size scaleValue = ((TimelineMainWin)App.app.MainWindow).GetScaleValueByDPI();
                     instance = new TipsWindow();
                     instance.VerticalOffset = 10;
@@ -562,7 +560,7 @@ namespace Dravovex.Timeline.UICommon
             }
             else
             {
-                actualScreen = ScreenHelper.FindScreen(ref Timeline.MainBoard.UICommon.Setting.ScreenIndex);
+                actualScreen = ScreenHelper.FindScreen(ref Setting.ScreenIndex);
             }
 
             Size scale = ((TimelineMainWin)App.app.MainWindow).GetScaleValueByDPI();
@@ -641,7 +639,7 @@ namespace Dravovex.Timeline.UICommon
         /// </summary>
         private static void CalcTipsWindowSize(bool isCalcPreviewRect)
         {
-            Screen screen = ScreenHelper.FindScreen(ref Timeline.MainBoard.UICommon.Setting.ScreenIndex);
+            Screen screen = ScreenHelper.FindScreen(ref Setting.ScreenIndex);
             int maxWidth;
             int maxHeight;
             // With layout 1, the limits follow the working area: half its width, and a height of

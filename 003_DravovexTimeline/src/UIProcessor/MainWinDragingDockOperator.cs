@@ -9,7 +9,6 @@ using System.Windows.Media.Media3D;
 
 using Dravovex.DataProcess;
 using Dravovex.Timeline.UIProcessor;
-using Dravovex.Timeline.UIProcessor.CompactUIHelper;
 using Dravovex.Timeline.UICommon;
 using Dravovex.Common;
 

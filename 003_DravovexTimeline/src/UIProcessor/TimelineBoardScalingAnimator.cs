@@ -69,7 +69,7 @@ namespace Dravovex.Timeline.UIProcessor
         protected void slider_ValueChanged(object sender, RoutedPropertyChangedEventArgs<double> e)
         {
             Slider slider = sender as Slider;
-            switch (Dravovex.Timeline.UIProcessor.Setting.DockDir)
+            switch (Setting.DockDir)
             {
                 case Dock.Top:
                 case Dock.Bottom:
@@ -93,7 +93,7 @@ namespace Dravovex.Timeline.UIProcessor
             if (slider != null)
             {
                 double value = 0.0;
-                switch (Dravovex.Timeline.UIProcessor.Setting.DockDir)
+                switch (Setting.DockDir)
                 {
                     case Dock.Top:
                     case Dock.Bottom:
@@ -104,7 +104,7 @@ namespace Dravovex.Timeline.UIProcessor
                         value = 1 - slider.Value / slider.Width;
                         break;
                 }
-                Dravovex.Timeline.UIProcessor.Setting.SliderValue = slider.Value;
+                Setting.SliderValue = slider.Value;
                 // ApplyScaleValue writes the same offset back to all four sliders; the inequality
                 // checks there keep this from looping forever.
                 ApplyScaleValue(value);
@@ -173,11 +173,11 @@ namespace Dravovex.Timeline.UIProcessor
                     {
                         attachTarget.TopRightSlider.Value = CanvasPostion;
                     }
-                    if (Dravovex.Timeline.UIProcessor.Setting.MainWinTimelineScale != newScale)
+                    if (Setting.MainWinTimelineScale != newScale)
                     {
-                        Dravovex.Timeline.UIProcessor.Setting.MainWinTimelineScale = newScale;
+                        Setting.MainWinTimelineScale = newScale;
                     }
-                    switch (Dravovex.Timeline.UIProcessor.Setting.DockDir)
+                    switch (Setting.DockDir)
                     {
                         case Dock.Bottom :
                             // For Bottom and Right the background moves by the offset directly;
