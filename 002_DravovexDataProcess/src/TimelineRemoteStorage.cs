@@ -556,8 +556,8 @@ namespace Dravovex.DataProcess
 
         private IRemoteEventProxy m_remoteEventProxy;
 
-        private static string TimelineMonitorDataPath;
-        private static string TimelineMonitorBackupDataPath;
+        private static string TimelineMonitorDataPath = Path.Combine(Path.Combine(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "SOLVIMEX"), "ReelTime"), "ReelTime.MonitorData.dat");
+        private static string TimelineMonitorBackupDataPath = Path.Combine(Path.Combine(Path.GetDirectoryName(TimelineMonitorDataPath), "Backup"), Path.GetFileName(TimelineMonitorDataPath));
         public static string TimelineMonitorLogPath;        
 
         IpcChannel m_serverChannel;
