@@ -171,6 +171,7 @@ namespace Dravovex.Timeline
         [STAThreadAttribute()]
         static public void Main(string[] args)
         {
+            ProcessCommands(args);
             CommandProcessor cp = new CommandProcessor(Process_Command);
             cp.CommandProcessorStart(args);
         }
