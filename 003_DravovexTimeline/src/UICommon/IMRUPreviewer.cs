@@ -56,6 +56,7 @@ namespace Dravovex.Timeline.UICommon
 
         // Tells the previewer to start previewing
         // (in our case, to show its window)
+        [PreserveSig]
         int DoPreview();
 
         // Tells the previewer to unload all of its resources
