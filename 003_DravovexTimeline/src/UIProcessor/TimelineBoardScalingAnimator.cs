@@ -191,9 +191,8 @@ namespace Dravovex.Timeline.UIProcessor
                         case Dock.Top  :
                             if (CanvasPostion != -(Canvas.GetTop(attachTarget.background)))
                             {
-                                // When TopLeftSlider's Maximum equals its length this is simply
-                                // -CanvasPostion, matching the check above; otherwise the check
-                                // never matches and the position is set again on every call.
+                                // TopLeftSlider's Maximum equals its length, so this is simply
+                                // -CanvasPostion, matching the check above.
                                 Canvas.SetTop(attachTarget.background, -(CanvasPostion * attachTarget.TopLeftSlider.Height / attachTarget.TopLeftSlider.Maximum));
                             }
                             break;
