@@ -493,12 +493,12 @@ namespace Dravovex.Timeline
                     writer.WriteValue(DockDir.ToString());
                     writer.WriteEndAttribute();
                     writer.WriteStartAttribute(@"Left");
-                    // Doubles are written with the invariant culture, so they read back the same
-                    // under any culture (the "/c:" argument may change it between runs).
-                    writer.WriteValue(MainWinTimelineCanvasLeft.ToString(System.Globalization.CultureInfo.InvariantCulture));
+                    // Doubles are written with the current culture. A comma decimal separator
+                    // round-trips only if Load runs under the same culture.
+                    writer.WriteValue(MainWinTimelineCanvasLeft.ToString());
                     writer.WriteEndAttribute();
                     writer.WriteStartAttribute(@"Scale");
-                    writer.WriteValue(MainWinTimelineScale.ToString(System.Globalization.CultureInfo.InvariantCulture));
+                    writer.WriteValue(MainWinTimelineScale.ToString());
                     writer.WriteEndAttribute();
                     writer.WriteStartAttribute(@"SelectedFilterIndex");
                     writer.WriteValue(FilterCtlSelectedFilterIndex.ToString());
@@ -634,9 +634,9 @@ namespace Dravovex.Timeline
                         // Every TryParse below writes the field's default (0 or false) when the
                         // attribute is missing or bad, not the field's earlier value. A missing
                         // Scale therefore gives 0, not 1.
-                        Double.TryParse(left, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out MainWinTimelineCanvasLeft);
+                        Double.TryParse(left, out MainWinTimelineCanvasLeft);
                         string scale = reader.GetAttribute(@"Scale");
-                        Double.TryParse(scale, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out MainWinTimelineScale);
+                        Double.TryParse(scale, out MainWinTimelineScale);
                         string filterIndex = reader.GetAttribute("SelectedFilterIndex");
                         Int32.TryParse(filterIndex, out FilterCtlSelectedFilterIndex);
                         string isLockedDocking = reader.GetAttribute("IsLockedDocking");
