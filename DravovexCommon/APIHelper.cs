@@ -512,13 +512,14 @@ namespace Dravovex.Common
         }
 
         /// <summary>
-        /// Opens the help's home page for the user interface language:
-        /// &lt;Program Files&gt;\...\Help\&lt;culture name&gt;\home.html.
+        /// Opens the help's home page for the user interface language, in the Help folder of the
+        /// program's installation folder (the one Setting.strHelpPath names under Program Files):
+        /// Help\&lt;culture name&gt;\home.html.
         /// </summary>
         public static void OpenHelpFile()
         {
-            string path = string.Format(@"{0}\TOSHIBA\ReelTime\Help\{1}\home.html",
-                Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles), CultureInfo.CurrentUICulture.Name);
+            string path = Path.Combine(Path.Combine(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Help"),
+                CultureInfo.CurrentUICulture.Name), "home.html");
             try
             {
                 Process.Start(path);
