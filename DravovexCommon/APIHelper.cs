@@ -80,7 +80,7 @@ namespace Dravovex.Common
             string command = null;
             try
             {
-                using (RegistryKey extKey = Registry.ClassesRoot.OpenSubKey(ext ?? string.Empty))
+                using (RegistryKey extKey = Registry.ClassesRoot.OpenSubKey(ext))
                 {
                     string progId = (extKey == null) ? null : extKey.GetValue(null) as string;
                     if (!string.IsNullOrEmpty(progId))

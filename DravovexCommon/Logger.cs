@@ -4,8 +4,8 @@ using System.IO;
 namespace Dravovex.Common
 {
     /// <summary>
-    /// Writes dated entries to the log file in the program's data folder
-    /// (%AppData%\SOLVIMEX\ReelTime\ReelTime.Log). Logging never throws into its caller.
+    /// Writes dated entries to the log file in the program's data folder under %AppData%, where
+    /// its other data files live. Logging never throws into its caller.
     /// </summary>
     public static class Logger
     {

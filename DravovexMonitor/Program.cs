@@ -39,11 +39,9 @@ namespace Dravovex.Monitor
                 // serves this user), so it ends and a later request may start it again.
                 if (!storage.InitializeIPC())
                 {
-                    Logger.WriteException("The monitor could not start its IPC server and ends.");
                     return;
                 }
 
-                Console.CancelKeyPress += new ConsoleCancelEventHandler(Console_CancelKeyPress);
                 AppDomain.CurrentDomain.ProcessExit += new EventHandler(CurrentDomain_ProcessExit);
                 Microsoft.Win32.SystemEvents.SessionEnded += new Microsoft.Win32.SessionEndedEventHandler(SystemEvents_SessionEnded);
 
@@ -70,12 +68,6 @@ namespace Dravovex.Monitor
                 }
             }
             endEvent.Set();
-        }
-
-        private static void Console_CancelKeyPress(object sender, ConsoleCancelEventArgs e)
-        {
-            e.Cancel = true;
-            End();
         }
 
         private static void CurrentDomain_ProcessExit(object sender, EventArgs e)

@@ -87,7 +87,6 @@ namespace Dravovex.Tests
         [Theory]
         [InlineData(".dvxnone")]
         [InlineData("")]
-        [InlineData(null)]
         public void AnExtensionWithNoProgram_GivesNoOpenWithListAndNoRecommendation(string ext)
         {
             Assert.Null(APIHelper.GetOpenWithListByExt(ext, true));

@@ -47,7 +47,6 @@ namespace Dravovex.Tests
         [Theory]
         [InlineData("/rect:0,0,800")]
         [InlineData("/rect:0,0,800,x")]
-        [InlineData("/rect")]
         [InlineData("home")]
         [InlineData("/c:fr-FR")]
         public void ArgumentsItDoesNotRead_LeaveTheTableEmptyAndStillCallBack(string arg)

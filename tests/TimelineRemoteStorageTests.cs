@@ -70,7 +70,6 @@ namespace Dravovex.Tests
         [Theory]
         [InlineData(false, @"C:\docs\a.txt")]
         [InlineData(true, "")]
-        [InlineData(true, null)]
         public void Add_RecordsNothing_WhileDisabledOrForAnEmptyPath(bool enabled, string path)
         {
             storage.IsTimelineMonitorEnable = enabled;

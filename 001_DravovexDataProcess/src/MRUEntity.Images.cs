@@ -93,7 +93,7 @@ namespace Dravovex.DataProcess {
             }
             finally {
                 if( hBitmap != IntPtr.Zero ) {
-                    DeleteObject( hBitmap );
+                    Dravovex.Common.APIHelper.DeleteHBitmap( hBitmap );
                 }
                 if( factory != null ) {
                     Marshal.ReleaseComObject( factory );
@@ -146,8 +146,6 @@ namespace Dravovex.DataProcess {
         [DllImport( "user32.dll" )]
         private static extern bool DestroyIcon( IntPtr hIcon );
 
-        [DllImport( "gdi32.dll" )]
-        private static extern bool DeleteObject( IntPtr hObject );
         #endregion
     }
 }

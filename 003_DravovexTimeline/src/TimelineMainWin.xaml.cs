@@ -27,7 +27,6 @@ using Dravovex.Common;
 using Dravovex.Timeline.UICommon;
 using Dravovex.Timeline.UIProcessor;
 
-
 using Size = System.Windows.Size;
 using Point = System.Windows.Point;
 using Image = System.Windows.Controls.Image;

@@ -14,7 +14,7 @@ namespace Dravovex.Timeline
 {
     /// <summary>
     /// The program's message box, shown through its two dialog windows: DelConfirmWin for OK and
-    /// OK/Cancel, InfoConfirmWin for Yes/No and Yes/No/Cancel.
+    /// OK/Cancel, InfoConfirmWin for Yes/No.
     /// </summary>
     public static class TimelinePopupWin
     {
@@ -36,51 +36,34 @@ namespace Dravovex.Timeline
         {
             ImageSource imageSource = (image != null) ? image.Source : GetIconSource(icon);
 
-            switch (buttons)
+            if (buttons == MessageBoxButton.YesNo)
             {
-                case MessageBoxButton.YesNo:
-                case MessageBoxButton.YesNoCancel:
-                {
-                    InfoConfirmWin confirmWin = new InfoConfirmWin();
-                    confirmWin.InfoText.Text = message;
-                    confirmWin.InfoimgMsg.Source = imageSource;
-                    if (buttons == MessageBoxButton.YesNo)
-                    {
-                        // Cancel's column is closed, so Yes and No share the row.
-                        confirmWin.btnInfoCancel.IsEnabled = false;
-                        confirmWin.btnInfoCancel.Visibility = Visibility.Collapsed;
-                        ((Grid)confirmWin.btnInfoCancel.Parent).ColumnDefinitions[2].Width = new GridLength(0);
-                    }
+                InfoConfirmWin confirmWin = new InfoConfirmWin();
+                confirmWin.InfoText.Text = message;
+                confirmWin.InfoimgMsg.Source = imageSource;
+                // Cancel's column is closed, so Yes and No share the row.
+                confirmWin.btnInfoCancel.IsEnabled = false;
+                confirmWin.btnInfoCancel.Visibility = Visibility.Collapsed;
+                ((Grid)confirmWin.btnInfoCancel.Parent).ColumnDefinitions[2].Width = new GridLength(0);
 
-                    if (Show(confirmWin, owner) == true)
-                    {
-                        return MessageBoxResult.Yes;
-                    }
-                    if (buttons == MessageBoxButton.YesNo || confirmWin.Inforesult == MessageBoxResult.No)
-                    {
-                        return MessageBoxResult.No;
-                    }
-                    return MessageBoxResult.Cancel;
-                }
-                default:
-                {
-                    DelConfirmWin dcw = new DelConfirmWin();
-                    dcw.txtMsg.Text = message;
-                    dcw.imgMsg.Source = imageSource;
-                    if (buttons == MessageBoxButton.OK)
-                    {
-                        dcw.btnCanel.IsEnabled = false;
-                        dcw.btnCanel.Visibility = Visibility.Hidden;
-                        dcw.btnOK.HorizontalAlignment = HorizontalAlignment.Center;
-                    }
-
-                    if (Show(dcw, owner) == true || buttons == MessageBoxButton.OK)
-                    {
-                        return MessageBoxResult.OK;
-                    }
-                    return MessageBoxResult.Cancel;
-                }
+                return (Show(confirmWin, owner) == true) ? MessageBoxResult.Yes : MessageBoxResult.No;
             }
+
+            DelConfirmWin dcw = new DelConfirmWin();
+            dcw.txtMsg.Text = message;
+            dcw.imgMsg.Source = imageSource;
+            if (buttons == MessageBoxButton.OK)
+            {
+                dcw.btnCanel.IsEnabled = false;
+                dcw.btnCanel.Visibility = Visibility.Hidden;
+                dcw.btnOK.HorizontalAlignment = HorizontalAlignment.Center;
+            }
+
+            if (Show(dcw, owner) == true || buttons == MessageBoxButton.OK)
+            {
+                return MessageBoxResult.OK;
+            }
+            return MessageBoxResult.Cancel;
         }
 
         /// <summary>
@@ -88,8 +71,6 @@ namespace Dravovex.Timeline
         /// </summary>
         private static bool? Show(Window dialog, Window owner)
         {
-            Window mainWin = Application.Current.MainWindow;
-            dialog.Title = (mainWin != null && mainWin != dialog) ? mainWin.Title : string.Empty;
             if (owner != null)
             {
                 dialog.Owner = owner;
@@ -117,9 +98,6 @@ namespace Dravovex.Timeline
             Icon systemIcon = null;
             switch (icon)
             {
-                case MessageBoxImage.Error:
-                    systemIcon = SystemIcons.Error;
-                    break;
                 case MessageBoxImage.Question:
                     systemIcon = SystemIcons.Question;
                     break;

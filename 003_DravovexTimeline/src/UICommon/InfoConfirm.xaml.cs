@@ -13,7 +13,7 @@ namespace Dravovex.Timeline.UICommon
         /// Defaults to Yes, so closing the window any way other than the No or Cancel buttons is
         /// reported as Yes by ShowDialog(string).
         /// </summary>
-        internal MessageBoxResult Inforesult = MessageBoxResult.Yes;
+        private MessageBoxResult Inforesult = MessageBoxResult.Yes;
 
         public InfoConfirmWin()
         {
