@@ -234,9 +234,10 @@ namespace Dravovex.Timeline.UICommon
                     else
                     {
                         // Open-with lists are cached per extension for the lifetime of the
-                        // control; a null list is cached too and then looked up again next time.
+                        // control; a null list is not cached, so it is looked up again next time.
                         openWithList = APIHelper.GetOpenWithListByExt(entity.FileExt, true);
-                        hashExt2AssocAppListMap.Add(entity.FileExt, openWithList);
+                        if (openWithList != null)
+                            hashExt2AssocAppListMap.Add(entity.FileExt, openWithList);
                         if (IsContains(openWithList, strAppFileName))
                             strFilter += entity.FileExt + ";";
                         else
@@ -516,8 +517,8 @@ namespace Dravovex.Timeline.UICommon
         }
 
         /// <summary>
-        /// Unlike the lookup in GetApplicationFilter, a null open-with list is not cached, so it is
-        /// queried again next time.
+        /// As in GetApplicationFilter, a null open-with list is not cached, so it is queried again
+        /// next time.
         /// </summary>
         protected ArrayList GetOpenWithList(String strFileExt)
         {
