@@ -48,27 +48,37 @@ namespace Dravovex.DataProcess {
         /// The overlay icon the shell shows on the entry; null when it has none.
         /// </summary>
         public ImageSource ExtractOverlayIcon( int width, int height ) {
+            // SHGetFileInfo gives the overlay index (high byte of iIcon) only together with the icon.
             SHFILEINFO info = new SHFILEINFO();
-            IntPtr imageList = SHGetFileInfo( m_StrFilePath, 0, ref info, (uint)Marshal.SizeOf( info ),
-                SHGFI_SYSICONINDEX | SHGFI_OVERLAYINDEX | SHGFI_LARGEICON );
+            if( SHGetFileInfo( m_StrFilePath, 0, ref info, (uint)Marshal.SizeOf( info ),
+                SHGFI_ICON | SHGFI_OVERLAYINDEX | SHGFI_LARGEICON ) == IntPtr.Zero ) {
+                return null;
+            }
+            DestroyIcon( info.hIcon );
             int overlay = (int)( (uint)info.iIcon >> 24 );
-            int imageIndex;
-            if( imageList == IntPtr.Zero || overlay == 0 || !ImageList_GetOverlayImage( imageList, overlay, out imageIndex ) ) {
-                return null;
-            }
 
-            IntPtr hIcon = ImageList_GetIcon( imageList, imageIndex, ILD_TRANSPARENT );
-            if( hIcon == IntPtr.Zero ) {
-                return null;
-            }
+            IImageList imageList = null;
+            IntPtr hIcon = IntPtr.Zero;
             try {
+                Guid iid = typeof( IImageList ).GUID;
+                int imageIndex;
+                if( overlay == 0 || SHGetImageList( SHIL_LARGE, ref iid, out imageList ) != 0
+                    || imageList.GetOverlayImage( overlay, out imageIndex ) != 0
+                    || imageList.GetIcon( imageIndex, ILD_TRANSPARENT, out hIcon ) != 0 || hIcon == IntPtr.Zero ) {
+                    return null;
+                }
                 BitmapSource ret = Imaging.CreateBitmapSourceFromHIcon( hIcon, Int32Rect.Empty,
                     BitmapSizeOptions.FromWidthAndHeight( width, height ) );
                 ret.Freeze();
                 return ret;
             }
             finally {
-                DestroyIcon( hIcon );
+                if( hIcon != IntPtr.Zero ) {
+                    DestroyIcon( hIcon );
+                }
+                if( imageList != null ) {
+                    Marshal.ReleaseComObject( imageList );
+                }
             }
         }
 
@@ -105,9 +115,10 @@ namespace Dravovex.DataProcess {
         private const int SIIGBF_RESIZETOFIT = 0x00;
         private const int SIIGBF_THUMBNAILONLY = 0x08;
         private const int SIIGBF_ICONONLY = 0x04;
-        private const uint SHGFI_SYSICONINDEX = 0x4000;
+        private const uint SHGFI_ICON = 0x100;
         private const uint SHGFI_OVERLAYINDEX = 0x40;
         private const uint SHGFI_LARGEICON = 0x0;
+        private const int SHIL_LARGE = 0x0;
         private const int ILD_TRANSPARENT = 0x1;
 
         [StructLayout( LayoutKind.Sequential )]
@@ -137,11 +148,23 @@ namespace Dravovex.DataProcess {
         [DllImport( "shell32.dll", CharSet = CharSet.Unicode )]
         private static extern IntPtr SHGetFileInfo( string pszPath, uint dwFileAttributes, ref SHFILEINFO psfi, uint cbFileInfo, uint uFlags );
 
-        [DllImport( "comctl32.dll" )]
-        private static extern bool ImageList_GetOverlayImage( IntPtr himl, int iOverlay, out int piIndex );
+        /// <summary>
+        /// The shell's image list; the slots before GetIcon and between it and GetOverlayImage
+        /// are declared only to keep the function table's order.
+        /// </summary>
+        [ComImport, Guid( "46eb5926-582e-4017-9fdf-e8998daa0950" ), InterfaceType( ComInterfaceType.InterfaceIsIUnknown )]
+        private interface IImageList {
+            void Add(); void ReplaceIcon(); void SetOverlayImage(); void Replace(); void AddMasked(); void Draw(); void Remove();
+            [PreserveSig] int GetIcon( int i, int flags, out IntPtr picon );
+            void GetImageInfo(); void Copy(); void Merge(); void Clone(); void GetImageRect(); void GetIconSize(); void SetIconSize();
+            void GetImageCount(); void SetImageCount(); void SetBkColor(); void GetBkColor(); void BeginDrag(); void EndDrag();
+            void DragEnter(); void DragLeave(); void DragMove(); void SetDragCursorImage(); void DragShowNolock(); void GetDragImage();
+            void GetItemFlags();
+            [PreserveSig] int GetOverlayImage( int iOverlay, out int piIndex );
+        }
 
-        [DllImport( "comctl32.dll" )]
-        private static extern IntPtr ImageList_GetIcon( IntPtr himl, int i, int flags );
+        [DllImport( "shell32.dll" )]
+        private static extern int SHGetImageList( int iImageList, ref Guid riid, out IImageList ppv );
 
         [DllImport( "user32.dll" )]
         private static extern bool DestroyIcon( IntPtr hIcon );
