@@ -514,12 +514,17 @@ namespace Dravovex.Common
         /// <summary>
         /// Opens the help's home page for the user interface language, in the Help folder of the
         /// program's installation folder (the one Setting.strHelpPath names under Program Files):
-        /// Help\&lt;culture name&gt;\home.html.
+        /// Help\&lt;culture name&gt;\home.html, or the English one, Help\en\home.html, where that
+        /// language has none.
         /// </summary>
         public static void OpenHelpFile()
         {
-            string path = Path.Combine(Path.Combine(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Help"),
-                CultureInfo.CurrentUICulture.Name), "home.html");
+            string helpDir = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Help");
+            string path = Path.Combine(Path.Combine(helpDir, CultureInfo.CurrentUICulture.Name), "home.html");
+            if (!File.Exists(path))
+            {
+                path = Path.Combine(Path.Combine(helpDir, "en"), "home.html");
+            }
             try
             {
                 Process.Start(path);
