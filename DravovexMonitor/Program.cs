@@ -13,11 +13,11 @@ namespace Dravovex.Monitor
     public static class Program
     {
         private static TimelineRemoteStorage storage;
-        private static ManualResetEvent endEvent = new ManualResetEvent(false);
+        private static AccessRecorder recorder;
         private static bool hasEnded;
 
         // Main is not STAThread: SystemEvents then runs its hidden window on a thread of its own,
-        // so SessionEnded comes while the main thread waits.
+        // so SessionEnded comes while the main thread runs the recorder's message loop.
         static void Main()
         {
             bool bFirstStart;
@@ -42,10 +42,11 @@ namespace Dravovex.Monitor
                     return;
                 }
 
+                recorder = new AccessRecorder(storage);
                 AppDomain.CurrentDomain.ProcessExit += new EventHandler(CurrentDomain_ProcessExit);
                 Microsoft.Win32.SystemEvents.SessionEnded += new Microsoft.Win32.SessionEndedEventHandler(SystemEvents_SessionEnded);
 
-                endEvent.WaitOne();
+                recorder.Run();
                 End();
 
                 Microsoft.Win32.SystemEvents.SessionEnded -= new Microsoft.Win32.SessionEndedEventHandler(SystemEvents_SessionEnded);
@@ -53,12 +54,13 @@ namespace Dravovex.Monitor
         }
 
         /// <summary>
-        /// Saves the data and closes the IPC server, once, then lets Main return. Each end
-        /// handler calls it itself, because the process may not live on after the handler.
+        /// Saves the data and closes the IPC server, once, then ends the recorder's loop, so that
+        /// Main returns. Each end handler calls it itself, because the process may not live on
+        /// after the handler. The lock keeps the recorder's additions out of the save.
         /// </summary>
         private static void End()
         {
-            lock (endEvent)
+            lock (storage)
             {
                 if (!hasEnded)
                 {
@@ -67,7 +69,7 @@ namespace Dravovex.Monitor
                     storage.UninitializeIPC();
                 }
             }
-            endEvent.Set();
+            recorder.Quit();
         }
 
         private static void CurrentDomain_ProcessExit(object sender, EventArgs e)

@@ -7,6 +7,7 @@ using Xunit;
 
 namespace Dravovex.Tests
 {
+    [Collection("TimelineRemoteStorage")]
     public class TimelineRemoteStorageTests
     {
         private static readonly string dataPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), @"SOLVIMEX/ReelTime/ReelTime.MonitorData.dat");

@@ -6,8 +6,8 @@ namespace Dravovex.DataProcess
     {
         /// <summary>
         /// Records an access to the path: the existing entry (found by its lower-cased path) gets
-        /// the new access time and one more access, otherwise a new entry is made. When the list
-        /// is full, the earliest entry makes room for the new one.
+        /// the new access time and one more access, and is reported as added again; otherwise a
+        /// new entry is made. When the list is full, the earliest entry makes room for the new one.
         /// </summary>
         /// <returns>the new or existing entity; null for an empty path</returns>
         public MRUEntity AddEntity(String strFilePath, DateTime accessTime, bool isApplication)
@@ -23,6 +23,10 @@ namespace Dravovex.DataProcess
             {
                 entity.AccessCount += 1;
                 entity.LastAccessTime = accessTime;
+                // Out and back in, so that views sorted by access time place it anew; base.Remove
+                // keeps its cached image and its path, which this.Remove would drop.
+                base.Remove(entity);
+                Add(entity);
                 if (entity.Equals(m_earliestEntity))
                 {
                     FindEarliesetEntity();
