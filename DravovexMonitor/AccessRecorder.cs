@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Runtime.InteropServices;
@@ -22,8 +23,7 @@ namespace Dravovex.Monitor
         private FileSystemWatcher recentWatcher;
         private int shellHookMessage;
         private int threadId;
-        private string lastShortcut;
-        private DateTime lastShortcutWrite;
+        private readonly Dictionary<string, DateTime> shortcutWrites = new Dictionary<string, DateTime>();
 
         public AccessRecorder(TimelineRemoteStorage storage)
         {
@@ -112,12 +112,12 @@ namespace Dravovex.Monitor
             DateTime written = File.GetLastWriteTimeUtc(e.FullPath);
             lock (storage)
             {
-                if (e.FullPath == lastShortcut && written == lastShortcutWrite)
+                DateTime handled;
+                if (shortcutWrites.TryGetValue(e.FullPath, out handled) && handled == written)
                 {
                     return;
                 }
-                lastShortcut = e.FullPath;
-                lastShortcutWrite = written;
+                shortcutWrites[e.FullPath] = written;
             }
 
             string target = GetShortcutTarget(e.FullPath);
