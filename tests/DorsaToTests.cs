@@ -13,6 +13,10 @@ namespace Dravovex.Tests
 
         public DorsaToTests()
         {
+            if (Environment.GetEnvironmentVariable("MONO_REGISTRY_PATH") == null)
+            {
+                throw new InvalidOperationException("Run through build.sh, which gives the tests a registry of their own.");
+            }
             Dispose();
             SetFlags("WMP11.AssocFile.DVXM", 0, 0, 0, 0);
             SetFlags("WMP11.AssocFile.DVXV", 1, 2, 3, 4);
