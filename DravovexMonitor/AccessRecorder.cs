@@ -105,19 +105,20 @@ namespace Dravovex.Monitor
         /// <summary>
         /// Records the file that a shortcut written into the Recent folder points to. One write
         /// may be reported more than once (created, then changed), so a shortcut counts once per
-        /// last write time.
+        /// last write time. A write counts as handled only once its target has been read and
+        /// exists: a report that comes before Windows has finished the shortcut leaves the write
+        /// to the next report of it.
         /// </summary>
         private void RecentWatcher_Written(object sender, FileSystemEventArgs e)
         {
             DateTime written = File.GetLastWriteTimeUtc(e.FullPath);
+            DateTime handled;
             lock (storage)
             {
-                DateTime handled;
                 if (shortcutWrites.TryGetValue(e.FullPath, out handled) && handled == written)
                 {
                     return;
                 }
-                shortcutWrites[e.FullPath] = written;
             }
 
             string target = GetShortcutTarget(e.FullPath);
@@ -125,6 +126,11 @@ namespace Dravovex.Monitor
             {
                 lock (storage)
                 {
+                    if (shortcutWrites.TryGetValue(e.FullPath, out handled) && handled == written)
+                    {
+                        return;
+                    }
+                    shortcutWrites[e.FullPath] = written;
                     storage.AddFileToList(target, DateTime.Now, 1);
                 }
             }
