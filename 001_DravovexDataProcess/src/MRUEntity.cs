@@ -869,6 +869,7 @@ namespace Dravovex.DataProcess {
 
             if( rk != null ) {
                 retPath = (string)rk.GetValue( null );
+                rk.Close();
             }
 
             return retPath;

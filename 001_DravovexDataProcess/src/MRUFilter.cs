@@ -66,7 +66,7 @@ namespace Dravovex.DataProcess
         public bool Filter(DateTime dateBegin, DateTime dateEnd, MRUEntity entity)
         {
             bool isContained = false;
-            if (entity.LastAccessTime > dateBegin)
+            if (entity.LastAccessTime > dateBegin && entity.LastAccessTime <= dateEnd)
             {
                 isContained = true;
             }

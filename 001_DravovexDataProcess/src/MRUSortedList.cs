@@ -91,6 +91,8 @@ namespace Dravovex.DataProcess
             {
                 formatter = new BinaryFormatter();
                 formatter.Serialize(fileStream, this.Items);
+                // Closed before the write time is read, as closing writes the rest of the data.
+                fileStream.Close();
                 m_bSaveFileSuccessful = true;
                 DateTime dtLM = File.GetLastWriteTime(filePath);
                 m_lastModifiedTime = dtLM;
@@ -188,6 +190,10 @@ namespace Dravovex.DataProcess
                     ex = exc;
                     Logger.WriteException(ex);
                     Logger.WriteException("Read Preset Data Failed!");
+                    if (reader != null)
+                    {
+                        reader.Close();
+                    }
                     return false;
                 }
                 m_bNeedtoSave = false;
@@ -370,18 +376,19 @@ namespace Dravovex.DataProcess
 
         public virtual bool Remove(MRUEntity item)
         {
+            bool isRemoved = false;
             m_bNeedtoSave = true;
             if (item != null)
             {
                 
                 if (item.Equals(m_earliestEntity))
                 {
-                    base.Remove(item);
+                    isRemoved = base.Remove(item);
                     FindEarliesetEntity();
                 }
                 else
                 {
-                     base.Remove(item);
+                     isRemoved = base.Remove(item);
                 }
 
                 try
@@ -398,7 +405,7 @@ namespace Dravovex.DataProcess
                 }
 
             }
-            return true;
+            return isRemoved;
         }
 
         public virtual void Add(MRUEntity item)
@@ -463,7 +470,7 @@ namespace Dravovex.DataProcess
                     {                        
                         for (int i = this.Count - 1; i > capacity - 1; i--)
                         {
-                            RemoveAt(i);
+                            Remove(this.Items[i]);
                         }
                     }
 

@@ -143,6 +143,7 @@ namespace Dravovex.DataProcess
             return index;
         }
 
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
         public bool AddFileToList(string pszfilePath, DateTime accessTime, int accessCount)
         {
             if (!m_isEnabled)
@@ -186,6 +187,7 @@ namespace Dravovex.DataProcess
             return true;
         }
 
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
         public bool AddAppToList(string pszfilePath, DateTime lastAccessTime, int accessCount)
         {
             if (!m_isEnabled)
@@ -225,7 +227,7 @@ namespace Dravovex.DataProcess
             }
             catch (System.Exception ex)
             {
-                
+                Logger.WriteException(ex);
             }     
        
             return true;
@@ -291,6 +293,9 @@ namespace Dravovex.DataProcess
 
                 String userName = System.Environment.UserName;
                 dict["portName"] = userName + "_" + "TimelineDataServer";
+                // The full filter level lets the app pass its event proxy, so only processes of
+                // this user may connect to the port.
+                dict["authorizedGroup"] = System.Security.Principal.WindowsIdentity.GetCurrent().Name;
 
                 m_serverChannel = new IpcChannel(dict, clientProvider, provider1);
 
@@ -392,6 +397,8 @@ namespace Dravovex.DataProcess
                 formatter1.Serialize(stream1, m_isEnabled);
                 formatter1.Serialize(stream1, m_mruFileList);
                 formatter1.Serialize(stream1, m_mruAppList);                
+                // Closed before the write time is read, as closing writes the rest of the data.
+                stream1.Close();
                 flag1 = true;
                 this.m_isDataFileValid = true;
                 DateTime dt = File.GetLastWriteTime(TimelineMonitorDataPath);

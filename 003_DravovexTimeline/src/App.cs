@@ -101,7 +101,7 @@ namespace Dravovex.Timeline
 
                 if (sn.WorkingArea.Width < sn.Bounds.Width)
                 {
-                    state.position = (sn.WorkingArea.Left == sn.Bounds.Left ? TaskBarPosition.Left : TaskBarPosition.Right);
+                    state.position = (sn.WorkingArea.Left == sn.Bounds.Left ? TaskBarPosition.Right : TaskBarPosition.Left);
                     state.Width = sn.Bounds.Width - sn.WorkingArea.Width;
                     state.Height = sn.WorkingArea.Height;
                     break;
@@ -114,7 +114,7 @@ namespace Dravovex.Timeline
                     break;
                 }
 
-                state.position = (sn.WorkingArea.Top == sn.Bounds.Top ? TaskBarPosition.Top : TaskBarPosition.Bottom);
+                state.position = (sn.WorkingArea.Top == sn.Bounds.Top ? TaskBarPosition.Bottom : TaskBarPosition.Top);
                 state.Width = sn.Bounds.Width;
                 state.Height = sn.Bounds.Height-sn.WorkingArea.Height;
                 break;
@@ -343,7 +343,14 @@ namespace Dravovex.Timeline
             // found.
             if (proShow != null)
             {
-                proShow.WaitForInputIdle();
+                try
+                {
+                    proShow.WaitForInputIdle();
+                }
+                catch (InvalidOperationException)
+                {
+                    // The splash has already exited; its window, if any, is looked for below.
+                }
             }
             IntPtr it = FindWindow("SplashScreenClass", "SplashScreenTitle");
             if (!it.Equals(System.IntPtr.Zero))

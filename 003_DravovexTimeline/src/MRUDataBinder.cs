@@ -284,7 +284,7 @@ namespace Dravovex.Timeline
                 // 没有Version 1格式的MRU File列表库，尝试加载Version 1格式的永久列表
                 if (File.Exists(Setting.UserBackupFileDataPath))
                 {
-                    // Not inside a try, so a corrupt backup file makes Start throw.
+                    // LoadFromFile logs a file that it cannot read instead of throwing.
                     m_MRULocalFileCollection.LoadFromFile(Setting.UserBackupFileDataPath, false);
                     // 有备份File列表则肯定有备份App列表
                     if (File.Exists(Setting.UserBackupAppDataPath))

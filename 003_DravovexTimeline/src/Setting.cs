@@ -564,8 +564,7 @@ namespace Dravovex.Timeline
                 try
                 {
                     // Cleared before parsing. If the XML is malformed, the list stays partly
-                    // filled, and the trimming step below may append the defaults after the
-                    // entries already read.
+                    // filled, and the trimming step below replaces it with the defaults.
                     g_TypeFilterList.Clear();
 
                     using (XmlTextReader reader = new XmlTextReader(UserSettingStorePath))
@@ -575,9 +574,9 @@ namespace Dravovex.Timeline
                         reader.XmlResolver = null;
                         if (!reader.ReadToFollowing(@"Setting"))
                         {
-                            // A file without a Setting element skips the registry tuning below as
-                            // well, because this return leaves Load entirely.
-                            return;
+                            // Handled as a malformed file: logged, and the registry tuning below
+                            // still runs.
+                            throw new XmlException("The settings file holds no Setting element.");
                         }
                         RegistryKey key = null;
                         object capacityObj = null;
@@ -632,11 +631,14 @@ namespace Dravovex.Timeline
                         }
                         string left = reader.GetAttribute(@"Left");
                         // Every TryParse below writes the field's default (0 or false) when the
-                        // attribute is missing or bad, not the field's earlier value. A missing
-                        // Scale therefore gives 0, not 1.
+                        // attribute is missing or bad, not the field's earlier value; only Scale
+                        // falls back to 1.
                         Double.TryParse(left, out MainWinTimelineCanvasLeft);
                         string scale = reader.GetAttribute(@"Scale");
-                        Double.TryParse(scale, out MainWinTimelineScale);
+                        if (!Double.TryParse(scale, out MainWinTimelineScale))
+                        {
+                            MainWinTimelineScale = 1d;
+                        }
                         string filterIndex = reader.GetAttribute("SelectedFilterIndex");
                         Int32.TryParse(filterIndex, out FilterCtlSelectedFilterIndex);
                         string isLockedDocking = reader.GetAttribute("IsLockedDocking");
@@ -723,9 +725,8 @@ namespace Dravovex.Timeline
                     readClsid = Registry.LocalMachine.OpenSubKey(@"Software\SOLVIMEX\ReelTime");
                     if (readClsid != null)
                     {
-                        // A missing value yields an empty string; TryParse then writes 0, which
-                        // the clamp raises to 1.
-                        tempObject = readClsid.GetValue(@"MouseWheelDelta", string.Empty);
+                        // A missing value keeps the current step.
+                        tempObject = readClsid.GetValue(@"MouseWheelDelta", SlidingDelta);
                         if (tempObject != null)
                         {
                             Int32.TryParse(tempObject.ToString(), out SlidingDelta);
@@ -784,6 +785,7 @@ namespace Dravovex.Timeline
                 // Triming user settings to prevent some user data error by himself.
                 if (g_TypeFilterList.Count < FilterItemDataList.Length)
                 {
+                    g_TypeFilterList.Clear();
                     foreach (TypeFilterItemData filterItemData in FilterItemDataList)
                     {
                         g_TypeFilterList.Add(new TypeFilter(filterItemData));
@@ -802,14 +804,13 @@ namespace Dravovex.Timeline
         }
 
         /// <summary>
-        /// Resets by position. If the list holds more entries than FilterItemDataList, the index
-        /// runs past the table.
+        /// Resets by position. Entries past the end of FilterItemDataList keep their filters.
         /// </summary>
         public static void LoadDefaultTypeFilters()
         {
             if (g_TypeFilterList != null)
             {
-                for (int i = 0; i < g_TypeFilterList.Count; i++)
+                for (int i = 0; i < g_TypeFilterList.Count && i < FilterItemDataList.Length; i++)
                 {
                     (g_TypeFilterList[i] as TypeFilter).Filters = FilterItemDataList[i].m_strDefFilter;
                     (g_TypeFilterList[i] as TypeFilter).DefaultFilters = FilterItemDataList[i].m_strDefFilter;

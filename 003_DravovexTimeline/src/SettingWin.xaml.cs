@@ -375,14 +375,15 @@ namespace Dravovex.Timeline
                     // names joined by commas.
                     changelist.Add(item.Substring(16));
                 }
+                reverlist.Clear();
             }
             else 
             {
                 foreach (string strlist in changelist)
                 {
-                    for (int i = 0; i < reverlist.Count; i++)
+                    for (int i = reverlist.Count - 1; i >= 0; i--)
                     {
-                        if (strlist.Equals(reverlist[i]))
+                        if (strlist.Equals(((string)reverlist[i]).Substring(16)))
                         {
                             reverlist.RemoveAt(i);
                         }
@@ -434,7 +435,11 @@ namespace Dravovex.Timeline
 
 
                             bytes = value as Byte[];
-
+                            // A missing or short value reads as zeros, so the key needs the change.
+                            if (null == bytes || bytes.Length < 4)
+                            {
+                                bytes = new byte[4];
+                            }
 
                             // Each byte is checked on its own, so one key can be added up to four
                             // times. Callers only test whether the count is zero, and the
@@ -458,6 +463,7 @@ namespace Dravovex.Timeline
                             {
                                 result.Add(subKeyName);
                             }
+                            subKey.Close();
           
                             
                         }
@@ -1453,9 +1459,9 @@ namespace Dravovex.Timeline
                     ConfirmButton.IsEnabled = false;
                 }
 
+                // The restored state becomes the new baseline; after No, pending edits stay.
+                loadInitializeData();
             }
-            // Runs for both Yes and No, so the current dialog state becomes the new baseline.
-            loadInitializeData();
 
         }
         #endregion
@@ -2240,6 +2246,7 @@ namespace Dravovex.Timeline
                 // The wait is capped at 10 seconds and the exit code is never read. So true means
                 // the helper was started, not that the registry was changed.
                 Proc.WaitForExit(10000);
+                Proc.Dispose();
             }
             catch (System.ComponentModel.Win32Exception)
             {
@@ -2289,6 +2296,7 @@ namespace Dravovex.Timeline
             {
                 Process Proc = Process.Start(processInfo);
                 Proc.WaitForExit(10000);
+                Proc.Dispose();
             }
             catch (System.ComponentModel.Win32Exception)
             {
@@ -2344,6 +2352,7 @@ namespace Dravovex.Timeline
                     // The extension key's default value names the key that holds EditFlags, so a
                     // second lookup follows it.
                     object strDefaultValue = subKey.GetValue("");//获取此KEY的默认值
+                    subKey.Close();
                     subKey = Registry.ClassesRoot.OpenSubKey(strDefaultValue.ToString(), RegistryKeyPermissionCheck.Default, System.Security.AccessControl.RegistryRights.ExecuteKey);//打开此KEY的子KEY
                     if (subKey == null)
                     {
@@ -2353,7 +2362,10 @@ namespace Dravovex.Timeline
 
                     object objTemp = subKey.GetValue("EditFlags");//获取子KEY的"EditFlags"
                     byte[] bytesVAlue = objTemp as Byte[];
-
+                    if (null == bytesVAlue || bytesVAlue.Length < allcorrectFlags.Length)
+                    {
+                        return false;
+                    }
 
                     for (int i = 0; i < allcorrectFlags.Length; i++)
                     {

@@ -378,7 +378,7 @@ namespace Dravovex.Timeline
                     this.Width = 160 * ScreenHelper.GetBounds(screen).Height / 800;
                     Top = 0;
                     this.Height = ScreenHelper.GetBounds(screen).Height;
-                    Left = ScreenHelper.GetWorkingArea(screen).Width - this.Width;
+                    Left = ScreenHelper.GetWorkingArea(screen).Right - this.Width;
 
                     MainWinLayoutGrid.RowDefinitions[0].Height = new GridLength(720, GridUnitType.Pixel);
                     MainWinLayoutGrid.RowDefinitions[1].Height = new GridLength(80, GridUnitType.Pixel);
@@ -706,15 +706,15 @@ namespace Dravovex.Timeline
             RegistryKey key = null;
             try
             {
-                key = Registry.CurrentUser.OpenSubKey(Setting.strOptionKey, true);
+                key = Registry.CurrentUser.OpenSubKey(Setting.strOptionKey, false);
 
-                object obj = key.GetValue("Start_TrackProgs");
+                object obj = (null == key) ? null : key.GetValue("Start_TrackProgs");
                 // 缺省表示是开启的。
                 if (null == obj || "1" == obj.ToString().Trim())
                 {
                     blStartTrackProgs = true;
                 }
-                obj = key.GetValue("Start_TrackDocs");
+                obj = (null == key) ? null : key.GetValue("Start_TrackDocs");
                 if (null == obj || "1" == obj.ToString().Trim())
                 {
                     blStartTrackkDocs = true;

@@ -183,9 +183,8 @@ namespace Dravovex.Timeline.UICommon
 
                 UIDispather.Invoke(new ThreadStart(() =>
                 {
-                    // Only the item queue decides whether to block; a remaining entity request
-                    // waits until the next BeginExtract sets the gate.
-                    if (itemList.Count == 0)
+                    // Blocks only once both queues are empty.
+                    if (itemList.Count == 0 && entityList.Count == 0)
                     {
                         EvtEnableExtractingContent.Reset();
                     }
@@ -278,6 +277,7 @@ namespace Dravovex.Timeline.UICommon
                     source = System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(hBitmap, IntPtr.Zero, Int32Rect.Empty,
                          BitmapSizeOptions.FromEmptyOptions());
                     APIHelper.DeleteHBitmap(hBitmap);
+                    shotedWin.Dispose();
                 }
             }
 

@@ -78,12 +78,6 @@ namespace Dravovex.Timeline.UICommon
             switch (SettingWin.currentFilterType)
             {
                 case (SettingWin.FilterType.Documents):
-                    // If the target list is empty, nothing is returned or shown, and the dialog
-                    // stays open.
-                    if (SettingWin.documentsFilterList.Count == 0)
-                    {
-                       return;
-                    }
                     for (int i = 0; i < SettingWin.documentsFilterList.Count; i++)
                     {                    
                         if (i != nFilteListIndex && SettingWin.documentsFilterList[i].Extension.Equals(newExtension, StringComparison.CurrentCultureIgnoreCase))
@@ -115,10 +109,6 @@ namespace Dravovex.Timeline.UICommon
                     }                                                              
                     break;
                 case (SettingWin.FilterType.Photos):
-                    if (SettingWin.photosFilterList.Count == 0)               
-                    {
-                        return;
-                    }
                     for (int i = 0; i < SettingWin.photosFilterList.Count; i++)
                     {                    
                         if (i != nFilteListIndex && SettingWin.photosFilterList[i].Extension.Equals(newExtension, StringComparison.CurrentCultureIgnoreCase))                    
@@ -148,10 +138,6 @@ namespace Dravovex.Timeline.UICommon
                     }                   
                     break;
                 case (SettingWin.FilterType.Video):
-                    if (SettingWin.videoFilterList.Count == 0)
-                    {
-                        return;
-                    }
                     for (int i = 0; i < SettingWin.videoFilterList.Count; i++)
                     {                    
                         if (i != nFilteListIndex && SettingWin.videoFilterList[i].Extension.Equals(newExtension, StringComparison.CurrentCultureIgnoreCase))                    

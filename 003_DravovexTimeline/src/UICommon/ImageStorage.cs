@@ -37,9 +37,10 @@ namespace Dravovex.Timeline.UICommon
 
                     // FileMode.Create truncates an existing preview, so a smaller image leaves no
                     // stale trailing bytes.
-                    FileStream fs = new FileStream(newFileName, FileMode.Create, FileAccess.ReadWrite);
-                    encoder.Save(fs);
-                    fs.Close();
+                    using (FileStream fs = new FileStream(newFileName, FileMode.Create, FileAccess.ReadWrite))
+                    {
+                        encoder.Save(fs);
+                    }
 
                     // Set only after a successful write, so a failed save leaves the previous
                     // timestamp in place.

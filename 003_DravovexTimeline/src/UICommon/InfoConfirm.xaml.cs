@@ -65,13 +65,13 @@ namespace Dravovex.Timeline.UICommon
             InfoConfirmWin confirmWin = new InfoConfirmWin();
             if (buttontype == MessageBoxButton.OK)
             {
-                // In OK mode the No button is relabelled as the single OK button but disabled, so
-                // the dialog can only be left through the close box and returns false.
+                // In OK mode the Yes button moves to the middle column as the single OK button,
+                // so OK returns true; the close box returns false.
                 confirmWin.btnInfoNO.IsEnabled = false;
                 confirmWin.btnInfoCancel.Visibility = Visibility.Hidden;
-                confirmWin.btnInfoYES.Visibility = Visibility.Hidden;
-                confirmWin.btnInfoNO.HorizontalAlignment = HorizontalAlignment.Center;
-                confirmWin.btnInfoNO.Content = Application.Current.TryFindResource("strConfirmWin.ButtonOK") as string;
+                confirmWin.btnInfoNO.Visibility = Visibility.Hidden;
+                Grid.SetColumn(confirmWin.btnInfoYES, 1);
+                confirmWin.btnInfoYES.Content = Application.Current.TryFindResource("strConfirmWin.ButtonOK") as string;
             }
             confirmWin.InfoText.Text = strMsg;
             return confirmWin.ShowDialog();

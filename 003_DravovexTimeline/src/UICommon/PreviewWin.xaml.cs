@@ -159,11 +159,8 @@ namespace Dravovex.Timeline.UICommon
         /// </summary>
         protected void HeightAnima_Completed(object sender, EventArgs e)
         {
-            if ( imgThumbnail.Source != null)
-            {
-                rectBackground.Height = imgThumbnail.Height + 50;
-            }
-            // Runs even when there is no thumbnail, so the animation is always released.
+            // Without a thumbnail imgThumbnail.Height is the reserved box's height.
+            rectBackground.Height = imgThumbnail.Height + 50;
             rectBackground.BeginAnimation(Border.HeightProperty, null);
         }
 
@@ -486,6 +483,7 @@ namespace Dravovex.Timeline.UICommon
                     break;
             }
 
+            this.isEndAnim = false;
             this.imgThumbnail.BeginAnimation(UIElement.OpacityProperty, this.opacityAnima, HandoffBehavior.SnapshotAndReplace);
             this.previousDock = Setting.DockDir;
             // Wraps to 1, not 0, so the first-show branch isn't triggered again.

@@ -259,6 +259,7 @@ namespace Dravovex.Timeline.UICommon
                     IntPtr hBitmap = bitmap.GetHbitmap(Color.Black);
                     currentItem.DefaultImage = Imaging.CreateBitmapSourceFromHBitmap(hBitmap, IntPtr.Zero, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
                     APIHelper.DeleteHBitmap(hBitmap);
+                    bitmap.Dispose();
                 }
                 // The content is saved even when the capture returns null. In that case the item's
                 // existing DefaultImage is stored.

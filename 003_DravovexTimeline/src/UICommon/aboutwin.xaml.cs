@@ -57,6 +57,7 @@ namespace Dravovex.Timeline.UICommon
             Bitmap bmp = new Bitmap(64, 64);
             MemoryStream ms=new MemoryStream();
             bmp.Save(ms, System.Drawing.Imaging.ImageFormat.Png);
+            bmp.Dispose();
             ms.Seek(0, SeekOrigin.Begin);
             BitmapFrame bitmapframe = BitmapFrame.Create(ms);
             base.Icon = bitmapframe;

@@ -152,7 +152,7 @@ namespace Dravovex.Timeline.UIProcessor
             if (attachTarget != null)
             {
                 attachTarget = null;
-                // Current_Activated is never unsubscribed here and stays attached after Detach.
+                Application.Current.Activated -= new EventHandler(Current_Activated);
                 Application.Current.Deactivated -= new EventHandler(attachTarget_Deactivated);
                 Application.Current.Dispatcher.Hooks.DispatcherInactive -= new EventHandler(Hooks_DispatcherInactive);
                 Application.Current.Dispatcher.Hooks.OperationPosted -= new DispatcherHookEventHandler(Hooks_OperationPosted);
@@ -220,6 +220,10 @@ namespace Dravovex.Timeline.UIProcessor
             // The live layout is captured and shown through fakeWin while the real view box is
             // hidden, so the slide moves a still image instead of the live controls.
             RenderTargetBitmap rtb = Capture(attachTarget.MainWinLayoutGrid, (attachTarget.CurrentSize.Width) * dpiValue.Width, (attachTarget.CurrentSize.Height) * dpiValue.Height);
+            if (bmp != null)
+            {
+                bmp.Dispose();
+            }
             bmp = ConvertRenderTargetBitmap(rtb);
 
             attachTarget.MainWinViewBox.Visibility = System.Windows.Visibility.Hidden;
@@ -240,11 +244,11 @@ namespace Dravovex.Timeline.UIProcessor
                     break;
                 case Dock.Left:
                     hideAnim.From = ScreenHelper.GetWorkingArea(screen).Left * dpiValue.Height;
-                    hideAnim.To = -attachTarget.Width;
+                    hideAnim.To = ScreenHelper.GetBounds(screen).Left * dpiValue.Height - attachTarget.Width;
                     break;
                 case Dock.Right:
-                    hideAnim.From = ScreenHelper.GetWorkingArea(screen).Width - attachTarget.Width;
-                    hideAnim.To = ScreenHelper.GetBounds(screen).Width * dpiValue.Height;
+                    hideAnim.From = ScreenHelper.GetWorkingArea(screen).Right - attachTarget.Width;
+                    hideAnim.To = ScreenHelper.GetBounds(screen).Right * dpiValue.Height;
                     break;
             }
 
@@ -351,10 +355,14 @@ namespace Dravovex.Timeline.UIProcessor
                         showAnim.To = 0;
                         end.Y = ScreenHelper.GetBounds(screen).Top;
                         break;
+                    // Left and right slide back the way the hide went.
                     case Dock.Right:
-
+                        showAnim.From = ScreenHelper.GetBounds(screen).Right * dpiValue.Height;
+                        showAnim.To = ScreenHelper.GetWorkingArea(screen).Right - attachTarget.Width;
                         break;
                     case Dock.Left:
+                        showAnim.From = ScreenHelper.GetBounds(screen).Left * dpiValue.Height - attachTarget.Width;
+                        showAnim.To = ScreenHelper.GetWorkingArea(screen).Left * dpiValue.Height;
                         break;
                 }
                 // Placement is fixed before the window leaves the minimized state so it restores

@@ -110,9 +110,8 @@ namespace Dravovex.Timeline.UIProcessor
             if (farAniAnimTimer != null) {
                 farAniAnimTimer.Stop();
             }
-            // The hold-start timer is stopped only once constant motion has begun. Before that, a
-            // pending timer may still fire and start the stepping.
-            if (beginFarAniAnimTimer != null && isConstantMoving) {
+            // A pending hold-start timer is stopped too, so it can't start the stepping later.
+            if (beginFarAniAnimTimer != null) {
                 beginFarAniAnimTimer.Stop();
             }
         }
@@ -297,7 +296,7 @@ namespace Dravovex.Timeline.UIProcessor
                 beginFarAniAnimTimer.Stop();
                 farAniAnimTimer.Stop();
 
-                double k = 0;
+                double k = attachTarget.ItemsPanel.ScaledOffset;
                 if (isConstantMoving)
                 {
                     // Deceleration covers the same 30 percent of a page as the accelerating leg,
@@ -323,8 +322,8 @@ namespace Dravovex.Timeline.UIProcessor
                         }
                         k = slideTo;
                     }
-                    // If the pointer has left both sliders, k stays at 0 and deceleration heads to
-                    // offset 0.
+                    // If the pointer has left both sliders, k stays at the current offset and the
+                    // board stops where it is.
                     DecelerationmoveToController.To = k;
                     DecelerationmoveToController.Duration = TimeSpan.FromMilliseconds(AccelerationDecelerationMoveTimeSpan);
                     attachTarget.ItemsPanel.BeginAnimation(
@@ -428,7 +427,7 @@ namespace Dravovex.Timeline.UIProcessor
         public void StartScrollAnimPositionLeftMin(double scrollTo)
         {
             MaxMinMoveToController.From = attachTarget.ItemsPanel.ScaledOffset;
-            MaxMinMoveToController.To = scrollTo;
+            MaxMinMoveToController.To = attachTarget.ItemsPanel.ScaledOffset + scrollTo;
             // SnapshotAndReplace starts the bounce from the current animated value, replacing any
             // running scroll.
             isMovingInMaxOrMinPosition = true;
