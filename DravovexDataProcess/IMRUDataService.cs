@@ -14,8 +14,8 @@ namespace Dravovex.DataProcess
         void SetEventProxy(IRemoteEventProxy proxy);
         bool DiscardCachedData();
         int IsContain(string strFilePath, bool isCheckFromAppList);
-        bool AddFileToList(string pszfilePath, DateTime accessTime, int accessCount);
-        bool AddAppToList(string pszfilePath, DateTime lastAccessTime, int accessCount);
+        bool AddFileToList(string strFilePath, DateTime accessTime, int accessCount);
+        bool AddAppToList(string strFilePath, DateTime lastAccessTime, int accessCount);
     }
 
     /// <summary>

@@ -20,8 +20,7 @@ namespace Dravovex.DataProcess
     {
         override public object InitializeLifetimeService()
         {
-            object lease = null;
-            return lease;
+            return null;
         }
 
         public virtual bool IsTimelineMonitorEnable
@@ -70,8 +69,7 @@ namespace Dravovex.DataProcess
             m_mruAppList.Clear();
             m_mruFileList.Clear();
 
-            bool isSucceeded = Save();
-            return isSucceeded;
+            return Save();
         }
 
         public void NeedRefreshContent()
@@ -84,7 +82,7 @@ namespace Dravovex.DataProcess
                     {
                         m_remoteEventProxy.RefreshContent();
                     }
-                    catch (System.Exception ex)
+                    catch (System.Exception)
                     {
 
                     }
@@ -93,7 +91,7 @@ namespace Dravovex.DataProcess
             }
         }
 
-        #region IMRUDataService implmentation
+        #region IMRUDataService implementation
 
         /// <summary>
         /// Looking for the file path in the file list or application list.
@@ -101,7 +99,7 @@ namespace Dravovex.DataProcess
         /// otherwise, return -1.
         /// </summary>
         /// <param name="strFilePath">the file path to look for</param>
-        /// <param name="isCheckFromAppList">if check from appliation list</param>
+        /// <param name="isCheckFromAppList">if check from application list</param>
         /// <returns></returns>
         public int IsContain(string strFilePath, bool isCheckFromAppList)
         {
@@ -144,19 +142,19 @@ namespace Dravovex.DataProcess
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
-        public bool AddFileToList(string pszfilePath, DateTime accessTime, int accessCount)
+        public bool AddFileToList(string strFilePath, DateTime accessTime, int accessCount)
         {
             if (!m_isEnabled)
             {
                 return false;
             }
 
-            if (true == String.IsNullOrEmpty(pszfilePath))
+            if (String.IsNullOrEmpty(strFilePath))
             {
                 return false;
             }
 
-            int index = IsContain(pszfilePath, false);
+            int index = IsContain(strFilePath, false);
             MRUInfo fileItem = null;
 
             if (index >= 0)
@@ -168,7 +166,7 @@ namespace Dravovex.DataProcess
             else
             {
                 //add new item                
-                fileItem = new MRUInfo(pszfilePath, accessCount, accessTime);
+                fileItem = new MRUInfo(strFilePath, accessCount, accessTime);
                 m_mruFileList.Add(fileItem);
             }
 
@@ -176,7 +174,7 @@ namespace Dravovex.DataProcess
             {
                 if (null != m_remoteEventProxy)
                 {
-                    m_remoteEventProxy.MRUFileAdded(pszfilePath);
+                    m_remoteEventProxy.MRUFileAdded(strFilePath);
                 }
             }
             catch (System.Exception ex)
@@ -188,20 +186,20 @@ namespace Dravovex.DataProcess
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
-        public bool AddAppToList(string pszfilePath, DateTime lastAccessTime, int accessCount)
+        public bool AddAppToList(string strFilePath, DateTime lastAccessTime, int accessCount)
         {
             if (!m_isEnabled)
             {
                 return false;
             }
 
-            if (true == String.IsNullOrEmpty(pszfilePath))
+            if (String.IsNullOrEmpty(strFilePath))
             {
                 return false;
             }
 
-            int index = IsContain(pszfilePath, true);
-            MRUInfo foundItem = null;
+            int index = IsContain(strFilePath, true);
+            MRUInfo appItem = null;
 
             if (index >= 0)
             {
@@ -212,8 +210,8 @@ namespace Dravovex.DataProcess
             else
             {
                 //add new item
-                foundItem = new MRUInfo(pszfilePath, accessCount, lastAccessTime);
-                m_mruAppList.Add(foundItem);
+                appItem = new MRUInfo(strFilePath, accessCount, lastAccessTime);
+                m_mruAppList.Add(appItem);
             }
                 
 
@@ -221,7 +219,7 @@ namespace Dravovex.DataProcess
             {
                 if (null != m_remoteEventProxy)
                 {
-                    m_remoteEventProxy.MRUAppAdded(pszfilePath);
+                    m_remoteEventProxy.MRUAppAdded(strFilePath);
                 }
                 
             }
@@ -270,7 +268,7 @@ namespace Dravovex.DataProcess
         }
         #endregion        
 
-        #region Load and sava
+        #region Load and save
         public bool InitializeIPC()
         {
             bool isSucceeded = false;
@@ -280,12 +278,10 @@ namespace Dravovex.DataProcess
                 return true;
             }
 
-            isSucceeded = false;
-
             try
             {
-                BinaryServerFormatterSinkProvider provider1 = new BinaryServerFormatterSinkProvider(); 
-                provider1.TypeFilterLevel = System.Runtime.Serialization.Formatters.TypeFilterLevel.Full;
+                BinaryServerFormatterSinkProvider serverProvider = new BinaryServerFormatterSinkProvider(); 
+                serverProvider.TypeFilterLevel = TypeFilterLevel.Full;
 
                 BinaryClientFormatterSinkProvider clientProvider = new BinaryClientFormatterSinkProvider();
 
@@ -297,7 +293,7 @@ namespace Dravovex.DataProcess
                 // this user may connect to the port.
                 dict["authorizedGroup"] = System.Security.Principal.WindowsIdentity.GetCurrent().Name;
 
-                m_serverChannel = new IpcChannel(dict, clientProvider, provider1);
+                m_serverChannel = new IpcChannel(dict, clientProvider, serverProvider);
 
                 ChannelServices.RegisterChannel(m_serverChannel, true);
                 RemotingServices.Marshal(this, "MRUDataService.rem", typeof(IMRUDataService));
@@ -317,67 +313,56 @@ namespace Dravovex.DataProcess
         
         public bool LoadStoredData()
         {
-            FileStream stream1 = null;
-            bool flag1 = false;
-            BinaryFormatter formatter1 = null;
-            Exception exception1 = null;
-
-            flag1 = false;
-            stream1 = null;
+            FileStream stream = null;
+            bool isLoaded = false;
+            BinaryFormatter formatter = null;
 
             try
             {
                 if (!File.Exists(TimelineMonitorDataPath))
                 {
-                    flag1 = false;
+                    isLoaded = false;
                 }
                 else
                 {
-                    stream1 = new FileStream(TimelineMonitorDataPath, FileMode.Open, FileAccess.Read);
+                    stream = new FileStream(TimelineMonitorDataPath, FileMode.Open, FileAccess.Read);
 
-                    DateTime dt = File.GetLastWriteTime(TimelineMonitorDataPath);
-                    this.m_lastModifiedTime = dt;
+                    this.m_lastModifiedTime = File.GetLastWriteTime(TimelineMonitorDataPath);
 
-                    formatter1 = new BinaryFormatter();
-                    this.m_isEnabled = (bool)formatter1.Deserialize(stream1);
-                    this.m_mruFileList = (ArrayList)formatter1.Deserialize(stream1);
-                    this.m_mruAppList = (ArrayList)formatter1.Deserialize(stream1);
-                    flag1 = true;
+                    formatter = new BinaryFormatter();
+                    this.m_isEnabled = (bool)formatter.Deserialize(stream);
+                    this.m_mruFileList = (ArrayList)formatter.Deserialize(stream);
+                    this.m_mruAppList = (ArrayList)formatter.Deserialize(stream);
+                    isLoaded = true;
                 }
             }
-            catch (Exception exception2)
+            catch (Exception ex)
             {
-                exception1 = exception2;
-                Logger.WriteException(exception1);
-                flag1 = false;
-                bool retBool = File.Exists(TimelineMonitorDataPath);
-                if (retBool == true)
+                Logger.WriteException(ex);
+                isLoaded = false;
+                if (File.Exists(TimelineMonitorDataPath))
                 {
                     m_isDataFileValid = false;
                 }
             }
-            if (stream1 != null)
+            if (stream != null)
             {
-                stream1.Close();
+                stream.Close();
             }
-            if (!flag1)
+            if (!isLoaded)
             {
                 LoadBackupFiles();
             }
-            return flag1;
+            return isLoaded;
         }
 
         public bool Save()
         {
-            FileStream stream1 = null;
-            bool flag1 = false;
-            BinaryFormatter formatter1 = null;
-            Exception exception1 = null;
-            flag1 = false;
+            FileStream stream = null;
+            bool isSaved = false;
+            BinaryFormatter formatter = null;
 
             bool hasBackedupBefore = false;
-
-            stream1 = null;
 
             if (!IsModified() && m_isDataFileValid && File.Exists(TimelineMonitorDataPath))
             {
@@ -391,37 +376,34 @@ namespace Dravovex.DataProcess
                 System.IO.Directory.CreateDirectory(
                     System.IO.Path.GetDirectoryName(TimelineMonitorDataPath));
 
-                stream1 = new FileStream(TimelineMonitorDataPath, FileMode.Create, FileAccess.Write);
+                stream = new FileStream(TimelineMonitorDataPath, FileMode.Create, FileAccess.Write);
 
-                formatter1 = new BinaryFormatter();
-                formatter1.Serialize(stream1, m_isEnabled);
-                formatter1.Serialize(stream1, m_mruFileList);
-                formatter1.Serialize(stream1, m_mruAppList);                
+                formatter = new BinaryFormatter();
+                formatter.Serialize(stream, m_isEnabled);
+                formatter.Serialize(stream, m_mruFileList);
+                formatter.Serialize(stream, m_mruAppList);                
                 // Closed before the write time is read, as closing writes the rest of the data.
-                stream1.Close();
-                flag1 = true;
+                stream.Close();
+                isSaved = true;
                 this.m_isDataFileValid = true;
-                DateTime dt = File.GetLastWriteTime(TimelineMonitorDataPath);
-                this.m_lastModifiedTime = dt;
+                this.m_lastModifiedTime = File.GetLastWriteTime(TimelineMonitorDataPath);
             }
-            catch (Exception exception2)
+            catch (Exception ex)
             {
-                exception1 = exception2;
-
-                Logger.WriteException(exception1);
-                flag1 = false;
+                Logger.WriteException(ex);
+                isSaved = false;
             }
-            if (stream1 != null)
+            if (stream != null)
             {
-                stream1.Close();
+                stream.Close();
             }
 
-            if (flag1 && !hasBackedupBefore)
+            if (isSaved && !hasBackedupBefore)
             {
                 BackupFiles();
             }
 
-            return flag1;
+            return isSaved;
         }
 
         public bool UninitializeIPC()
@@ -432,8 +414,6 @@ namespace Dravovex.DataProcess
             {
                 return true;
             }
-
-            isSucceeded = false;
 
             try
             {
@@ -458,8 +438,6 @@ namespace Dravovex.DataProcess
         #region Private methods
         private bool BackupFiles()
         {            
-            Exception ex = null;
-
             string strFolder = Path.GetDirectoryName(TimelineMonitorBackupDataPath);
 
             //create the directory
@@ -474,9 +452,8 @@ namespace Dravovex.DataProcess
 
                 File.Copy(TimelineMonitorDataPath, TimelineMonitorBackupDataPath, true);
             }
-            catch (System.Exception exception)
+            catch (System.Exception ex)
             {
-                ex = exception;
                 Logger.WriteException(ex);
                 return false;
             }
@@ -486,41 +463,36 @@ namespace Dravovex.DataProcess
 
         private bool LoadBackupFiles()
         {
-            FileStream stream1 = null;
-            bool flag1 = false;
-            BinaryFormatter formatter1 = null;
-            Exception exception1 = null;
-
-            flag1 = false;
-            stream1 = null;
+            FileStream stream = null;
+            bool isLoaded = false;
+            BinaryFormatter formatter = null;
 
             try
             {
                 if (!File.Exists(TimelineMonitorBackupDataPath))
                 {
-                    flag1 = false;
+                    isLoaded = false;
                 }
                 else
                 {
-                    stream1 = new FileStream(TimelineMonitorBackupDataPath, FileMode.Open, FileAccess.Read);
-                    formatter1 = new BinaryFormatter();
-                    this.m_isEnabled = (bool)formatter1.Deserialize(stream1);
-                    this.m_mruFileList = (ArrayList)formatter1.Deserialize(stream1);
-                    this.m_mruAppList = (ArrayList)formatter1.Deserialize(stream1);
-                    flag1 = true;
+                    stream = new FileStream(TimelineMonitorBackupDataPath, FileMode.Open, FileAccess.Read);
+                    formatter = new BinaryFormatter();
+                    this.m_isEnabled = (bool)formatter.Deserialize(stream);
+                    this.m_mruFileList = (ArrayList)formatter.Deserialize(stream);
+                    this.m_mruAppList = (ArrayList)formatter.Deserialize(stream);
+                    isLoaded = true;
                 }
             }
-            catch (Exception exception2)
+            catch (Exception ex)
             {
-                exception1 = exception2;
-                Logger.WriteException(exception1);
-                flag1 = false;
+                Logger.WriteException(ex);
+                isLoaded = false;
             }
-            if (stream1 != null)
+            if (stream != null)
             {
-                stream1.Close();
+                stream.Close();
             }
-            return flag1;
+            return isLoaded;
         }
 
         private bool IsModified()
