@@ -174,8 +174,6 @@ namespace Dravovex.DataProcess {
             get {
                 System.IO.DriveInfo dInfo = null;
                 string driveStr = null;
-                dInfo = null;
-                driveStr = null;
 
                 bool retVal = true;
 
@@ -326,8 +324,7 @@ namespace Dravovex.DataProcess {
                 if( ( !Uri.IsWellFormedUriString( m_StrFilePath, UriKind.Absolute ) )  &&
                      !IsInRemoveableMedia &&
                     System.IO.File.Exists( m_StrFilePath ) ) {
-                    DateTime tm = System.IO.File.GetLastWriteTime( m_StrFilePath );
-                    m_LastModifiedTime = tm;
+                    m_LastModifiedTime = System.IO.File.GetLastWriteTime( m_StrFilePath );
                 }
 
                 return m_LastModifiedTime;
@@ -438,7 +435,7 @@ namespace Dravovex.DataProcess {
         /// and comes back as 0. Unlike the XML overload, IsValidAssocApp and FileDescription are
         /// copied too.
         /// </summary>
-        public static MRUEntity Deserialize( MRUEntity bReader ) {
+        public static MRUEntity Deserialize( MRUEntity source ) {
             MRUEntity ret = null;
 
             string pathStr = null;
@@ -451,15 +448,12 @@ namespace Dravovex.DataProcess {
             string lastAccessStr = null;
             string fileLengthStr = null;
 
-            ret = null;
+            pathStr = source.m_StrFilePath;
+            guidStr = source.ImageGuid;
 
-            pathStr = bReader.m_StrFilePath;
-            guidStr = bReader.ImageGuid;
-
-            lastModStr = null;
             // Reading LastModifiedTime can refresh it from disk first, so the copy may hold the
             // current write time instead of the stored one.
-            long lmt = bReader.LastModifiedTime.ToBinary();
+            long lmt = source.LastModifiedTime.ToBinary();
             lastModStr = lmt.ToString();
 
             long lastModified = 0;
@@ -468,9 +462,8 @@ namespace Dravovex.DataProcess {
             }
             DateTime lmTime = DateTime.FromBinary( lastModified );
 
-            long ltim = 0;
-            ltim = bReader.m_LastAccessTime.ToBinary();
-            lastAccessStr = ltim.ToString();
+            long lastAccess = source.m_LastAccessTime.ToBinary();
+            lastAccessStr = lastAccess.ToString();
 
             long lastAc = 0;
             if( !string.IsNullOrEmpty( lastAccessStr ) ) {
@@ -478,17 +471,15 @@ namespace Dravovex.DataProcess {
             }
             DateTime lAcTime = DateTime.FromBinary( lastAc );
 
-            accessCountStr = "";
-            int ac = bReader.m_AccessCount;
-            accessCountStr = ac.ToString();
+            accessCountStr = source.m_AccessCount.ToString();
 
             int acc = 0;
             if( !string.IsNullOrEmpty( accessCountStr ) ) {
                 int.TryParse( accessCountStr, out acc );
             }
 
-            thumbPathStr = bReader.m_StrThumbnailPath;
-            icoPathStr = bReader.m_StrIconPath;
+            thumbPathStr = source.m_StrThumbnailPath;
+            icoPathStr = source.m_StrIconPath;
             // 絶対パスであることを保証する
             if( !string.IsNullOrEmpty( thumbPathStr ) ) {
                 try {
@@ -504,7 +495,7 @@ namespace Dravovex.DataProcess {
 
             long ctTime = 0;
             DateTime cTime;
-            ctTime = bReader.m_CreateTime.ToBinary();
+            ctTime = source.m_CreateTime.ToBinary();
             createTimeStr = ctTime.ToString();
             if( !string.IsNullOrEmpty( createTimeStr ) ) {
                 long.TryParse( createTimeStr, out ctTime );
@@ -514,7 +505,7 @@ namespace Dravovex.DataProcess {
             long flLength = 0;
             // The ulong is parsed back as a long. For example, 4096 stays 4096, but 2^63 or larger
             // gives 0.
-            ulong u_flLength = bReader.m_fileLength;
+            ulong u_flLength = source.m_fileLength;
             fileLengthStr = u_flLength.ToString();
             if( !string.IsNullOrEmpty( fileLengthStr ) ) {
                 long.TryParse( fileLengthStr, out flLength );
@@ -530,8 +521,8 @@ namespace Dravovex.DataProcess {
                     ret.m_CreateTime = cTime;
                     ret.m_fileLength = (UInt64)flLength;
                     ret.LastModifiedTime = lmTime;
-                    ret.IsValidAssocApp = bReader.IsValidAssocApp;
-                    ret.FileDescription = bReader.FileDescription;
+                    ret.IsValidAssocApp = source.IsValidAssocApp;
+                    ret.FileDescription = source.FileDescription;
 
                     if( !string.IsNullOrEmpty( guidStr ) ) {
                         ret.ImageGuid = guidStr;
@@ -563,8 +554,6 @@ namespace Dravovex.DataProcess {
             string createTimeStr = null;
             string lastAccessStr = null;
             string fileLengthStr = null;
-
-            ret = null;
 
             // "Path"
             pathStr = bReader.GetAttribute( "Path" );
@@ -684,24 +673,20 @@ namespace Dravovex.DataProcess {
             bWriter.WriteAttributeString( "ImageGuid",
                                                     m_ImageFileId );
 
-            long ftime = 0;
             // This goes through the property, so a file on a fixed drive has its current disk
             // write time saved instead of the cached one.
-            System.DateTime lastModTime = this.LastModifiedTime;
-            ftime = lastModTime.ToBinary();
+            long ftime = this.LastModifiedTime.ToBinary();
             bWriter.WriteAttributeString( "ModifiedTime",
                                                     ftime.ToString() );
 
             // 最終アクセス日時
-            long lastAcc = 0;
-            lastAcc = m_LastAccessTime.ToBinary();
+            long lastAcc = m_LastAccessTime.ToBinary();
             bWriter.WriteAttributeString( "LastAccess",
                                                     lastAcc.ToString() );
 
             // アクセス回数
-            int acc = m_AccessCount;
             bWriter.WriteAttributeString( "AccessCount",
-                                                    acc.ToString() );
+                                                    m_AccessCount.ToString() );
 
             // 作成時間
             long createTime = m_CreateTime.ToBinary();
@@ -709,9 +694,8 @@ namespace Dravovex.DataProcess {
                                                     createTime.ToString() );
 
             // ファイルサイズ
-            UInt64 flLength = m_fileLength;
             bWriter.WriteAttributeString( "FileLength",
-                                                    flLength.ToString() );
+                                                    m_fileLength.ToString() );
 
             if( !string.IsNullOrEmpty( m_StrThumbnailPath ) ) {
                 bWriter.WriteAttributeString( "ThumbnailPath",
@@ -723,8 +707,6 @@ namespace Dravovex.DataProcess {
             }
 
             bWriter.WriteEndElement();
-
-            return;
         }
         #endregion
 
@@ -738,10 +720,7 @@ namespace Dravovex.DataProcess {
             bool retVal = false;
 
             string newPath = null;
-            newPath = null;
             PropertyChangedEventArgs newEventArgs = null;
-
-            retVal = false;
 
             switch( m_Type ) {
                 case MRUEntityType.URL_TYPE:
@@ -754,8 +733,7 @@ namespace Dravovex.DataProcess {
                         // ファイルサイズの保存
                         try {
                             System.IO.FileInfo fi = new System.IO.FileInfo( FullPath );
-                            System.DateTime creationTime = fi.CreationTime;
-                            CreateTime = creationTime;
+                            CreateTime = fi.CreationTime;
                             // byte単位しか保存していない
                             FileLength = ( UInt64 )( fi.Length );
                         } catch { }
@@ -806,9 +784,7 @@ namespace Dravovex.DataProcess {
 
             if( force ||
                  string.IsNullOrEmpty( ImageGuid ) ) {
-                Guid tempGUID = new Guid();
-                tempGUID = Guid.NewGuid();
-                ImageGuid = tempGUID.ToString();
+                ImageGuid = Guid.NewGuid().ToString();
                 ImageFilePath = ImageFileDir + "\\" + ImageGuid + ".png";
                 retVal = true;
             }
@@ -846,13 +822,10 @@ namespace Dravovex.DataProcess {
             string keyPath = null;
             string retPath = null;
 
-            rk = null;
             // This is relative to each hive. HKCR already maps Software\Classes, so that hive uses
             // the shorter path.
             keyPath = "Software\\Classes\\http\\shell\\open\\command";
             retPath = string.Empty;  // not use null
-
-            rk = null;
 
             // HKLM
             if( rk == null ) {

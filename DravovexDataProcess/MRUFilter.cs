@@ -76,7 +76,7 @@ namespace Dravovex.DataProcess
         /// <summary>
         /// Used to filter all MRU entities extension
         /// </summary>
-        /// <param name="strExt">use Partten "xxx;xxx;..."</param>
+        /// <param name="strExt">use Pattern "xxx;xxx;..."</param>
         /// <param name="entity">the MRU entity will be filtered by access time</param>
         /// <returns></returns>
         public bool Filter(string[] strExts, MRUEntity entity)

@@ -51,10 +51,6 @@ namespace Dravovex.DataProcess
             string strAccessCount;
             string strPath;
             MRUInfo entity = null;
-            strPath = null;
-            strAccessCount = null;
-            strAccessTime = null;
-            entity = null;
 
             if (null != reader)
             {
@@ -91,8 +87,7 @@ namespace Dravovex.DataProcess
         {
             get 
             {
-                string result = m_strPath; 
-                return result;
+                return m_strPath; 
             }
             set
             {
@@ -104,9 +99,7 @@ namespace Dravovex.DataProcess
         {
             get
             {
-                
-                int accessCount = m_accessCount;
-                return accessCount;
+                return m_accessCount;
             }
             set
             {
@@ -117,9 +110,7 @@ namespace Dravovex.DataProcess
         {
             get
             {
-                
-                DateTime lastAccessTime = m_lastAccessTime;
-                return lastAccessTime;
+                return m_lastAccessTime;
             }
             set
             {

@@ -29,7 +29,7 @@ namespace Dravovex.DataProcess
                 Add(entity);
                 if (entity.Equals(m_earliestEntity))
                 {
-                    FindEarliesetEntity();
+                    FindEarliestEntity();
                 }
             }
             else

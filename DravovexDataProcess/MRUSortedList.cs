@@ -24,7 +24,7 @@ namespace Dravovex.DataProcess
         private int capacity;
         private Hashtable pathToEntityMap;
         private DateTime lastUpdateTime;
-        private bool m_bExsitGoodFile = true;
+        private bool m_bExistGoodFile = true;
         private bool m_bSaveFileSuccessful = true;
         private bool m_bAlreadyBackup = false;
         private bool m_bNeedtoSave = false;
@@ -49,13 +49,10 @@ namespace Dravovex.DataProcess
         /// </summary>
         /// <param name="strFilePath">MRUEntity FullPath</param>
         /// <param name="isApplication">Indicates whether file path is application.</param> 
-        /// <returns>a MRUEnetity object</returns>
+        /// <returns>a MRUEntity object</returns>
         public MRUEntity AddEntity(String strFilePath, bool isApplication)
         {
-            MRUEntity entity = null;
-            DateTime dtAccessTime = DateTime.Now;
-            entity = AddEntity(strFilePath, dtAccessTime, isApplication);
-            return entity;
+            return AddEntity(strFilePath, DateTime.Now, isApplication);
         }
 
         /// <summary>
@@ -66,8 +63,7 @@ namespace Dravovex.DataProcess
         public bool SaveToFile(string filePath)
         {
             FileStream fileStream = null;
-            string strBackupFilePath = null;
-            strBackupFilePath = filePath + ".bak";
+            string strBackupFilePath = filePath + ".bak";
             if (File.Exists(filePath) && File.Exists(strBackupFilePath))
             {
                 File.Delete(strBackupFilePath);
@@ -75,10 +71,9 @@ namespace Dravovex.DataProcess
 
             Directory.CreateDirectory(Path.GetDirectoryName(GetBackupFilePath(filePath)));
 
-            String fileBackupPath = String.Empty;
-            fileBackupPath = GetBackupFilePath(filePath);
+            String fileBackupPath = GetBackupFilePath(filePath);
             bool isModified = IsModify(filePath);
-            if (File.Exists(filePath) && !isModified && m_bExsitGoodFile)
+            if (File.Exists(filePath) && !isModified && m_bExistGoodFile)
             {
                 SaveBackupFile(fileBackupPath, filePath);
                 m_bAlreadyBackup = true;
@@ -86,7 +81,6 @@ namespace Dravovex.DataProcess
 
             fileStream = new FileStream(filePath, FileMode.Create);
             BinaryFormatter formatter;
-            Exception ex2 = null;
             try
             {
                 formatter = new BinaryFormatter();
@@ -94,14 +88,12 @@ namespace Dravovex.DataProcess
                 // Closed before the write time is read, as closing writes the rest of the data.
                 fileStream.Close();
                 m_bSaveFileSuccessful = true;
-                DateTime dtLM = File.GetLastWriteTime(filePath);
-                m_lastModifiedTime = dtLM;
+                m_lastModifiedTime = File.GetLastWriteTime(filePath);
             }
             catch (Exception exc)
             {
-                ex2 = exc;
                 m_bSaveFileSuccessful = false;
-                Logger.WriteException(ex2);
+                Logger.WriteException(exc);
             }
 
             if (null != fileStream)
@@ -125,18 +117,11 @@ namespace Dravovex.DataProcess
         /// <returns></returns>
         public bool LoadFromFile(string filePath, bool isPresetData)
         {
-            bool isSuccessful = true;
             MRUEntity entity;
-            XmlTextReader reader;
-            bool flag;
+            XmlTextReader reader = null;
+            bool isLoaded;
             string strPath;
-            string strBackupFilePath = null;
-            reader = null;
-            entity = null;
-            strPath = null;
-            Exception ex = null;
-            strBackupFilePath = String.Empty;
-            strBackupFilePath = GetBackupFilePath(filePath);
+            string strBackupFilePath = GetBackupFilePath(filePath);
 
             if (false == isPresetData)
             {
@@ -146,7 +131,7 @@ namespace Dravovex.DataProcess
                     ReadFileFromPath(strBackupFilePath);
                 }
 
-                flag = m_bExsitGoodFile;
+                isLoaded = m_bExistGoodFile;
             }
             else
             {
@@ -160,7 +145,7 @@ namespace Dravovex.DataProcess
                         entity = MRUEntity.Deserialize(reader);
                         if (null != entity)
                         {
-                            if (isSuccessful == isPresetData)
+                            if (isPresetData)
                             {
                                 entity.LastAccessTime = DateTime.Now;
                                 entity.CreateTime = entity.LastAccessTime;
@@ -182,13 +167,11 @@ namespace Dravovex.DataProcess
 
                     reader.Close();
                     lastUpdateTime = DateTime.Now;
-                    DateTime dtLM = File.GetLastWriteTime(filePath);
-                    m_lastModifiedTime = dtLM;
+                    m_lastModifiedTime = File.GetLastWriteTime(filePath);
                 }
                 catch (Exception exc)
                 {
-                    ex = exc;
-                    Logger.WriteException(ex);
+                    Logger.WriteException(exc);
                     Logger.WriteException("Read Preset Data Failed!");
                     if (reader != null)
                     {
@@ -197,10 +180,10 @@ namespace Dravovex.DataProcess
                     return false;
                 }
                 m_bNeedtoSave = false;
-                flag = true;
+                isLoaded = true;
             }
             
-            return flag;
+            return isLoaded;
         }
 
         /// <summary>
@@ -210,22 +193,17 @@ namespace Dravovex.DataProcess
         /// <returns>when the file is successfuly read,return true;otherwise, return false</returns>
         public bool ReadFileFromPath(String filePath)
         {
-            MRUEntity entity;
             FileStream reader = null;
             string path;
-            bool flag;
-            Exception ex = null;
+            bool isRead;
 
             if (!File.Exists(filePath))
             {
-                flag = false;
+                isRead = false;
             }
             else
             {
-                reader = null;
                 List<MRUEntity> entities = null;
-                entity = null;
-                path = null;
                 BinaryFormatter formatter=null;
                 try
                 {
@@ -233,9 +211,8 @@ namespace Dravovex.DataProcess
                     formatter = new BinaryFormatter();
                     entities = (List<MRUEntity>)formatter.Deserialize(reader);
 
-                        foreach (MRUEntity item in entities)
+                        foreach (MRUEntity entity in entities)
                         {
-                            entity = item;
                             if (this.Count >= capacity)
                             {
                                 break;
@@ -255,15 +232,13 @@ namespace Dravovex.DataProcess
                         }
 
                     lastUpdateTime = DateTime.Now;
-                    DateTime dtLM = File.GetLastWriteTime(filePath);
-                    m_lastModifiedTime = dtLM;
-                    m_bExsitGoodFile = true;
+                    m_lastModifiedTime = File.GetLastWriteTime(filePath);
+                    m_bExistGoodFile = true;
                 }
                 catch (System.Exception exc)
                 {
-                    ex = exc;
-                    m_bExsitGoodFile = false;
-                    Logger.WriteException(ex);
+                    m_bExistGoodFile = false;
+                    Logger.WriteException(exc);
                 }
 
                 if (reader != null)
@@ -272,10 +247,10 @@ namespace Dravovex.DataProcess
                 }
 
                 m_bNeedtoSave = false;
-                flag = m_bExsitGoodFile;
+                isRead = m_bExistGoodFile;
             }
 
-            return flag;
+            return isRead;
         }
 
         /// <summary>
@@ -314,12 +289,7 @@ namespace Dravovex.DataProcess
         /// <param name="oldfilePath">FullPath of MRU.xml</param>
         public void SaveBackupFile(string strBackupFilePath, string oldfilePath)
         {
-            Exception ex = null;
-
-            if (!File.Exists(oldfilePath))
-            {
-            }
-            else
+            if (File.Exists(oldfilePath))
             {
                 try
                 {
@@ -336,8 +306,7 @@ namespace Dravovex.DataProcess
                 }
                 catch (System.Exception exc)
                 {
-                    ex = exc;
-                    Logger.WriteException(ex);
+                    Logger.WriteException(exc);
                 }
                 m_bNeedtoSave = false;
             }
@@ -350,15 +319,10 @@ namespace Dravovex.DataProcess
         /// <returns></returns>
         public string GetBackupFilePath(string filePath)
         {
-            string strBackupFullPath = null;
-            strBackupFullPath = String.Empty;
-
-            strBackupFullPath = Path.Combine(Path.Combine(Path.GetDirectoryName(filePath), "Backup"), Path.GetFileName(filePath));
-            
-            return strBackupFullPath;
+            return Path.Combine(Path.Combine(Path.GetDirectoryName(filePath), "Backup"), Path.GetFileName(filePath));
         }
 
-        public void FindEarliesetEntity()
+        public void FindEarliestEntity()
         {
             int index;
             MRUEntity item = null;
@@ -384,7 +348,7 @@ namespace Dravovex.DataProcess
                 if (item.Equals(m_earliestEntity))
                 {
                     isRemoved = base.Remove(item);
-                    FindEarliesetEntity();
+                    FindEarliestEntity();
                 }
                 else
                 {
@@ -428,7 +392,6 @@ namespace Dravovex.DataProcess
 
         public virtual void RemoveAt(int index)
         {
-            Exception ex = null;
             m_bNeedtoSave = true;
             try
             {
@@ -436,9 +399,7 @@ namespace Dravovex.DataProcess
             }
             catch (System.Exception exc)
             {
-
-                ex = exc;
-                Logger.WriteException(ex);
+                Logger.WriteException(exc);
             }
         }
 
@@ -446,8 +407,7 @@ namespace Dravovex.DataProcess
         {
             get
             {
-                DateTime now = lastUpdateTime;
-                return now;
+                return lastUpdateTime;
             }
             set
             {
