@@ -43,7 +43,7 @@ namespace Dravovex.Timeline
 
         private string changeStr = string.Empty;
 
-        private bool bSettingWinInPorcess = true;
+        private bool bSettingWinInProcess = true;
 
         #region 属性和函数
 
@@ -51,11 +51,11 @@ namespace Dravovex.Timeline
         {
             get
             {
-                return this.bSettingWinInPorcess;
+                return this.bSettingWinInProcess;
             }
             set
             {
-                this.bSettingWinInPorcess = value;
+                this.bSettingWinInProcess = value;
             }
 
         }
@@ -66,21 +66,21 @@ namespace Dravovex.Timeline
 
             // An empty category returns null and keeps its previous strings, so only non-empty
             // lists update these fields.
-            if (GetEtensionStringForSetting(documentsFilterList) != null)
+            if (GetExtensionStringForSetting(documentsFilterList) != null)
             {
-                this.strDocument = GetEtensionStringForSetting(documentsFilterList);
+                this.strDocument = GetExtensionStringForSetting(documentsFilterList);
 
             }
 
-            if (GetEtensionStringForSetting(videoFilterList) != null)
+            if (GetExtensionStringForSetting(videoFilterList) != null)
             {
-                this.strVideo = GetEtensionStringForSetting(videoFilterList);
+                this.strVideo = GetExtensionStringForSetting(videoFilterList);
 
             }
 
-            if (GetEtensionStringForSetting(photosFilterList) != null)
+            if (GetExtensionStringForSetting(photosFilterList) != null)
             {
-                this.strPhotos = GetEtensionStringForSetting(photosFilterList);
+                this.strPhotos = GetExtensionStringForSetting(photosFilterList);
 
             }
 
@@ -223,7 +223,7 @@ namespace Dravovex.Timeline
         static string strVIDEO_TITLE = (string)Application.Current.TryFindResource("strVideo");
         static string strPHOTOS_TITLE = (string)Application.Current.TryFindResource("strPhotos");
 
-        static Style mystyle1 = Application.Current.TryFindResource("SettingToggleButton") as Style;
+        static Style toggleButtonStyle = Application.Current.TryFindResource("SettingToggleButton") as Style;
 
         public static FilterType currentFilterType = FilterType.Documents;
 
@@ -249,8 +249,8 @@ namespace Dravovex.Timeline
             ConfirmButton.Click += new RoutedEventHandler(Button_Click_Confirm);
 
             DefaultButton.Click += new RoutedEventHandler(Button_Click_Default);
-            Add_ListViewItem_Buttom.Click += new RoutedEventHandler(Button_Click_AddListViewItem); ;
-            Delete_ListViewItem_Buttom.Click += new RoutedEventHandler(Button_Click_DeleteListViewItem);
+            Add_ListViewItem_Button.Click += new RoutedEventHandler(Button_Click_AddListViewItem);
+            Delete_ListViewItem_Button.Click += new RoutedEventHandler(Button_Click_DeleteListViewItem);
 
             //buttons
             Filter_ListView.MouseDoubleClick += new MouseButtonEventHandler(Filter_ListView_MouseDoubleClick);
@@ -320,12 +320,9 @@ namespace Dravovex.Timeline
         /// </summary>
         private void SettingWin_Loaded(object sender, RoutedEventArgs e)
         {
-            string strDefault = string.Empty;
-            string strApply = string.Empty;
-            string strOr = string.Empty;
-            strDefault = Application.Current.TryFindResource("strSetting.Button.Default") as string;
-            strApply = Application.Current.TryFindResource("strSetting.Button.Apply") as string;
-            strOr = Application.Current.TryFindResource("strSetting.OR") as string;
+            string strDefault = Application.Current.TryFindResource("strSetting.Button.Default") as string;
+            string strApply = Application.Current.TryFindResource("strSetting.Button.Apply") as string;
+            string strOr = Application.Current.TryFindResource("strSetting.OR") as string;
             string strBoth = strDefault + " " + strOr + " " + strApply;
             string msg = Application.Current.TryFindResource("strSetting.WrongRegText") as string;
 
@@ -363,38 +360,38 @@ namespace Dravovex.Timeline
         /// <summary>
         /// Combine the registry keys that need to change into changelist
         /// </summary>
-        /// <param name="reverlist"></param>
-        private void GetChangeString(ArrayList reverlist)
+        /// <param name="wrongKeyList"></param>
+        private void GetChangeString(ArrayList wrongKeyList)
         {
             if (changelist.Count == 0)
             {
-                foreach (string item in reverlist)
+                foreach (string item in wrongKeyList)
                 {
                     // Drops the 16-character STR_WM11 prefix so only the bare extension is kept,
                     // e.g. "WMP11.AssocFile.mp3" becomes "mp3". The elevated helper receives these
                     // names joined by commas.
                     changelist.Add(item.Substring(16));
                 }
-                reverlist.Clear();
+                wrongKeyList.Clear();
             }
             else 
             {
                 foreach (string strlist in changelist)
                 {
-                    for (int i = reverlist.Count - 1; i >= 0; i--)
+                    for (int i = wrongKeyList.Count - 1; i >= 0; i--)
                     {
-                        if (strlist.Equals(((string)reverlist[i]).Substring(16)))
+                        if (strlist.Equals(((string)wrongKeyList[i]).Substring(16)))
                         {
-                            reverlist.RemoveAt(i);
+                            wrongKeyList.RemoveAt(i);
                         }
                     }
                 }
             }
 
             // already change
-            if (reverlist.Count != 0)
+            if (wrongKeyList.Count != 0)
             {
-                foreach (string strchange in reverlist)
+                foreach (string strchange in wrongKeyList)
                 {
                     changelist.Add(strchange.Substring(16));
                 }
@@ -409,7 +406,6 @@ namespace Dravovex.Timeline
         private ArrayList GetAndJudgeRegValue(ArrayList arraylist)
         {
             ArrayList result = new ArrayList();
-            result.Clear();
             
 
 
@@ -488,16 +484,15 @@ namespace Dravovex.Timeline
         /// </summary>
         private void CheckCommit()
         {
-            string[] strdocument = GetEtensionStringForSetting(documentsFilterList);
-            string[] strvideo = GetEtensionStringForSetting(videoFilterList);
-            string[] strphotos = GetEtensionStringForSetting(photosFilterList);
+            string[] strdocument = GetExtensionStringForSetting(documentsFilterList);
+            string[] strvideo = GetExtensionStringForSetting(videoFilterList);
+            string[] strphotos = GetExtensionStringForSetting(photosFilterList);
 
             ArrayList combinelist = new ArrayList();
-            combinelist.Clear();
             // Each selected string already ends with ';', so joining them leaves the separators in
             // place. For example, ".doc;" + ".avi;" + ".jpg;" splits into doc, avi, jpg.
             string compare = strdocument[1] + strvideo[1] + strphotos[1];
-            foreach (string item in SliptString(compare))
+            foreach (string item in SplitString(compare))
             {
                 combinelist.Add(STR_WM11 + item);
             }
@@ -513,9 +508,7 @@ namespace Dravovex.Timeline
             {
                 isApplyNeedUAC = true;
 
-                ArrayList returnList = new ArrayList();
-                returnList = GetAndJudgeRegValue(combinelist);
-                GetChangeString(returnList);
+                GetChangeString(GetAndJudgeRegValue(combinelist));
             }
         }
 
@@ -529,7 +522,7 @@ namespace Dravovex.Timeline
         {
             ArrayList combinelist = new ArrayList();
 
-            foreach (string item in SliptString(STR_DEFAULT))
+            foreach (string item in SplitString(STR_DEFAULT))
             {
                 combinelist.Add(STR_WM11 + item);
             }
@@ -542,9 +535,7 @@ namespace Dravovex.Timeline
             else
             {
 
-                ArrayList returnList = new ArrayList();
-                returnList = GetAndJudgeRegValue(combinelist);
-                GetChangeString(returnList);
+                GetChangeString(GetAndJudgeRegValue(combinelist));
                 isDefaultNeedUAC = true;
                 // A broken default association also marks Apply as needing elevation, because
                 // Apply sends changelist to the helper too.
@@ -599,7 +590,7 @@ namespace Dravovex.Timeline
         /// <param name="list0">current setting</param>
         /// <param name="list1">original setting</param>
         /// <returns></returns>
-        private string[] ListDiferent(ArrayList list0, ArrayList list1)
+        private string[] ListDifferent(ArrayList list0, ArrayList list1)
         {
             string[] result = new string[3]{string.Empty,string.Empty,string.Empty};
             if ((list0.Count == 0) && (list1.Count == 0) )
@@ -804,25 +795,25 @@ namespace Dravovex.Timeline
             if (e.OriginalSource.GetType().Name.Equals("ScrollViewer")) return;
 
 
-            int selectI = this.Filter_ListView.SelectedIndex;
-            FilterInfo selecfilterInfo = this.Filter_ListView.SelectedItem as FilterInfo;
-            if (selecfilterInfo == null) return;
-            bool selecIsCheck = selecfilterInfo.IsCheck;
-            string selecExtension = selecfilterInfo.Extension;
+            int selectedIndex = this.Filter_ListView.SelectedIndex;
+            FilterInfo selectedFilterInfo = this.Filter_ListView.SelectedItem as FilterInfo;
+            if (selectedFilterInfo == null) return;
+            bool selectedIsCheck = selectedFilterInfo.IsCheck;
+            string selectedExtension = selectedFilterInfo.Extension;
 
-            FilterInfo filterInfo = Dravovex.Timeline.UICommon.ExtensionEditWin.ShowDialog(selecExtension, selecIsCheck, false, selectI, this);
+            FilterInfo filterInfo = Dravovex.Timeline.UICommon.ExtensionEditWin.ShowDialog(selectedExtension, selectedIsCheck, false, selectedIndex, this);
             
             // The dialog is shown before this check, so with no selection it still opens but
             // nothing is applied.
-            if (selectI < 0) return;
+            if (selectedIndex < 0) return;
             switch (currentFilterType)
             {
                 case FilterType.Documents:
                     {
                         if (filterInfo != null)
                         {
-                            selecfilterInfo.IsCheck = filterInfo.IsCheck;
-                            selecfilterInfo.Extension = filterInfo.Extension;
+                            selectedFilterInfo.IsCheck = filterInfo.IsCheck;
+                            selectedFilterInfo.Extension = filterInfo.Extension;
                         }
 
                         // The registry is checked again because an edited extension may now need a
@@ -841,8 +832,8 @@ namespace Dravovex.Timeline
                     {
                         if (filterInfo != null)
                         {
-                            selecfilterInfo.IsCheck = filterInfo.IsCheck;
-                            selecfilterInfo.Extension = filterInfo.Extension;
+                            selectedFilterInfo.IsCheck = filterInfo.IsCheck;
+                            selectedFilterInfo.Extension = filterInfo.Extension;
 
                         }
                         this.ShowUAC();
@@ -856,8 +847,8 @@ namespace Dravovex.Timeline
                     {
                         if (filterInfo != null)
                         {
-                            selecfilterInfo.IsCheck = filterInfo.IsCheck;
-                            selecfilterInfo.Extension = filterInfo.Extension;
+                            selectedFilterInfo.IsCheck = filterInfo.IsCheck;
+                            selectedFilterInfo.Extension = filterInfo.Extension;
 
                         }
                         this.ShowUAC();
@@ -868,7 +859,7 @@ namespace Dravovex.Timeline
                     break;
             }
 
-            this.Filter_ListView.SelectedIndex = selectI;
+            this.Filter_ListView.SelectedIndex = selectedIndex;
 
             if (GetTheSettingChanged())
             {
@@ -939,18 +930,18 @@ namespace Dravovex.Timeline
         /// <summary>
         /// Records the current dialog state as the baseline that GetTheSettingChanged compares
         /// against. Every list must be non-empty, because an empty one makes
-        /// GetEtensionStringForSetting return null.
+        /// GetExtensionStringForSetting return null.
         /// </summary>
         private void loadInitializeData()
         {
             this.initializeData.is_Initialize_IPCChecked = this.CBIsEnableMRUGathering.IsChecked.Value;
             this.initializeData.iconSize_Initialize = this.iconSize;
-            this.initializeData.initialize_default_strDocuments = this.GetEtensionStringForSetting(documentsFilterList)[0];
-            this.initializeData.initialize_select_strDocuments = this.GetEtensionStringForSetting(documentsFilterList)[1];
-            this.initializeData.initialize_default_strVideo = this.GetEtensionStringForSetting(videoFilterList)[0];
-            this.initializeData.initialize_select_strVideo = this.GetEtensionStringForSetting(videoFilterList)[1];
-            this.initializeData.initialize_default_strPhotos = this.GetEtensionStringForSetting(photosFilterList)[0];
-            this.initializeData.initialize_select_strPhotos = this.GetEtensionStringForSetting(photosFilterList)[1];
+            this.initializeData.initialize_default_strDocuments = this.GetExtensionStringForSetting(documentsFilterList)[0];
+            this.initializeData.initialize_select_strDocuments = this.GetExtensionStringForSetting(documentsFilterList)[1];
+            this.initializeData.initialize_default_strVideo = this.GetExtensionStringForSetting(videoFilterList)[0];
+            this.initializeData.initialize_select_strVideo = this.GetExtensionStringForSetting(videoFilterList)[1];
+            this.initializeData.initialize_default_strPhotos = this.GetExtensionStringForSetting(photosFilterList)[0];
+            this.initializeData.initialize_select_strPhotos = this.GetExtensionStringForSetting(photosFilterList)[1];
 
         }
         /// <summary>
@@ -959,7 +950,7 @@ namespace Dravovex.Timeline
         /// </summary>
 
 
-        private FilterList GetstrExtension(string strOriginal, string strSelected)
+        private FilterList BuildFilterList(string strOriginal, string strSelected)
         {
             FilterList  result = new FilterList();
 
@@ -973,20 +964,18 @@ namespace Dravovex.Timeline
 
             if (string.IsNullOrEmpty(strSelected))
             {
-                foreach (string item in SliptString(strOriginal))
+                foreach (string item in SplitString(strOriginal))
                 {
                     result.Add( new FilterInfo( false, item ));
                 }
             }
             else
             {
-                ArrayList list0 = new ArrayList();
-                ArrayList list1 = new ArrayList();
+                ArrayList list0 = SplitString(strOriginal);
+                ArrayList list1 = SplitString(strSelected);
 
 
 
-                list0 = SliptString(strOriginal);
-                list1 = SliptString(strSelected);
                 bool ischecked = false;
                 // An extension counts as checked only if it also appears in the selected list. The
                 // break stops ischecked from being reset by later entries in that list.
@@ -1055,14 +1044,14 @@ namespace Dravovex.Timeline
 
                     #region 动态重新获取fliterlistview的值。
 
-                    documentsFilterList = GetstrExtension(strDocumentsDefault, strDocumentsSelected);
+                    documentsFilterList = BuildFilterList(strDocumentsDefault, strDocumentsSelected);
 
 
                     documentsFilterList = SortFilterlist(documentsFilterList, SettingWin.FilterType.Documents);
                     // The baseline is captured right after loading, so GetTheSettingChanged
                     // compares edits against what was read from Setting.
-                    this.initializeData.initialize_default_strDocuments = this.GetEtensionStringForSetting(documentsFilterList)[0];
-                    this.initializeData.initialize_select_strDocuments = this.GetEtensionStringForSetting(documentsFilterList)[1];
+                    this.initializeData.initialize_default_strDocuments = this.GetExtensionStringForSetting(documentsFilterList)[0];
+                    this.initializeData.initialize_select_strDocuments = this.GetExtensionStringForSetting(documentsFilterList)[1];
                     #endregion
 
 
@@ -1077,11 +1066,11 @@ namespace Dravovex.Timeline
 
                     #region 动态重新获取fliterlistview的值。
 
-                    videoFilterList = GetstrExtension(strVideoDefault, strVideoSelected);
+                    videoFilterList = BuildFilterList(strVideoDefault, strVideoSelected);
 
                     videoFilterList = SortFilterlist(videoFilterList, SettingWin.FilterType.Video);
-                    this.initializeData.initialize_default_strVideo = this.GetEtensionStringForSetting(videoFilterList)[0];
-                    this.initializeData.initialize_select_strVideo = this.GetEtensionStringForSetting(videoFilterList)[1];
+                    this.initializeData.initialize_default_strVideo = this.GetExtensionStringForSetting(videoFilterList)[0];
+                    this.initializeData.initialize_select_strVideo = this.GetExtensionStringForSetting(videoFilterList)[1];
 
                     #endregion
 
@@ -1097,12 +1086,12 @@ namespace Dravovex.Timeline
                     #region 动态重新获取fliterlistview的值。
 
 
-                    photosFilterList = GetstrExtension(strPhotosDefault, strPhotosSelected);
+                    photosFilterList = BuildFilterList(strPhotosDefault, strPhotosSelected);
 
 
                     photosFilterList = SortFilterlist(photosFilterList, SettingWin.FilterType.Photos);
-                    this.initializeData.initialize_default_strPhotos = this.GetEtensionStringForSetting(photosFilterList)[0];
-                    this.initializeData.initialize_select_strPhotos = this.GetEtensionStringForSetting(photosFilterList)[1];
+                    this.initializeData.initialize_default_strPhotos = this.GetExtensionStringForSetting(photosFilterList)[0];
+                    this.initializeData.initialize_select_strPhotos = this.GetExtensionStringForSetting(photosFilterList)[1];
 
                     #endregion
 
@@ -1116,7 +1105,7 @@ namespace Dravovex.Timeline
         /// Parses a ".ext;.ext;" string into bare extension names without dots, in their original
         /// order. Duplicates are kept.
         /// </summary>
-        private ArrayList SliptString(string strDef)
+        private ArrayList SplitString(string strDef)
         {
             ArrayList result = new ArrayList();
 
@@ -1247,9 +1236,9 @@ namespace Dravovex.Timeline
 
             // The style is reassigned after IsChecked changes so the toggle look follows the
             // current category.
-            DocumentsButton.Style = mystyle1;
-            VideoButton.Style = mystyle1;
-            PhotosButton.Style = mystyle1;
+            DocumentsButton.Style = toggleButtonStyle;
+            VideoButton.Style = toggleButtonStyle;
+            PhotosButton.Style = toggleButtonStyle;
         }
 
 
@@ -1411,13 +1400,13 @@ namespace Dravovex.Timeline
         /// <param name="e"></param>
         private void Button_Click_Default(object sender, RoutedEventArgs e)
         {
-            string msg = Application.Current.TryFindResource("strConfirmWin.TextBlock") as string; ;
+            string msg = Application.Current.TryFindResource("strConfirmWin.TextBlock") as string;
             if (MessageBoxResult.Yes == TimelinePopupWin.ShowDialog(msg, null, MessageBoxButton.YesNo, MessageBoxImage.Question, this))
             {
                 // default
                 SetIconSize(IconSize.Large);
                 // 模式还原原註冊值
-                returnReg();
+                RestoreDefaultRegistry();
                 Setting.LoadDefaultTypeFilters();
                 LoadData();
                 UIShow();
@@ -1468,7 +1457,7 @@ namespace Dravovex.Timeline
 
 
         #region 模式还原值
-        private void returnReg()
+        private void RestoreDefaultRegistry()
         {
             #region
 
@@ -1570,8 +1559,7 @@ namespace Dravovex.Timeline
         /// <param name="e"></param>
         private void CloseButton_Click(object sender, RoutedEventArgs e)
         {
-            string msg = string.Empty;
-            msg = Application.Current.TryFindResource("strSetting.TipText.Close") as string;
+            string msg = Application.Current.TryFindResource("strSetting.TipText.Close") as string;
 
             // With Apply disabled nothing is pending, so the window hides without asking.
             if (!this.ConfirmButton.IsEnabled)
@@ -1645,21 +1633,21 @@ namespace Dravovex.Timeline
         private void SetFilterExtensionData()
         {
 
-            if (GetEtensionStringForSetting(documentsFilterList) != null)
+            if (GetExtensionStringForSetting(documentsFilterList) != null)
             {
-                this.strDocument = GetEtensionStringForSetting(documentsFilterList);
+                this.strDocument = GetExtensionStringForSetting(documentsFilterList);
 
             }
 
-            if (GetEtensionStringForSetting(videoFilterList) != null)
+            if (GetExtensionStringForSetting(videoFilterList) != null)
             {
-                this.strVideo = GetEtensionStringForSetting(videoFilterList);
+                this.strVideo = GetExtensionStringForSetting(videoFilterList);
 
             }
 
-            if (GetEtensionStringForSetting(photosFilterList) != null)
+            if (GetExtensionStringForSetting(photosFilterList) != null)
             {
-                this.strPhotos = GetEtensionStringForSetting(photosFilterList);
+                this.strPhotos = GetExtensionStringForSetting(photosFilterList);
 
             }
             // revertStr is always "x" in this method, so the helper runs whenever changelist is
@@ -1668,10 +1656,9 @@ namespace Dravovex.Timeline
             changeStr = string.Empty;
 
             #region 一举搞定Video格式的写注册表
-            string carry = string.Empty;
             // Turns the checked video extensions into the helper's comma form, e.g. ".mpg;.avi;"
             // becomes ".mpg,.avi,".
-            carry = this.strVideo[0].Replace(';', ',');
+            string carry = this.strVideo[0].Replace(';', ',');
             changeStr=string.Empty;
             revertStr=string.Empty;
             // changeStr gets a leading comma. For example, changelist {mp3, avi} gives ",mp3,avi".
@@ -1737,10 +1724,10 @@ namespace Dravovex.Timeline
         /// <summary>
         /// 处理Documents、Video、Photos的INI保存
         /// </summary>
-        private string[] GetEtensionStringForSetting(FilterList filelist)
+        private string[] GetExtensionStringForSetting(FilterList filterList)
         {
 
-            int countitem = filelist.Count;
+            int countitem = filterList.Count;
             if (countitem == 0)
             {
                 return null ;
@@ -1754,7 +1741,7 @@ namespace Dravovex.Timeline
             string expression = string.Empty;
             #endregion
 
-            foreach (FilterInfo item0 in filelist)
+            foreach (FilterInfo item0 in filterList)
             {
                 #region //处理Default for default，dialog for string for filter obj
 
@@ -1965,8 +1952,7 @@ namespace Dravovex.Timeline
         /// <param name="e"></param>
         private void Button_Click_DeleteListViewItem(object sender, RoutedEventArgs e)
         {
-            string tempdescription = string.Empty;
-            tempdescription = Application.Current.TryFindResource("strSetting.Atleast") as string;
+            string tempdescription = Application.Current.TryFindResource("strSetting.Atleast") as string;
 
             int all_item_Count = Filter_ListView.Items.Count;
             // At least one extension must stay in each category, so deleting the only item, or
@@ -2005,16 +1991,16 @@ namespace Dravovex.Timeline
                 return;
             }
 
-            string temp0 = Application.Current.TryFindResource("strDeleteSelected_Para_FileExtention") as string;
+            string deleteMsg = Application.Current.TryFindResource("strDeleteSelected_Para_FileExtention") as string;
 
-            if (temp0 != null)
+            if (deleteMsg != null)
             {
-                temp0 = string.Format(temp0, SelectedCount);
+                deleteMsg = string.Format(deleteMsg, SelectedCount);
             }
 
 
 
-            if (MessageBoxResult.Yes == TimelinePopupWin.ShowDialog(temp0, null, MessageBoxButton.YesNo, MessageBoxImage.Question, this))
+            if (MessageBoxResult.Yes == TimelinePopupWin.ShowDialog(deleteMsg, null, MessageBoxButton.YesNo, MessageBoxImage.Question, this))
             {
                 switch (currentFilterType)
                 {
@@ -2267,14 +2253,14 @@ namespace Dravovex.Timeline
         {
 
 
-            string wj = "";
+            string revertArg = "";
             if (arg2.Trim().Length == 0)
             {
-                wj = "x";
+                revertArg = "x";
             }
             else
             {
-                wj = arg2.Trim();
+                revertArg = arg2.Trim();
             }
 
 
@@ -2289,7 +2275,7 @@ namespace Dravovex.Timeline
             processInfo.WorkingDirectory = Environment.CurrentDirectory;
             processInfo.FileName = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "DorsaTo.exe");
             processInfo.Verb = "runas";
-            processInfo.Arguments = arg1.Trim() + "  " + QuoteArgument(wj);
+            processInfo.Arguments = arg1.Trim() + "  " + QuoteArgument(revertArg);
             processInfo.WindowStyle = ProcessWindowStyle.Hidden;
 
             try
@@ -2361,15 +2347,15 @@ namespace Dravovex.Timeline
                     #endregion
 
                     object objTemp = subKey.GetValue("EditFlags");//获取子KEY的"EditFlags"
-                    byte[] bytesVAlue = objTemp as Byte[];
-                    if (null == bytesVAlue || bytesVAlue.Length < allcorrectFlags.Length)
+                    byte[] bytesValue = objTemp as Byte[];
+                    if (null == bytesValue || bytesValue.Length < allcorrectFlags.Length)
                     {
                         return false;
                     }
 
                     for (int i = 0; i < allcorrectFlags.Length; i++)
                     {
-                        if (allcorrectFlags[i] != bytesVAlue[i])
+                        if (allcorrectFlags[i] != bytesValue[i])
                         {
                             return false;
                         }
