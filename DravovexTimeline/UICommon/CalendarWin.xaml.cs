@@ -12,7 +12,7 @@ namespace Dravovex.Timeline.UICommon
 	{
         private DateTime dtBegin = DateTime.Now;
 
-        public CalendarWin(UIElement targetUIElemetn)
+        public CalendarWin(UIElement targetUIElement)
         {
             // Init UI
             this.InitializeComponent();
@@ -21,7 +21,7 @@ namespace Dravovex.Timeline.UICommon
             this.RenderTransform = new System.Windows.Media.ScaleTransform(1.5, 1.5);
 
             // Set placement target
-            this.PlacementTarget = targetUIElemetn;
+            this.PlacementTarget = targetUIElement;
 
             // Init calendar
             calendar.SelectionMode = Microsoft.Windows.Controls.CalendarSelectionMode.SingleDate;

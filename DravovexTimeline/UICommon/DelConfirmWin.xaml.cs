@@ -11,7 +11,7 @@ namespace Dravovex.Timeline.UICommon
 		public DelConfirmWin()
 		{
 			this.InitializeComponent();
-			this.btnCanel.Click += new RoutedEventHandler(this.btnClose_Click);
+			this.btnCanel.Click += new RoutedEventHandler(this.btnCancel_Click);
 			this.btnOK.Click += new RoutedEventHandler(this.btnOk_Click);
 			// Focus starts on OK, so Enter confirms straight away.
 			this.btnOK.Focus();
@@ -19,7 +19,7 @@ namespace Dravovex.Timeline.UICommon
         /// <summary>
         /// Closes without setting DialogResult, so the result is not true.
         /// </summary>
-        protected void btnClose_Click(object sender, RoutedEventArgs e)
+        protected void btnCancel_Click(object sender, RoutedEventArgs e)
         {
             this.Close();
         }

@@ -20,7 +20,7 @@ namespace Dravovex.Timeline.UICommon
         /// </summary>
         public static int PixelsPerInch(Orientation orientation)
         {
-            int lParam = (orientation == Orientation.Horizontal) ? LOGPIXELSX : LOGPIXELSY;
+            int capIndex = (orientation == Orientation.Horizontal) ? LOGPIXELSX : LOGPIXELSY;
 
             using (DCSafeHandle displayDC = UnsafeNativeMethods.CreateDC(DISPLAY))
             {
@@ -30,7 +30,7 @@ namespace Dravovex.Timeline.UICommon
                 }
                 // The using block deletes the DC after the query, through
                 // DCSafeHandle.ReleaseHandle.
-                return UnsafeNativeMethods.GetDeviceCaps(displayDC, lParam);
+                return UnsafeNativeMethods.GetDeviceCaps(displayDC, capIndex);
             }
         }
     }

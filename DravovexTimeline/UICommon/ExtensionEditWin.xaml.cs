@@ -19,7 +19,7 @@ namespace Dravovex.Timeline.UICommon
         /// Row being edited in the current filter list. Only that list skips this row when checking
         /// for duplicates; the other two lists are checked in full.
         /// </summary>
-        private int nFilteListIndex;
+        private int nFilterListIndex;
         private string strIsSameItem = string.Empty;
         public ExtensionEditWin()
         {
@@ -80,7 +80,7 @@ namespace Dravovex.Timeline.UICommon
                 case (SettingWin.FilterType.Documents):
                     for (int i = 0; i < SettingWin.documentsFilterList.Count; i++)
                     {                    
-                        if (i != nFilteListIndex && SettingWin.documentsFilterList[i].Extension.Equals(newExtension, StringComparison.CurrentCultureIgnoreCase))
+                        if (i != nFilterListIndex && SettingWin.documentsFilterList[i].Extension.Equals(newExtension, StringComparison.CurrentCultureIgnoreCase))
                         {                        
                             ShowPopWindow(strIsSameItem);                                                    
                             // Assigned just before a return, so the check after the switch only
@@ -111,7 +111,7 @@ namespace Dravovex.Timeline.UICommon
                 case (SettingWin.FilterType.Photos):
                     for (int i = 0; i < SettingWin.photosFilterList.Count; i++)
                     {                    
-                        if (i != nFilteListIndex && SettingWin.photosFilterList[i].Extension.Equals(newExtension, StringComparison.CurrentCultureIgnoreCase))                    
+                        if (i != nFilterListIndex && SettingWin.photosFilterList[i].Extension.Equals(newExtension, StringComparison.CurrentCultureIgnoreCase))                    
                         {
                             ShowPopWindow(strIsSameItem);                            
                             bIsItemExist = true;
@@ -140,7 +140,7 @@ namespace Dravovex.Timeline.UICommon
                 case (SettingWin.FilterType.Video):
                     for (int i = 0; i < SettingWin.videoFilterList.Count; i++)
                     {                    
-                        if (i != nFilteListIndex && SettingWin.videoFilterList[i].Extension.Equals(newExtension, StringComparison.CurrentCultureIgnoreCase))                    
+                        if (i != nFilterListIndex && SettingWin.videoFilterList[i].Extension.Equals(newExtension, StringComparison.CurrentCultureIgnoreCase))                    
                         {
                             ShowPopWindow(strIsSameItem);                            
                             bIsItemExist = true;
@@ -204,7 +204,7 @@ namespace Dravovex.Timeline.UICommon
             ExtensionEditWin wnd = new ExtensionEditWin();
             wnd.checkboxExtension.IsEnabled = false;
             wnd.checkboxExtension.Visibility = System.Windows.Visibility.Hidden;
-            wnd.nFilteListIndex = index;
+            wnd.nFilterListIndex = index;
             if (isNewItem)
             {            
                 wnd.checkboxExtension.IsChecked = true;

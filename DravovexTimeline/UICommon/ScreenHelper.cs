@@ -74,8 +74,6 @@ namespace Dravovex.Timeline.UICommon
         /// </summary>
         public static Screen GetScreenByIndex(int nIndex)
         {
-            int nScreenCount = Screen.AllScreens.Length;
-
             if (nIndex >= 0 && nIndex < Screen.AllScreens.Length)
             {
                 return Screen.AllScreens[nIndex];

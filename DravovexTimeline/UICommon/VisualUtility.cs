@@ -13,7 +13,7 @@ namespace Dravovex.Timeline.UICommon
     /// </summary>
     public class VisualUtility
     {
-        public static RenderTargetBitmap CreateBitmapFromVisual(double width, double height, Visual visualToRender, bool undoTransformation,Size curScale,double animetionDistans)
+        public static RenderTargetBitmap CreateBitmapFromVisual(double width, double height, Visual visualToRender, bool undoTransformation,Size curScale,double animationDistance)
         {
             if (visualToRender == null)
             {
@@ -22,9 +22,9 @@ namespace Dravovex.Timeline.UICommon
 
             // Adding 0.5 before Floor rounds the size to the nearest pixel. The horizontal DPI
             // scales with width per 1280 units and the vertical DPI with height per
-            // animetionDistans, each divided by the current scale. A zero scale or zero
-            // animetionDistans gives an infinite DPI.
-            RenderTargetBitmap bitmap = new RenderTargetBitmap((int)Math.Floor(width + 0.5), (int)Math.Floor(height + 0.5), DeviceHelper.PixelsPerInch(Orientation.Horizontal) * (width / 1280 / curScale.Width), DeviceHelper.PixelsPerInch(Orientation.Vertical) * (height / animetionDistans / curScale.Height), PixelFormats.Pbgra32);
+            // animationDistance, each divided by the current scale. A zero scale or zero
+            // animationDistance gives an infinite DPI.
+            RenderTargetBitmap bitmap = new RenderTargetBitmap((int)Math.Floor(width + 0.5), (int)Math.Floor(height + 0.5), DeviceHelper.PixelsPerInch(Orientation.Horizontal) * (width / 1280 / curScale.Width), DeviceHelper.PixelsPerInch(Orientation.Vertical) * (height / animationDistance / curScale.Height), PixelFormats.Pbgra32);
 
             if (undoTransformation)
             {

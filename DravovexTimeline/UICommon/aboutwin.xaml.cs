@@ -22,7 +22,7 @@ namespace Dravovex.Timeline.UICommon
         #region string concant for Resource
         /// <summary> whether the window only hides instead of closing
         /// </summary>
-        private bool bWinInPorcess = false;
+        private bool bWinInProcess = false;
         /// <summary>
         /// When true, closing only hides the window, so the instance can be shown again.
         /// </summary>
@@ -30,11 +30,11 @@ namespace Dravovex.Timeline.UICommon
         {
             get
             {
-                return bWinInPorcess;
+                return bWinInProcess;
             }
             set
             {
-                bWinInPorcess = value;
+                bWinInProcess = value;
             }
 
         }
