@@ -45,7 +45,7 @@ namespace Dravovex.Timeline.UICommon
         }
 
         /// <summary>
-        /// Collecton of timeline items.
+        /// Collection of timeline items.
         /// </summary>
         public IEnumerable ItemsSource
         {
@@ -373,10 +373,10 @@ namespace Dravovex.Timeline.UICommon
             // The panel is found by walking the ItemsControl template: first child is a Decorator
             // whose child's first visual child is the panel. A changed template makes both lookups
             // return null and leaves the board without animators.
-            Decorator iControl = VisualTreeHelper.GetChild(itemsCtl, 0) as Decorator;
-            if (iControl != null)
+            Decorator decorator = VisualTreeHelper.GetChild(itemsCtl, 0) as Decorator;
+            if (decorator != null)
             {
-                itemsPanel = VisualTreeHelper.GetChild(iControl.Child, 0) as VirtualizingTimelinePanel;
+                itemsPanel = VisualTreeHelper.GetChild(decorator.Child, 0) as VirtualizingTimelinePanel;
                 if (itemsPanel != null)
                 {
                     // Animators are created only when the template yields a

@@ -187,8 +187,7 @@ namespace Dravovex.Timeline.UICommon
 				// Worked before scaling, so ScaleRatio cancels out. A 128 slot at X = -300 gives
 				// floor(2.34) = 2. A positive X, like the default 30, gives -1, and callers clamp
 				// that to 0.
-				int firstVisibleItemIndex = (int)Math.Floor(-TranslateOffset.X / (ChildSize.Width + ChildMargin.Left + ChildMargin.Right));
-				return firstVisibleItemIndex;
+				return (int)Math.Floor(-TranslateOffset.X / (ChildSize.Width + ChildMargin.Left + ChildMargin.Right));
 			}
 		}
 		public double ScaledChildWidth
@@ -210,9 +209,8 @@ namespace Dravovex.Timeline.UICommon
 			{
 				// Not clamped to the item count. A 100 item, 14 margins, X = 0, width 800 and
 				// ratio 1 give ceil(728 / 128) = 6.
-				int visibleItems = (int)Math.Ceiling((-TranslateOffset.X - ((ChildSize.Width - ChildMargin.Left) - ChildMargin.Right) + ViewportSize.Width / ScaleRatio)
+				return (int)Math.Ceiling((-TranslateOffset.X - ((ChildSize.Width - ChildMargin.Left) - ChildMargin.Right) + ViewportSize.Width / ScaleRatio)
 					/ (ChildSize.Width + ChildMargin.Left + ChildMargin.Right));
-				return visibleItems;
 			}
 		}
 
@@ -312,9 +310,9 @@ namespace Dravovex.Timeline.UICommon
 						break;
 					}
 				}
-				bool bCoevd = false;
+				bool isCovered = false;
 				int zIndex = 0;
-				var rectChild = CalcChildRect(itemIndex, ref bCoevd, ref zIndex);
+				var rectChild = CalcChildRect(itemIndex, ref isCovered, ref zIndex);
 				var childWidth = ChildSize.Width + ChildMargin.Left + (ChildMargin.Right);
 				if (Setting.DockDir == Dock.Top || Setting.DockDir == Dock.Bottom)
 					return rectChild.X + rectChild.Width / 2;
@@ -350,13 +348,13 @@ namespace Dravovex.Timeline.UICommon
 					}
 					// Window bottom in pixels, raised by the height freed when ScaleRatio shrinks
 					// the items, converted by the window's pixel-to-viewport width ratio.
-					childScreenLocation.Y = ((double)ScreenHelper.GetWorkingArea(screen).Top + mainWin.CurrentSize.Height * scaleValue.Height - ViewportSize.Height * (1 - ScaleRatio)
+					childScreenLocation.Y = (ScreenHelper.GetWorkingArea(screen).Top + mainWin.CurrentSize.Height * scaleValue.Height - ViewportSize.Height * (1 - ScaleRatio)
 						* (mainWin.CurrentSize.Width * scaleValue.Width / ViewportSize.Width)) / scaleValue.Height;
 					break;
 				case System.Windows.Controls.Dock.Bottom:
 					childScreenLocation.X = (ScreenHelper.GetWorkingArea(screen).Left + locationX * ScreenHelper.GetWorkingArea(screen).Width / ViewportSize.Width) / scaleValue.Width;
 
-					childScreenLocation.Y = ((double)ScreenHelper.GetWorkingArea(screen).Bottom - mainWin.CurrentSize.Height * scaleValue.Height + ViewportSize.Height * (1 - ScaleRatio)
+					childScreenLocation.Y = (ScreenHelper.GetWorkingArea(screen).Bottom - mainWin.CurrentSize.Height * scaleValue.Height + ViewportSize.Height * (1 - ScaleRatio)
 						* (mainWin.CurrentSize.Width * scaleValue.Width / ViewportSize.Width)) / scaleValue.Height;
 					break;
 				case System.Windows.Controls.Dock.Left:
@@ -371,7 +369,7 @@ namespace Dravovex.Timeline.UICommon
 			if (Setting.IsCreationMode)
 				return CalcNewOffsetByCreateTime(time);
 			else
-				return CalcNewOffsetByLastAcessTime(time);
+				return CalcNewOffsetByLastAccessTime(time);
 		}
 
 		public bool IsChildDataContext(MRUEntity entity)
@@ -439,7 +437,7 @@ namespace Dravovex.Timeline.UICommon
 			ArrangeOverride(new Size(0, 128));
 		}
 
-		private double? CalcNewOffsetByLastAcessTime(DateTime lassAccessTime)
+		private double? CalcNewOffsetByLastAccessTime(DateTime lastAccessTime)
 		{
 			// The first item in list order whose date is on or before time is put at OffsetMax.
 			// Index 3 with a 64 slot and OffsetMax 30 gives -162. If none matches, the last item
@@ -458,7 +456,7 @@ namespace Dravovex.Timeline.UICommon
 					curEntity = itemsControl.Items[i] as MRUEntity;
 					if (curEntity != null)
 					{
-						if (curEntity.LastAccessTime.Date <= lassAccessTime)
+						if (curEntity.LastAccessTime.Date <= lastAccessTime)
 						{
 							entityIndex = i;
 							return (-entityIndex) * ScaledChildWidth + OffsetMax;
@@ -471,7 +469,7 @@ namespace Dravovex.Timeline.UICommon
 		}
 		private double? CalcNewOffsetByCreateTime(DateTime createTime)
 		{
-			// Same search as CalcNewOffsetByLastAcessTime, on CreateTime.
+			// Same search as CalcNewOffsetByLastAccessTime, on CreateTime.
 			var itemsControl = ItemsControl.GetItemsOwner(this);
 			if (itemsControl != null)
 			{

@@ -123,13 +123,13 @@ namespace Dravovex.Timeline.UIProcessor
                 System.Windows.Forms.Screen screen = ScreenHelper.FindScreen(ref Setting.ScreenIndex);
                 System.Windows.Forms.Screen curScreen = System.Windows.Forms.Screen.FromPoint(new System.Drawing.Point((int)cur.X, (int)cur.Y));
 
-                System.Windows.Size cursc = ((TimelineMainWin)App.app.MainWindow).GetScaleValueByDPI();
+                System.Windows.Size dpiScale = ((TimelineMainWin)App.app.MainWindow).GetScaleValueByDPI();
 
                 // If In the range of main win, return directly
-                if (   cur.Y >= this.attachTarget.Top / cursc.Width
-                    && cur.Y <= (this.attachTarget.Top + this.attachTarget.Height) / cursc.Width
-                    && cur.X >= this.attachTarget.Left / cursc.Width
-                    && cur.X <= (this.attachTarget.Left + this.attachTarget.Width) / cursc.Width)
+                if (   cur.Y >= this.attachTarget.Top / dpiScale.Width
+                    && cur.Y <= (this.attachTarget.Top + this.attachTarget.Height) / dpiScale.Width
+                    && cur.X >= this.attachTarget.Left / dpiScale.Width
+                    && cur.X <= (this.attachTarget.Left + this.attachTarget.Width) / dpiScale.Width)
                 {
                     return;
                 }

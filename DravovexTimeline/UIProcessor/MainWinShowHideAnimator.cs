@@ -64,12 +64,12 @@ namespace Dravovex.Timeline.UIProcessor
         /// <summary>
         /// to judge whether in the animating progress
         /// </summary>
-        private bool animing = false;
+        private bool isAnimating = false;
 
         /// <summary>
         /// to judge whether the window lost focus during the animation
         /// </summary>
-        private bool lostedFocus = false;
+        private bool lostFocus = false;
 
         private static ThreadStart ai = null;
         #endregion variables
@@ -176,8 +176,7 @@ namespace Dravovex.Timeline.UIProcessor
             MemoryStream ms = new MemoryStream();
             encoder.Save(ms);
             ms.Seek(0, SeekOrigin.Begin);
-            Bitmap bitmapImage = new Bitmap(ms);
-            return bitmapImage;
+            return new Bitmap(ms);
         }
 
         /// <summary>
@@ -190,8 +189,7 @@ namespace Dravovex.Timeline.UIProcessor
         public RenderTargetBitmap Capture(System.Windows.Media.Visual visual, double width, double height)
         {
             System.Windows.Size dpiValue = attachTarget.GetScaleValueByDPI();
-            RenderTargetBitmap bmp = VisualUtility.CreateBitmapFromVisual(width, height, visual, false,dpiValue,attachTarget.AnimationDistans);
-            return bmp;
+            return VisualUtility.CreateBitmapFromVisual(width, height, visual, false,dpiValue,attachTarget.AnimationDistance);
         }
 
         /// <summary>
@@ -201,9 +199,9 @@ namespace Dravovex.Timeline.UIProcessor
         {
             // While an animation runs or a popup dialog is open, the hide is deferred: the flag
             // makes ShowAnim_Completed call this again once showing ends.
-            if (animing || TimelinePopupWin._listShowDialog.Count>0)
+            if (isAnimating || TimelinePopupWin._listShowDialog.Count>0)
             {
-                lostedFocus = true;
+                lostFocus = true;
                 return;
             }
 
@@ -234,13 +232,13 @@ namespace Dravovex.Timeline.UIProcessor
             {
                 case Dock.Bottom:
                     hideAnim.From = 0;
-                    hideAnim.To = (attachTarget.AnimationDistans);
+                    hideAnim.To = (attachTarget.AnimationDistance);
                     break;
                 case Dock.Top:
                     hideAnim.From = 0;
                     // Top distance is scaled by width relative to 1280; for example, a 2560-wide
                     // bar with a distance of 100 slides to -200.
-                    hideAnim.To = -attachTarget.AnimationDistans * attachTarget.Width / 1280;
+                    hideAnim.To = -attachTarget.AnimationDistance * attachTarget.Width / 1280;
                     break;
                 case Dock.Left:
                     hideAnim.From = ScreenHelper.GetWorkingArea(screen).Left * dpiValue.Height;
@@ -282,7 +280,7 @@ namespace Dravovex.Timeline.UIProcessor
 
             // Set last so the early return at the top blocks a second hide once this one has
             // started.
-            animing = true;
+            isAnimating = true;
             attachTarget.timelineBoard.RevertState();
         }
 
@@ -291,7 +289,7 @@ namespace Dravovex.Timeline.UIProcessor
         /// </summary>
         public void StartShowAnimation()
         {
-            if (animing)
+            if (isAnimating)
                 return;
 
             // Showing only proceeds from the fully hidden state: enabled, the previous animation
@@ -329,29 +327,29 @@ namespace Dravovex.Timeline.UIProcessor
                 }
 
                 Rect end;
-                double topOfTaskbar = 0;
+                double taskbarHeight = 0;
 
                 end = new Rect(ScreenHelper.GetWorkingArea(screen).Left, 0, attachTarget.Width * dpiValue.Width, (attachTarget.Height) * dpiValue.Height);
 
                 switch (Setting.DockDir)
                 {
                     case Dock.Bottom:
-                        showAnim.From = (attachTarget.AnimationDistans);
+                        showAnim.From = (attachTarget.AnimationDistance);
                         showAnim.To = 0d;
 
-                        topOfTaskbar = 0;
+                        taskbarHeight = 0;
                         // The taskbar height is subtracted only on the taskbar's own screen and
                         // only for a top or bottom taskbar.
                         if (screen == ScreenHelper.GetScreenOfTaskbar())
                         {
                             if (taskbar.position == TaskBarPosition.Bottom || taskbar.position == TaskBarPosition.Top)
-                                topOfTaskbar = taskbar.Height;
+                                taskbarHeight = taskbar.Height;
                         }
 
-                        end.Y = ScreenHelper.GetBounds(screen).Bottom - attachTarget.Height * dpiValue.Height - topOfTaskbar;
+                        end.Y = ScreenHelper.GetBounds(screen).Bottom - attachTarget.Height * dpiValue.Height - taskbarHeight;
                         break;
                     case Dock.Top:
-                        showAnim.From = -attachTarget.AnimationDistans * attachTarget.Width / 1280;
+                        showAnim.From = -attachTarget.AnimationDistance * attachTarget.Width / 1280;
                         showAnim.To = 0;
                         end.Y = ScreenHelper.GetBounds(screen).Top;
                         break;
@@ -390,7 +388,7 @@ namespace Dravovex.Timeline.UIProcessor
 
                 TipsWindow.IsEnable = false;
 
-                animing = true;
+                isAnimating = true;
             }
             finally
             {
@@ -522,8 +520,8 @@ namespace Dravovex.Timeline.UIProcessor
 
             // The minimized state is what StartShowAnimation checks for before it shows again.
             attachTarget.WindowState = WindowState.Minimized;
-            animing = false;
-            lostedFocus = false;
+            isAnimating = false;
+            lostFocus = false;
             
 
             // Recent items are saved at ApplicationIdle so the save does not run during the hide.
@@ -545,7 +543,7 @@ namespace Dravovex.Timeline.UIProcessor
 
             // The still capture is dropped once the live view is visible again.
             attachTarget.fakeWin.Source = null;
-            attachTarget.fakeWin.Opacity = (double)0;
+            attachTarget.fakeWin.Opacity = 0;
             
             switch (Setting.DockDir)
             {
@@ -581,10 +579,10 @@ namespace Dravovex.Timeline.UIProcessor
             TipsWindow.IsEnable = true;
 
             APIHelper.InternalEnableCustomWindowPreview(attachTarget.HWnd, false);
-            animing = false;
+            isAnimating = false;
 
             // if the window lost focus before the animation ended
-            if (lostedFocus) StartHideAnimation();
+            if (lostFocus) StartHideAnimation();
         }
         #endregion inner event
 

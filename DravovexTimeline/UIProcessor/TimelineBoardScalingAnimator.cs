@@ -137,18 +137,18 @@ namespace Dravovex.Timeline.UIProcessor
                         }
                     }
 
-                    double CanvasPostion = 0;
+                    double canvasPosition = 0;
                     switch (Setting.DockDir)
                     {
                         case Dock.Top:
                         case Dock.Bottom:
                             // Every slider offset is taken from BottomLeftSlider's length, so the
                             // four sliders are expected to share one length.
-                            CanvasPostion = (1 - newScale) * attachTarget.BottomLeftSlider.Height;
+                            canvasPosition = (1 - newScale) * attachTarget.BottomLeftSlider.Height;
                             break;
                         case Dock.Left:
                         case Dock.Right:
-                            CanvasPostion = (1 - newScale) * attachTarget.BottomLeftSlider.Width;
+                            canvasPosition = (1 - newScale) * attachTarget.BottomLeftSlider.Width;
                             break;
                     }
 
@@ -157,21 +157,21 @@ namespace Dravovex.Timeline.UIProcessor
                         attachTarget.ItemsPanel.ScaleRatio = newScale;
                     }
 
-                    if (CanvasPostion != attachTarget.BottomLeftSlider.Value)
+                    if (canvasPosition != attachTarget.BottomLeftSlider.Value)
                     {
-                        attachTarget.BottomLeftSlider.Value = CanvasPostion;
+                        attachTarget.BottomLeftSlider.Value = canvasPosition;
                     }
-                    if (CanvasPostion != attachTarget.BottomRightSlider.Value)
+                    if (canvasPosition != attachTarget.BottomRightSlider.Value)
                     {
-                        attachTarget.BottomRightSlider.Value = CanvasPostion;
+                        attachTarget.BottomRightSlider.Value = canvasPosition;
                     }
-                    if (CanvasPostion != attachTarget.TopLeftSlider.Value)
+                    if (canvasPosition != attachTarget.TopLeftSlider.Value)
                     {
-                        attachTarget.TopLeftSlider.Value = CanvasPostion;
+                        attachTarget.TopLeftSlider.Value = canvasPosition;
                     }
-                    if (CanvasPostion != attachTarget.TopRightSlider.Value)
+                    if (canvasPosition != attachTarget.TopRightSlider.Value)
                     {
-                        attachTarget.TopRightSlider.Value = CanvasPostion;
+                        attachTarget.TopRightSlider.Value = canvasPosition;
                     }
                     if (Setting.MainWinTimelineScale != newScale)
                     {
@@ -183,29 +183,29 @@ namespace Dravovex.Timeline.UIProcessor
                             // For Bottom and Right the background moves by the offset directly;
                             // for Top and Left it moves the opposite way, scaled by length over
                             // Maximum.
-                            if (CanvasPostion != Canvas.GetTop(attachTarget.background))
+                            if (canvasPosition != Canvas.GetTop(attachTarget.background))
                             {
-                                Canvas.SetTop(attachTarget.background, CanvasPostion);
+                                Canvas.SetTop(attachTarget.background, canvasPosition);
                             }
                             break;
                         case Dock.Top  :
-                            if (CanvasPostion != -(Canvas.GetTop(attachTarget.background)))
+                            if (canvasPosition != -(Canvas.GetTop(attachTarget.background)))
                             {
                                 // TopLeftSlider's Maximum equals its length, so this is simply
-                                // -CanvasPostion, matching the check above.
-                                Canvas.SetTop(attachTarget.background, -(CanvasPostion * attachTarget.TopLeftSlider.Height / attachTarget.TopLeftSlider.Maximum));
+                                // -canvasPosition, matching the check above.
+                                Canvas.SetTop(attachTarget.background, -(canvasPosition * attachTarget.TopLeftSlider.Height / attachTarget.TopLeftSlider.Maximum));
                             }
                             break;
                         case Dock.Right :
-                            if (CanvasPostion != Canvas.GetLeft(attachTarget.background))
+                            if (canvasPosition != Canvas.GetLeft(attachTarget.background))
                             {
-                                Canvas.SetLeft(attachTarget.background, CanvasPostion);
+                                Canvas.SetLeft(attachTarget.background, canvasPosition);
                             }
                             break;
                         case Dock.Left :
-                            if (CanvasPostion != -(Canvas.GetLeft(attachTarget.background)))
+                            if (canvasPosition != -(Canvas.GetLeft(attachTarget.background)))
                             {
-                                Canvas.SetLeft(attachTarget.background, -(CanvasPostion * attachTarget.TopLeftSlider.Width / attachTarget.TopLeftSlider.Maximum));
+                                Canvas.SetLeft(attachTarget.background, -(canvasPosition * attachTarget.TopLeftSlider.Width / attachTarget.TopLeftSlider.Maximum));
                             }
                             break;
                     }

@@ -19,7 +19,7 @@ namespace Dravovex.Timeline.UIProcessor
         private const int FAR_SLIDER_TIMESPAN = 30;
         /// <summary>
         /// Percentage of the page distance covered by the accelerating leg and again by the
-        /// decelerating leg. The same value doubles as the step timer's interval in milliseconds.
+        /// decelerating leg.
         /// </summary>
         private const double ACCELERATION_DECELERATION_DISTANCE_RATIO = 30f; //加減速移動距離
         /// <summary>
@@ -48,8 +48,8 @@ namespace Dravovex.Timeline.UIProcessor
         private DoubleAnimation ConstantmoveToController;
         private DoubleAnimation DecelerationmoveToController;
 
-        private double OriginalFromPostion;
-        private double OriginalToPostion;
+        private double OriginalFromPosition;
+        private double OriginalToPosition;
         private bool isConstantMoving;
         private double ConstantDISTANCERatio;
         private double AccelerationDecelerationMoveTimeSpan;
@@ -138,7 +138,7 @@ namespace Dravovex.Timeline.UIProcessor
                 // Example: a page from 0 to 1000 gives ramps of 300 each, so deceleration runs
                 // from 700 to 1000.
                 DecelerationmoveToController.To = attachTarget.ItemsPanel.ScaledOffset +
-                                                 (OriginalToPostion - OriginalFromPostion) *
+                                                 (OriginalToPosition - OriginalFromPosition) *
                                                  ACCELERATION_DECELERATION_DISTANCE_RATIO / 100;
                 DecelerationmoveToController.Duration = TimeSpan.FromMilliseconds(AccelerationDecelerationMoveTimeSpan);
                 attachTarget.ItemsPanel.BeginAnimation(VirtualizingTimelinePanel.ScaledOffsetProperty,
@@ -152,7 +152,7 @@ namespace Dravovex.Timeline.UIProcessor
             attachTarget.ItemsPanel.ScaledOffset = (double) AccelerationmoveToController.To;
             ConstantmoveToController.From = attachTarget.ItemsPanel.ScaledOffset;
             ConstantmoveToController.To = attachTarget.ItemsPanel.ScaledOffset
-                                         + (OriginalToPostion - OriginalFromPostion)*ConstantDISTANCERatio/100;
+                                         + (OriginalToPosition - OriginalFromPosition)*ConstantDISTANCERatio/100;
             // The constant leg's time is the ramp time scaled by 40/60. Example: with a ramp of
             // 300 ms, this leg takes 200 ms to cover 40 percent of the page.
             ConstantmoveToController.Duration = TimeSpan.FromMilliseconds(ConstantDISTANCERatio/60*
@@ -175,7 +175,7 @@ namespace Dravovex.Timeline.UIProcessor
                 Application.Current.MainWindow.KeyDown += attachTarget_KeyDown;
 
                 farAniAnimTimer = new DispatcherTimer(DispatcherPriority.Input, target.Dispatcher);
-                farAniAnimTimer.Interval = TimeSpan.FromMilliseconds(ACCELERATION_DECELERATION_DISTANCE_RATIO);
+                farAniAnimTimer.Interval = TimeSpan.FromMilliseconds(FAR_SLIDER_TIMESPAN);
                 farAniAnimTimer.Tick += farAniAnimTimer_Tick;
 
                 // Send priority makes the switch into hold-stepping run ahead of queued input.
@@ -296,35 +296,35 @@ namespace Dravovex.Timeline.UIProcessor
                 beginFarAniAnimTimer.Stop();
                 farAniAnimTimer.Stop();
 
-                double k = attachTarget.ItemsPanel.ScaledOffset;
+                double decelerateTo = attachTarget.ItemsPanel.ScaledOffset;
                 if (isConstantMoving)
                 {
                     // Deceleration covers the same 30 percent of a page as the accelerating leg,
                     // in the direction of the slider still under the pointer, clamped to the
                     // range.
-                    double MoveTo = Math.Abs((OriginalToPostion - OriginalFromPostion)*ACCELERATION_DECELERATION_DISTANCE_RATIO/100);
+                    double moveDistance = Math.Abs((OriginalToPosition - OriginalFromPosition)*ACCELERATION_DECELERATION_DISTANCE_RATIO/100);
                     DecelerationmoveToController.From = attachTarget.ItemsPanel.ScaledOffset;
                     if (attachTarget.FarLeftSlider.IsMouseOver)
                     {
-                        double slideTo = attachTarget.ItemsPanel.ScaledOffset + MoveTo;
+                        double slideTo = attachTarget.ItemsPanel.ScaledOffset + moveDistance;
                         if (attachTarget.ItemsPanel.OffsetMax < slideTo)
                         {
                             slideTo = attachTarget.ItemsPanel.OffsetMax;
                         }
-                        k = slideTo;
+                        decelerateTo = slideTo;
                     }
                     else if (attachTarget.FarRightSlider.IsMouseOver)
                     {
-                        double slideTo = attachTarget.ItemsPanel.ScaledOffset - MoveTo;
+                        double slideTo = attachTarget.ItemsPanel.ScaledOffset - moveDistance;
                         if (slideTo < attachTarget.ItemsPanel.OffsetMin)
                         {
                             slideTo = attachTarget.ItemsPanel.OffsetMin;
                         }
-                        k = slideTo;
+                        decelerateTo = slideTo;
                     }
-                    // If the pointer has left both sliders, k stays at the current offset and the
-                    // board stops where it is.
-                    DecelerationmoveToController.To = k;
+                    // If the pointer has left both sliders, decelerateTo stays at the current offset and
+                    // the board stops where it is.
+                    DecelerationmoveToController.To = decelerateTo;
                     DecelerationmoveToController.Duration = TimeSpan.FromMilliseconds(AccelerationDecelerationMoveTimeSpan);
                     attachTarget.ItemsPanel.BeginAnimation(
                         VirtualizingTimelinePanel.ScaledOffsetProperty, DecelerationmoveToController);
@@ -399,18 +399,18 @@ namespace Dravovex.Timeline.UIProcessor
 
         public void StartScrollAnim(double scrollTo)
         {
-            OriginalFromPostion = attachTarget.ItemsPanel.ScaledOffset;
-            OriginalToPostion = scrollTo;
+            OriginalFromPosition = attachTarget.ItemsPanel.ScaledOffset;
+            OriginalToPosition = scrollTo;
             // Viewport width in unscaled offset units, used as the reference distance for one
             // benchmark interval.
-            double UnitSecodsDistance = attachTarget.ItemsPanel.ViewportSize.Width/attachTarget.ItemsPanel.ScaleRatio;
+            double unscaledViewportWidth = attachTarget.ItemsPanel.ViewportSize.Width/attachTarget.ItemsPanel.ScaleRatio;
             // Example: a viewport of 1000 at ratio 1 and a jump of 2000 gives 300 * 2000 / 1000 =
             // 600 ms. A zero-length jump yields 0 ms.
-            AccelerationDecelerationMoveTimeSpan = ACCELERATION_DECELERATION_MOVE_TIME_SPAN_BENCHMARK_VALUE*Math.Abs(OriginalToPostion - OriginalFromPostion)/UnitSecodsDistance;
+            AccelerationDecelerationMoveTimeSpan = ACCELERATION_DECELERATION_MOVE_TIME_SPAN_BENCHMARK_VALUE*Math.Abs(OriginalToPosition - OriginalFromPosition)/unscaledViewportWidth;
             FarSliderHoldingDownTimeSpan = AccelerationDecelerationMoveTimeSpan;
 
-            AccelerationmoveToController.From = OriginalFromPostion;
-            AccelerationmoveToController.To = OriginalFromPostion + (OriginalToPostion - OriginalFromPostion)*ACCELERATION_DECELERATION_DISTANCE_RATIO/100;
+            AccelerationmoveToController.From = OriginalFromPosition;
+            AccelerationmoveToController.To = OriginalFromPosition + (OriginalToPosition - OriginalFromPosition)*ACCELERATION_DECELERATION_DISTANCE_RATIO/100;
             AccelerationmoveToController.Duration = TimeSpan.FromMilliseconds(AccelerationDecelerationMoveTimeSpan);
 
             attachTarget.ItemsPanel.BeginAnimation(VirtualizingTimelinePanel.ScaledOffsetProperty, AccelerationmoveToController);
@@ -420,8 +420,8 @@ namespace Dravovex.Timeline.UIProcessor
             // multiplied by the 30 ms tick.
             double Denominator = (ConstantDISTANCERatio/60)*AccelerationDecelerationMoveTimeSpan;
             FarSliderMoveDistance = Math.Abs(
-                (OriginalToPostion - OriginalFromPostion)*ACCELERATION_DECELERATION_DISTANCE_RATIO/100*
-                ACCELERATION_DECELERATION_DISTANCE_RATIO/Denominator);
+                (OriginalToPosition - OriginalFromPosition)*ACCELERATION_DECELERATION_DISTANCE_RATIO/100*
+                FAR_SLIDER_TIMESPAN/Denominator);
         }
 
         public void StartScrollAnimPositionLeftMin(double scrollTo)
@@ -502,18 +502,16 @@ namespace Dravovex.Timeline.UIProcessor
                             {
                                 // Mirrors the left-slider release: decelerate 30 percent of a page
                                 // toward OffsetMax, clamped.
-                                double MoveTo = Math.Abs((OriginalToPostion - OriginalFromPostion) * ACCELERATION_DECELERATION_DISTANCE_RATIO / 100);
-                                double k = 0;
+                                double moveDistance = Math.Abs((OriginalToPosition - OriginalFromPosition) * ACCELERATION_DECELERATION_DISTANCE_RATIO / 100);
                                 DecelerationmoveToController.From = attachTarget.ItemsPanel.ScaledOffset;
 
-                                double slideTo = attachTarget.ItemsPanel.ScaledOffset + MoveTo;
+                                double slideTo = attachTarget.ItemsPanel.ScaledOffset + moveDistance;
                                 if (attachTarget.ItemsPanel.OffsetMax < slideTo)
                                 {
                                     slideTo = attachTarget.ItemsPanel.OffsetMax;
                                 }
-                                k = slideTo;
 
-                                DecelerationmoveToController.To = k;
+                                DecelerationmoveToController.To = slideTo;
                                 DecelerationmoveToController.Duration = TimeSpan.FromMilliseconds(AccelerationDecelerationMoveTimeSpan);
                                 attachTarget.ItemsPanel.BeginAnimation(
                                     VirtualizingTimelinePanel.ScaledOffsetProperty, DecelerationmoveToController);
@@ -535,16 +533,14 @@ namespace Dravovex.Timeline.UIProcessor
                             {
                                 // Mirrors the right-slider release: decelerate 30 percent of a
                                 // page toward OffsetMin, clamped.
-                                double MoveTo = Math.Abs((OriginalToPostion - OriginalFromPostion) * ACCELERATION_DECELERATION_DISTANCE_RATIO / 100);
-                                    double k = 0;
+                                double moveDistance = Math.Abs((OriginalToPosition - OriginalFromPosition) * ACCELERATION_DECELERATION_DISTANCE_RATIO / 100);
                                     DecelerationmoveToController.From = attachTarget.ItemsPanel.ScaledOffset;
-                                double slideTo = (attachTarget.ItemsPanel.ScaledOffset - MoveTo);
+                                double slideTo = (attachTarget.ItemsPanel.ScaledOffset - moveDistance);
                                         if (slideTo < attachTarget.ItemsPanel.OffsetMin)
                                         {
                                             slideTo = attachTarget.ItemsPanel.OffsetMin;
                                         }
-                                k = slideTo;
-                                DecelerationmoveToController.To = k;
+                                DecelerationmoveToController.To = slideTo;
                                 DecelerationmoveToController.Duration = TimeSpan.FromMilliseconds(AccelerationDecelerationMoveTimeSpan);
                                 attachTarget.ItemsPanel.BeginAnimation(
                                     VirtualizingTimelinePanel.ScaledOffsetProperty, DecelerationmoveToController);

@@ -28,12 +28,12 @@ namespace Dravovex.Timeline.UIProcessor
         }
 
         /// <summary>
-        /// argu is the zoom ratio since the previous zoom step, the fingers' distance now over
+        /// zoomRatio is the change since the previous zoom step, the fingers' distance now over
         /// their distance then: above 1 enlarges the items, below 1 shrinks them.
         /// </summary>
-        public void Zoom(double argu)
+        public void Zoom(double zoomRatio)
         {
-            if ((attachTarget == null) || (argu <= 0))
+            if ((attachTarget == null) || (zoomRatio <= 0))
                 return;
 
             TimelineBoard board = attachTarget.timelineBoard;
@@ -41,7 +41,7 @@ namespace Dravovex.Timeline.UIProcessor
                 return;
 
             // The sliders stop at TimelineItemMinScaleRatio, so a pinch does too.
-            double newScale = board.ScaleAnimator.CurScaleValue * argu;
+            double newScale = board.ScaleAnimator.CurScaleValue * zoomRatio;
             newScale = Math.Max(Setting.TimelineItemMinScaleRatio, Math.Min(1.0, newScale));
             board.ScaleAnimator.CurScaleValue = newScale;
         }

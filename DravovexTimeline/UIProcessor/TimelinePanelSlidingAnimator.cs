@@ -24,7 +24,7 @@ namespace Dravovex.Timeline.UIProcessor
         private TimelineBoard targetBoard;
 
         private DispatcherTimer slideAnimTimer;
-        private DispatcherTimer mouseTackerTimer;
+        private DispatcherTimer mouseTrackerTimer;
         private DispatcherTimer slideRevertAnimTimer;
 
         private DoubleAnimation moveToController;
@@ -52,22 +52,22 @@ namespace Dravovex.Timeline.UIProcessor
             this.reductionRatio = reductionRatio;
 
             this.slideAnimTimer = new DispatcherTimer(priority);
-            this.mouseTackerTimer = new DispatcherTimer(priority);
+            this.mouseTrackerTimer = new DispatcherTimer(priority);
             this.slideRevertAnimTimer = new DispatcherTimer(priority);
             this.moveToController = new DoubleAnimation();
 
             this.slideAnimTimer.Stop();
-            this.mouseTackerTimer.Stop();
+            this.mouseTrackerTimer.Stop();
             this.slideRevertAnimTimer.Stop();
 
             this.slideAnimTimer.Interval = interval;
-            this.mouseTackerTimer.Interval = interval;
+            this.mouseTrackerTimer.Interval = interval;
             this.slideRevertAnimTimer.Interval = interval;
 
             this.moveToController.DecelerationRatio = 1;
 
             this.slideAnimTimer.Tick += new EventHandler(slideAnimTimer_Tick);
-            this.mouseTackerTimer.Tick += new EventHandler(mouseTackerTimer_Tick);
+            this.mouseTrackerTimer.Tick += new EventHandler(mouseTrackerTimer_Tick);
             this.slideRevertAnimTimer.Tick += new EventHandler(slideRevertAnimTimer_Tick);
             this.moveToController.Completed += new EventHandler(MoveToController_Completed);
         }
@@ -151,14 +151,14 @@ namespace Dravovex.Timeline.UIProcessor
             }
         }
 
-        protected void mouseTackerTimer_Tick(object sender, EventArgs e)
+        protected void mouseTrackerTimer_Tick(object sender, EventArgs e)
         {
             Point curMousePos = APIHelper.GetPhysicalMousePos();
             // Speed is previous minus current position over the interval, so dragging toward
             // larger X gives a negative speed; slideAnimTimer subtracts it, which moves the offset
             // the same way the pointer went.
-            curMouseSpeed.X = (lastTracedMousePos.X - curMousePos.X) / mouseTackerTimer.Interval.TotalSeconds;
-            curMouseSpeed.Y = (lastTracedMousePos.Y - curMousePos.Y) / mouseTackerTimer.Interval.TotalSeconds;
+            curMouseSpeed.X = (lastTracedMousePos.X - curMousePos.X) / mouseTrackerTimer.Interval.TotalSeconds;
+            curMouseSpeed.Y = (lastTracedMousePos.Y - curMousePos.Y) / mouseTrackerTimer.Interval.TotalSeconds;
             lastTracedMousePos = curMousePos;
         }
 
@@ -322,7 +322,7 @@ namespace Dravovex.Timeline.UIProcessor
                 this.isDraggingSlide = true;
                 ToolTipWin.Tooltip.IsEnabled = false;
                 Dravovex.Timeline.UICommon.TipsWindow.IsEnable = false;
-                this.mouseTackerTimer.Start();
+                this.mouseTrackerTimer.Start();
 
                 this.attachTarget.BeginAnimation(VirtualizingTimelinePanel.TranslateOffsetProperty, null);
                 this.attachTarget.BeginAnimation(VirtualizingTimelinePanel.ScaledOffsetProperty, null);
@@ -373,8 +373,8 @@ namespace Dravovex.Timeline.UIProcessor
                 }
             }
 
-            if (this.mouseTackerTimer.IsEnabled)
-                this.mouseTackerTimer.Stop();
+            if (this.mouseTrackerTimer.IsEnabled)
+                this.mouseTrackerTimer.Stop();
 
             this.isMouseDown = true;
             this.isDraggingSlide = false;
@@ -390,8 +390,8 @@ namespace Dravovex.Timeline.UIProcessor
             if (this.attachTarget.IsMouseCaptured)
                 this.attachTarget.ReleaseMouseCapture();
 
-            if (this.mouseTackerTimer.IsEnabled)
-                this.mouseTackerTimer.Stop();
+            if (this.mouseTrackerTimer.IsEnabled)
+                this.mouseTrackerTimer.Stop();
 
             this.isMouseDown = false;
         }
