@@ -34,7 +34,7 @@ namespace Dravovex.Timeline.UICommon
         private IntPtr Handle;
         private static Thread extractorThread;
         private static bool isInitialized = false;
-        private static Dispatcher UIDispather;
+        private static Dispatcher UIDispatcher;
         /// <summary>
         /// An off-screen, borderless, non-activating window that preview handlers render into, so
         /// thumbnails can be captured without showing anything to the user.
@@ -52,7 +52,7 @@ namespace Dravovex.Timeline.UICommon
         }
 
         [STAThread]
-        private static void BKWorker_DoWork()
+        private static void ExtractorThread_Run()
         {
             // Runs on its own STA thread with its own dispatcher, so the window and all rendering
             // stay off the main UI thread.
@@ -101,7 +101,7 @@ namespace Dravovex.Timeline.UICommon
                 TimelineItem item = null;
                 MRUEntity entity = null;
 
-                UIDispather.Invoke(new ThreadStart(() =>
+                UIDispatcher.Invoke(new ThreadStart(() =>
                 {
                     // Direct entity requests are served before timeline items.
                     if (entityList.Count != 0)
@@ -137,7 +137,7 @@ namespace Dravovex.Timeline.UICommon
                         #region
                         BitmapSource extractedContent = null;
 
-                        UIDispather.Invoke(new ThreadStart(() =>
+                        UIDispatcher.Invoke(new ThreadStart(() =>
                         {
                             // Files on removable media use the entity's own 256x256 thumbnail
                             // instead of the off-screen preview; it is frozen so other threads can
@@ -161,7 +161,7 @@ namespace Dravovex.Timeline.UICommon
                         if ((extractedContent != null) && (!extractedContent.IsFrozen))
                             extractedContent.Freeze();
 
-                        UIDispather.Invoke(new ThreadStart(() =>
+                        UIDispatcher.Invoke(new ThreadStart(() =>
                         {
                             if (extractedContent != null)
                             {
@@ -181,7 +181,7 @@ namespace Dravovex.Timeline.UICommon
                     }
                 }));
 
-                UIDispather.Invoke(new ThreadStart(() =>
+                UIDispatcher.Invoke(new ThreadStart(() =>
                 {
                     // Blocks only once both queues are empty.
                     if (itemList.Count == 0 && entityList.Count == 0)
@@ -238,8 +238,8 @@ namespace Dravovex.Timeline.UICommon
             // exists.
             if (!isInitialized)
             {
-                UIDispather = Application.Current.MainWindow.Dispatcher;
-                extractorThread = new Thread(new ThreadStart(BKWorker_DoWork));
+                UIDispatcher = Application.Current.MainWindow.Dispatcher;
+                extractorThread = new Thread(new ThreadStart(ExtractorThread_Run));
                 extractorThread.SetApartmentState(ApartmentState.STA);
                 extractorThread.Priority = ThreadPriority.AboveNormal;
                 extractorThread.IsBackground = true;
@@ -262,22 +262,22 @@ namespace Dravovex.Timeline.UICommon
             // The preview is sized to the whole window, 800x600 as set at start-up; any non-zero
             // result skips the capture but still reaches EndPreview.
             nResult = TimelinePreviewer.StartPreview(Handle, strFilePath, ref rc);
-            if (nResult == 0)
+            if (nResult == (int)TimelinePreviewer.PreviewerErrorCode.OK)
             {
                 APIHelper.RedrawWindow(Handle);
                 // Gives the preview handler time to paint before the window is captured.
                 Thread.Sleep(500);
 
-                System.Drawing.Bitmap shotedWin = APIHelper.WindowBlt(Handle, new Rect(0, 0, this.Width, this.Height));
-                if (shotedWin != null)
+                System.Drawing.Bitmap capturedWin = APIHelper.WindowBlt(Handle, new Rect(0, 0, this.Width, this.Height));
+                if (capturedWin != null)
                 {
                     // The GDI bitmap is deleted after conversion; the BitmapSource keeps its own
                     // copy of the pixels.
-                    IntPtr hBitmap = shotedWin.GetHbitmap(System.Drawing.Color.Black);
+                    IntPtr hBitmap = capturedWin.GetHbitmap(System.Drawing.Color.Black);
                     source = System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(hBitmap, IntPtr.Zero, Int32Rect.Empty,
                          BitmapSizeOptions.FromEmptyOptions());
                     APIHelper.DeleteHBitmap(hBitmap);
-                    shotedWin.Dispose();
+                    capturedWin.Dispose();
                 }
             }
 

@@ -40,7 +40,7 @@ namespace Dravovex.Timeline.UICommon
             MaxDropDownHeight = Setting.AppFileItemWidthAndHeight * Setting.MaxNumberOfComboBoxItem;
 
             ToolTip toolTip = new ToolTip();
-            toolTip.Style = Setting.m_FilterItemImageTooltipStyle;
+            toolTip.Style = Setting.FilterItemImageTooltipStyle;
             this.ToolTip = toolTip;
 
             // Each item holds its icon as data shown through this template, not as an Image
@@ -70,7 +70,7 @@ namespace Dravovex.Timeline.UICommon
             item.VerticalContentAlignment = VerticalAlignment.Center;
 
             ToolTip toolTip = new ToolTip();
-            toolTip.Style = Setting.m_FilterItemImageTooltipStyle;
+            toolTip.Style = Setting.FilterItemImageTooltipStyle;
             toolTip.Content = GetFilterName(filter);
             item.ToolTip = toolTip;
 
@@ -84,7 +84,7 @@ namespace Dravovex.Timeline.UICommon
             }
         }
 
-        public void ClearAddItems()
+        public void ClearAllItems()
         {
             Items.Clear();
             preSelectedItem = null;

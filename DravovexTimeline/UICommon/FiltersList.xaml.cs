@@ -148,7 +148,7 @@ namespace Dravovex.Timeline.UICommon
                     strFilters = Setting.m_InvalidFilter;
                 }
                 MRUDataController.GlobalDataSource.ClearFilter();
-                MRUDataController.GlobalDataSource.CurrentFilter(new MRUFilter(strFilters, MRUFilterType.BasedOnExtensions));
+                MRUDataController.GlobalDataSource.AddFilter(new MRUFilter(strFilters, MRUFilterType.BasedOnExtensions));
             }
         }
 
@@ -178,7 +178,7 @@ namespace Dravovex.Timeline.UICommon
         public void BeginFilter(String strFilters, bool isNeedAnimation)
         {
             MRUDataController.GlobalDataSource.ClearFilter();
-            MRUDataController.GlobalDataSource.CurrentFilter(new MRUFilter(strFilters.ToLower(), MRUFilterType.BasedOnExtensions));
+            MRUDataController.GlobalDataSource.AddFilter(new MRUFilter(strFilters.ToLower(), MRUFilterType.BasedOnExtensions));
 
             TimelineMainWin timelineWin = Application.Current.MainWindow as TimelineMainWin;
             if ((timelineWin != null) && isNeedAnimation)
@@ -362,7 +362,7 @@ namespace Dravovex.Timeline.UICommon
             imageDockPanel.Children.Clear();
 
             IsNeedProcSelIndexChanged = false;
-            filterComboBox.ClearAddItems();
+            filterComboBox.ClearAllItems();
             IsNeedProcSelIndexChanged = true;
 
             int nIndex = 0;
@@ -392,12 +392,12 @@ namespace Dravovex.Timeline.UICommon
 
             if (filterComboBox.Items.Count > 0)
             {
-                int nPreSelelectedItemIndex = filterComboBox.GetSelectedItemIndex();
+                int nPreSelectedItemIndex = filterComboBox.GetSelectedItemIndex();
 
                 // With no prior selection, the item at the dock-side end is chosen and hidden
                 // without marking the combo box as selected; an existing selection is kept and
                 // marked.
-                if (nPreSelelectedItemIndex < 0)
+                if (nPreSelectedItemIndex < 0)
                 {
                     IsNeedProcSelIndexChanged = false;
                     filterComboBox.SelectedIndex = (Setting.DockDir == System.Windows.Controls.Dock.Bottom) ? filterComboBox.Items.Count - 1 : 0;
@@ -411,7 +411,7 @@ namespace Dravovex.Timeline.UICommon
                 }
                 else
                 {
-                    filterComboBox.SelectedIndex = nPreSelelectedItemIndex;
+                    filterComboBox.SelectedIndex = nPreSelectedItemIndex;
 
                     filterComboBox.PreSelectedItem = (ComboBoxItem)filterComboBox.SelectedItem;
                     filterComboBox.PreSelectedItem.Visibility = Visibility.Collapsed;
@@ -566,12 +566,12 @@ namespace Dravovex.Timeline.UICommon
             {
                 // Rescans every recent file, not only the added one, and may add several programs
                 // and redraw the filter strip each time.
-                foreach (MRUEntity curNewEntity in MRUDataController.GlobalDataSource.MRUFileCollection)
+                foreach (MRUEntity fileEntity in MRUDataController.GlobalDataSource.MRUFileCollection)
                 {
-                    if (curNewEntity.EntityType != MRUEntityType.FOLDER_TYPE)
+                    if (fileEntity.EntityType != MRUEntityType.FOLDER_TYPE)
                     {
                         bool bNewAppFound = true;
-                        ArrayList openWithList = GetOpenWithList(curNewEntity.FileExt);
+                        ArrayList openWithList = GetOpenWithList(fileEntity.FileExt);
 
                         foreach (MRUEntity appEntity in MRUDataController.GlobalDataSource.MRUAppCollection)
                         {
@@ -586,7 +586,7 @@ namespace Dravovex.Timeline.UICommon
                         {
                             // When no recent program opens the file type, the system's recommended
                             // program for it is offered as a new filter.
-                            ArrayList arrApps = APIHelper.GetRecommendedAppByExt(curNewEntity.FileExt);
+                            ArrayList arrApps = APIHelper.GetRecommendedAppByExt(fileEntity.FileExt);
                             if (arrApps.Count > 0)
                             {
                                 String strFullPath = (arrApps[0] as AssocApplication).strAppFilePath;

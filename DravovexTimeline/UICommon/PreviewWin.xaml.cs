@@ -34,7 +34,7 @@ namespace Dravovex.Timeline.UICommon
         /// Counts AttachTo calls. While it is zero the alignments are always applied; it wraps back
         /// to 1 past 1000 so it stays non-zero.
         /// </summary>
-        private int nInsideCount = 0;
+        private int nAttachCount = 0;
 
         /// <summary>
         /// Show and hide both wait one second, so brief hovers and brief exits don't open or close
@@ -62,7 +62,7 @@ namespace Dravovex.Timeline.UICommon
             this.InitializeComponent();
             this.showTimer.Interval = TimeSpan.FromSeconds(1);
             this.hideTimer.Interval = TimeSpan.FromSeconds(1);
-            this.showTimer.Tick += this.Timer_Tick;
+            this.showTimer.Tick += this.ShowTimer_Tick;
             this.hideTimer.Tick += this.HideTimer_Tick;
 
             // Initialize Hide Anima
@@ -98,10 +98,8 @@ namespace Dravovex.Timeline.UICommon
         {
             CustomPopupPlacement placement1 = new CustomPopupPlacement(new Point(0, 0), PopupPrimaryAxis.Horizontal);
             CustomPopupPlacement placement2 = new CustomPopupPlacement(new Point(0, 0), PopupPrimaryAxis.Horizontal);
-            
-            CustomPopupPlacement[] ttplaces = new CustomPopupPlacement[2] { placement1, placement2 };
 
-            return ttplaces;
+            return new CustomPopupPlacement[2] { placement1, placement2 };
         }
 
         /// <summary>
@@ -179,7 +177,7 @@ namespace Dravovex.Timeline.UICommon
             PreviewWin.previewWindow.hideTimer.Stop();
         }
 
-        protected void Timer_Tick(object sender, EventArgs e)
+        protected void ShowTimer_Tick(object sender, EventArgs e)
         {
             this.AttachTo(PreviewWin.previewWindow.curTarget);
             PreviewWin.previewWindow.showTimer.Stop();
@@ -322,14 +320,14 @@ namespace Dravovex.Timeline.UICommon
             this.lblFileName.Width = rectBackground.Width * 0.40;
 
             this.dItemLoc = ((TimelineMainWin)Application.Current.MainWindow).timelineBoard.ItemsPanel.GetChildScreenLocation(curTarget.Entity);
-            double TopVal = ((TimelineMainWin)Application.Current.MainWindow).Top;
+            double mainWinTop = ((TimelineMainWin)Application.Current.MainWindow).Top;
             switch (Setting.DockDir)
             {
                 case Dock.Top:
                     this.Height = 380;
                     // Alignments are reset only after a dock change or on the first show, because
                     // they depend only on the dock side.
-                    if ( this.previousDock != Setting.DockDir || this.nInsideCount == 0 ) 
+                    if ( this.previousDock != Setting.DockDir || this.nAttachCount == 0 ) 
                     {
                         this.rectBackground.HorizontalAlignment = HorizontalAlignment.Left;
                         this.rectBackground.VerticalAlignment = VerticalAlignment.Top;
@@ -369,7 +367,7 @@ namespace Dravovex.Timeline.UICommon
                     break;
                 case Dock.Bottom:
                     this.Height = 380;
-                    if ( this.previousDock != Setting.DockDir || this.nInsideCount == 0 ) 
+                    if ( this.previousDock != Setting.DockDir || this.nAttachCount == 0 ) 
                     {
                         this.rectBackground.HorizontalAlignment = HorizontalAlignment.Left;
                         this.rectBackground.VerticalAlignment = VerticalAlignment.Bottom;
@@ -401,11 +399,11 @@ namespace Dravovex.Timeline.UICommon
                     this.BeginAnimation(Popup.HorizontalOffsetProperty, this.offsetAnima, HandoffBehavior.SnapshotAndReplace);
 
                     // Places the 380-high popup directly above the timeline window's top edge.
-                    this.VerticalOffset = TopVal - this.Height;
+                    this.VerticalOffset = mainWinTop - this.Height;
                     break;
                 case Dock.Left:
                     this.Height = imgThumbnail.Height + 60;
-                    if ( this.previousDock != Setting.DockDir || this.nInsideCount == 0 ) 
+                    if ( this.previousDock != Setting.DockDir || this.nAttachCount == 0 ) 
                     {
                         this.rectBackground.HorizontalAlignment = HorizontalAlignment.Left;
                         this.rectBackground.VerticalAlignment = VerticalAlignment.Top;
@@ -445,7 +443,7 @@ namespace Dravovex.Timeline.UICommon
                     break;
                 case Dock.Right:
                     this.Height = imgThumbnail.Height + 60;
-                    if ( this.previousDock != Setting.DockDir || this.nInsideCount == 0 ) 
+                    if ( this.previousDock != Setting.DockDir || this.nAttachCount == 0 ) 
                     {
                         this.rectBackground.HorizontalAlignment = HorizontalAlignment.Left;
                         this.rectBackground.VerticalAlignment = VerticalAlignment.Top;
@@ -487,7 +485,7 @@ namespace Dravovex.Timeline.UICommon
             this.imgThumbnail.BeginAnimation(UIElement.OpacityProperty, this.opacityAnima, HandoffBehavior.SnapshotAndReplace);
             this.previousDock = Setting.DockDir;
             // Wraps to 1, not 0, so the first-show branch isn't triggered again.
-            nInsideCount++;  if (this.nInsideCount > 1000) this.nInsideCount = 1;
+            nAttachCount++;  if (this.nAttachCount > 1000) this.nAttachCount = 1;
             // The tooltip is hidden before opening, so the two don't overlap.
             ToolTipWin.HideTooltip();
             this.IsOpen = true;

@@ -147,7 +147,7 @@ namespace Dravovex.Timeline.UICommon
 
             // Captions follow the time the board is sorted by.
             DateTime time = Setting.IsCreationMode ? entity.CreateTime : entity.LastAccessTime;
-            lbDescription.Text = Setting.GetTrimedTimespanString(time) ?? string.Empty;
+            lbDescription.Text = Setting.GetTrimmedTimespanString(time) ?? string.Empty;
 
             if (isIconBound)
             {
@@ -359,7 +359,7 @@ namespace Dravovex.Timeline.UICommon
         {
             if (Setting.PreviewOperation == 0)
             {
-                TipsWindow.CancleAutoOpen();
+                TipsWindow.CancelAutoOpen();
                 TipsWindow.RegisterAutoClose();
             }
             else
@@ -391,7 +391,7 @@ namespace Dravovex.Timeline.UICommon
         {
             ToolTipWin.HideTooltip();
             PreviewWin.HidePreviewDirectly();
-            TipsWindow.CancleAutoOpen();
+            TipsWindow.CancelAutoOpen();
             TipsWindow.Hide();
 
             MRUEntity entity = Entity;

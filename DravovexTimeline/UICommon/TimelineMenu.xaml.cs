@@ -160,7 +160,7 @@ namespace Dravovex.Timeline.UICommon
             // This sets the initial button opacities and sort order for the saved mode without
             // animating.
             this.applyTimestampMode();
-            this.ApplaySortMode(false);
+            this.ApplySortMode(false);
 
             this.m_calendarWin.Opened += delegate(object ss, EventArgs ee)
             {
@@ -190,8 +190,8 @@ namespace Dravovex.Timeline.UICommon
         private void btnClose_Click(object sender, RoutedEventArgs e)
         {
             // This assumes the main window is a TimelineMainWin.
-            TimelineMainWin MainWin = Application.Current.MainWindow as TimelineMainWin;
-            MainWin.HideMainWin();
+            TimelineMainWin mainWin = Application.Current.MainWindow as TimelineMainWin;
+            mainWin.HideMainWin();
         }
 
         /// <summary>
@@ -238,7 +238,7 @@ namespace Dravovex.Timeline.UICommon
 
         private void menuMain_KeyUp(object sender, System.Windows.Input.KeyEventArgs e)
         {
-            string strDevCommand = Application.Current.TryFindResource("strDeleteAllConfirm") as string;
+            string strConfirm = Application.Current.TryFindResource("strDeleteAllConfirm") as string;
 
             // Any key with Ctrl or Shift held is ignored, so only a plain Delete press triggers
             // the delete.
@@ -258,7 +258,7 @@ namespace Dravovex.Timeline.UICommon
                 {
                     // Deletion happens only after the user answers Yes. It removes only the items
                     // that pass the current filter.
-                    if(MessageBoxResult.Yes == TimelinePopupWin.ShowDialog(strDevCommand, null, MessageBoxButton.YesNo, MessageBoxImage.Exclamation))
+                    if(MessageBoxResult.Yes == TimelinePopupWin.ShowDialog(strConfirm, null, MessageBoxButton.YesNo, MessageBoxImage.Exclamation))
                     {
                         MRUDataController.GlobalDataSource.DeleteFilteredItems();
                     }                    
@@ -275,7 +275,7 @@ namespace Dravovex.Timeline.UICommon
         /// on Setting.IsCreationMode. With animation, it also plays the mode slide and the timeline
         /// spread.
         /// </summary>
-        public  void ApplaySortMode(bool withAnimation)
+        public  void ApplySortMode(bool withAnimation)
         {
              {
                 if (Setting.IsCreationMode)
@@ -334,10 +334,10 @@ namespace Dravovex.Timeline.UICommon
         {
             if (!this.IsAnimation)
             {
-                // The mode is flipped before ApplaySortMode, which reads the new value to choose
+                // The mode is flipped before ApplySortMode, which reads the new value to choose
                 // the sort key and storyboard.
                 Setting.IsCreationMode = !Setting.IsCreationMode;
-                ApplaySortMode(true);
+                ApplySortMode(true);
             }
         }
         private void TimestampStory_begin(string s)
@@ -350,7 +350,7 @@ namespace Dravovex.Timeline.UICommon
             }
             else
             {
-                if (TimestampStoryCreate != null)
+                if (TimestampStoryRecent != null)
                     this.BeginStoryboard(TimestampStoryRecent);
             }
             // This is set even if no storyboard began. In that case Completed never fires to clear

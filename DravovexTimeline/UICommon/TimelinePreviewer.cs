@@ -14,7 +14,7 @@ namespace Dravovex.Timeline.UICommon
     /// StartPreview and EndPreview run synchronously, one preview per calling thread.
     /// RegisterPreview queues a preview on the calling thread's dispatcher: OnPrePreview then
     /// supplies the host window, the handler draws into it, and OnPostPreview reports the outcome;
-    /// DynaCanclePreview drops a queued preview or ends the shown one.
+    /// DynaCancelPreview drops a queued preview or ends the shown one.
     /// </summary>
     public static class TimelinePreviewer
     {
@@ -47,7 +47,7 @@ namespace Dravovex.Timeline.UICommon
         [ThreadStatic]
         private static IPreviewHandler currentHandler;
 
-        // The registered preview; RegisterPreview and DynaCanclePreview are called on the UI thread.
+        // The registered preview; RegisterPreview and DynaCancelPreview are called on the UI thread.
         private static IPreviewHandler dynaHandler;
         private static DispatcherOperation dynaOperation;
         private static IntPtr dynaHwnd;
@@ -75,7 +75,7 @@ namespace Dravovex.Timeline.UICommon
         /// </summary>
         public static void RegisterPreview(IntPtr hwnd, string filePath, ref RECT rect)
         {
-            DynaCanclePreview();
+            DynaCancelPreview();
 
             dynaHwnd = hwnd;
             dynaFilePath = filePath;
@@ -83,7 +83,7 @@ namespace Dravovex.Timeline.UICommon
             dynaOperation = Dispatcher.CurrentDispatcher.BeginInvoke(DispatcherPriority.Background, new ThreadStart(DynaStartPreview));
         }
 
-        public static void DynaCanclePreview()
+        public static void DynaCancelPreview()
         {
             if (dynaOperation != null)
             {

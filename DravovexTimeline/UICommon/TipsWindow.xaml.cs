@@ -51,7 +51,7 @@ namespace Dravovex.Timeline.UICommon
 
         private static PreviewInfo currentPreviewInfo;
 
-        private static TimelineItem _CurrentItem = null;
+        private static TimelineItem lastAutoOpenedItem = null;
 
         /// <summary>
         /// 当前文件项目
@@ -112,8 +112,7 @@ namespace Dravovex.Timeline.UICommon
         {
             CustomPopupPlacement p1 = new CustomPopupPlacement(new Point(0, 0), PopupPrimaryAxis.Horizontal);
             CustomPopupPlacement p2 = new CustomPopupPlacement(new Point(0, 0), PopupPrimaryAxis.Horizontal);
-            CustomPopupPlacement[] artTo = { p1,p2 };
-            return artTo;
+            return new CustomPopupPlacement[] { p1,p2 };
         }
 
         /// <summary>
@@ -221,7 +220,7 @@ namespace Dravovex.Timeline.UICommon
                 TimelineItem item = ui.GetChildItemAtPos(APIHelper.GetMousePos());
                 if (null != item && item.IsMouseOver)
                 {
-                    _CurrentItem = item;
+                    lastAutoOpenedItem = item;
                     Show(item);
                 }
             }
@@ -323,11 +322,11 @@ namespace Dravovex.Timeline.UICommon
 
                         // The preview is cancelled and the window is unlocked, and the wait cursor
                         // is cleared. This undoes what OnPrePreview set up.
-                        TimelinePreviewer.DynaCanclePreview();
-                        TimelineMainWin _this = Application.Current.MainWindow as TimelineMainWin;
-                        if (null != _this)
+                        TimelinePreviewer.DynaCancelPreview();
+                        TimelineMainWin ui = Application.Current.MainWindow as TimelineMainWin;
+                        if (null != ui)
                         {
-                            _this.IsLocked = false;
+                            ui.IsLocked = false;
                             Mouse.OverrideCursor = null;
                         }
                     }
@@ -410,7 +409,6 @@ namespace Dravovex.Timeline.UICommon
                     }
                     Instance.imgPreviewer.Visibility = Visibility.Visible;
                     Instance.previewCtlHost.Visibility = Visibility.Hidden;
-                    Instance.btnUsePreviewAsThumbnail.IsEnabled = false;   
                     Instance.imgPreviewer.Opacity = 0.5;
                     Instance.btnUsePreviewAsThumbnail.IsEnabled = false;
                     break;
@@ -456,7 +454,7 @@ namespace Dravovex.Timeline.UICommon
         /// <summary>
         /// 取消自动弹出的预览窗口
         /// </summary>
-        public static void CancleAutoOpen()
+        public static void CancelAutoOpen()
         {
             if (instance != null)
                 instance.autoOpenTimer.Stop();
@@ -469,7 +467,7 @@ namespace Dravovex.Timeline.UICommon
         public static void Show(TimelineItem item)
         {
             ToolTipWin.HideTooltip();
-            bool isReviewerEnable = false;
+            bool isPreviewerEnable = false;
             TimelineMainWin ui = Application.Current.MainWindow as TimelineMainWin;
             if (null == item || !isEnable || null == ui)
             {
@@ -485,9 +483,7 @@ namespace Dravovex.Timeline.UICommon
 
 
 
-            ImageSource iconSource = currentItem.Entity.ExtractIcons(64, 64);
-
-            instance.fileOpener.Source = iconSource;
+            instance.imgFileIcon.Source = currentItem.Entity.ExtractIcons(64, 64);
             instance.lblViewDate.Text = currentItem.Entity.LastAccessTime.ToString("MM/dd/yyyy");
             instance.lblFileName.Text = currentItem.Entity.FileName;
             instance.lblFileName.ToolTip = currentItem.Entity.FullPath;
@@ -549,7 +545,7 @@ namespace Dravovex.Timeline.UICommon
                 instance.previewCtlHost.Visibility = Visibility.Visible;
                 CalcTipsWindowSize(true);
                 instance.btnUsePreviewAsThumbnail.IsEnabled = false;
-                isReviewerEnable = true;
+                isPreviewerEnable = true;
             }
 
             //根据应用程序的工作面积判断预览窗口的位置
@@ -585,12 +581,12 @@ namespace Dravovex.Timeline.UICommon
             // The popup is centered horizontally on the item, and the animation target is kept
             // within the screen's left and right bounds.
             DoubleAnimation offsetAnim = new DoubleAnimation(posPoint.X - instance.Width / 2, duration);
-            if ((double)offsetAnim.To.GetValueOrDefault() < ((ScreenHelper.GetBounds(actualScreen).Left / scale.Width)) &&
+            if (offsetAnim.To.GetValueOrDefault() < ((ScreenHelper.GetBounds(actualScreen).Left / scale.Width)) &&
                 offsetAnim.To.HasValue)
             {
                 offsetAnim.To = ScreenHelper.GetBounds(actualScreen).Left / scale.Width;
             }
-            if ((double)offsetAnim.To.GetValueOrDefault() > ((ScreenHelper.GetBounds(actualScreen).Right/ scale.Width)
+            if (offsetAnim.To.GetValueOrDefault() > ((ScreenHelper.GetBounds(actualScreen).Right/ scale.Width)
                 - instance.Width) &&
                 offsetAnim.To.HasValue)
             {
@@ -609,7 +605,7 @@ namespace Dravovex.Timeline.UICommon
             }
             // The preview handler is registered only after the slide finishes, so it renders into
             // the host at its final position.
-            if (isReviewerEnable)
+            if (isPreviewerEnable)
             {
                 offsetAnim.Completed += offsetAnim_Completed;
             }
@@ -623,7 +619,7 @@ namespace Dravovex.Timeline.UICommon
                 Application.Current.Dispatcher.Invoke(DispatcherPriority.Normal, new ThreadStart(delegate
                 {
                     instance.BeginAnimation(Popup.HorizontalOffsetProperty, null);
-                    instance.HorizontalOffset = (double)(offsetAnim.To.Value);
+                    instance.HorizontalOffset = offsetAnim.To.Value;
                 }));
             }
 
@@ -663,16 +659,16 @@ namespace Dravovex.Timeline.UICommon
 
             Size scale = ui.GetScaleValueByDPI();
             // 屏幕的实际高度和宽度(屏幕模式设置)
-            double actualHeightPixl = ScreenHelper.GetBounds(screen).Height;
-            double actualWidthPixl = ScreenHelper.GetBounds(screen).Width;
+            double actualHeightPixel = ScreenHelper.GetBounds(screen).Height;
+            double actualWidthPixel = ScreenHelper.GetBounds(screen).Width;
             // These ratios compare the screen to a 1280x1024 baseline. On a 1920x1080 screen, the
             // fixed 500x400 host becomes 750x421.
-            float editTimes4Eidth = (float)actualWidthPixl / 1280f;
-            float editTimesHeight = (float)actualHeightPixl / 1024f;
+            float editTimesWidth = (float)actualWidthPixel / 1280f;
+            float editTimesHeight = (float)actualHeightPixel / 1024f;
 
             if (isCalcPreviewRect)
             {
-                instance.previewCtlHost.Width = (int)(maxWidth * editTimes4Eidth);
+                instance.previewCtlHost.Width = (int)(maxWidth * editTimesWidth);
                 instance.previewCtlHost.Height = (int)(maxHeight * editTimesHeight);
                 // On screens shorter than 1024 pixels, the host loses a further 18 pixels of
                 // height so it still fits inside the popup.
@@ -685,7 +681,7 @@ namespace Dravovex.Timeline.UICommon
                 destRect = new RECT(new Rect(0, 0, instance.previewCtlHost.Width * scale.Width, instance.previewCtlHost.Height * scale.Height));
                 // The window size adds 10 and 58 to the host size to allow for the padding and the
                 // title bar. Both are then scaled by the same screen ratios as the host.
-                instance.Width = (int)((maxWidth + 10) * editTimes4Eidth);
+                instance.Width = (int)((maxWidth + 10) * editTimesWidth);
                 instance.Height = (int)((maxHeight + 58) * editTimesHeight);
             }
             else
@@ -728,9 +724,9 @@ namespace Dravovex.Timeline.UICommon
 
                 // The popup never gets narrower than 90% of the maximum width plus padding, so the
                 // title bar keeps a usable width even for small images.
-                if (instance.Width < ((maxWidth*0.9 + 10)*editTimes4Eidth))
+                if (instance.Width < ((maxWidth*0.9 + 10)*editTimesWidth))
                 {
-                    instance.Width = (maxWidth*0.9+10) * editTimes4Eidth;
+                    instance.Width = (maxWidth*0.9+10) * editTimesWidth;
                 }
                 if (instance.Height < (maxHeight/2*editTimesHeight))
                 {
