@@ -538,7 +538,7 @@ namespace Dravovex.Common
         /// <summary>
         /// The preset data file, next to the program.
         /// </summary>
-        public static string GetThePersetdataPath()
+        public static string GetPresetDataPath()
         {
             return Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ReelTime.presetdata.xml");
         }

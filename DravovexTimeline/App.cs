@@ -39,9 +39,9 @@ namespace Dravovex.Timeline
             brushs.Source = new Uri("Theme/brushs.xaml", UriKind.Relative);
             this.Resources.MergedDictionaries.Add(brushs);
 
-            ResourceDictionary VeldeVioStyle = new ResourceDictionary();
-            VeldeVioStyle.Source = new Uri("Theme/VeldeVioStyle.xaml", UriKind.Relative);
-            this.Resources.MergedDictionaries.Add(VeldeVioStyle);
+            ResourceDictionary FilterToggleButtonStyle = new ResourceDictionary();
+            FilterToggleButtonStyle.Source = new Uri("Theme/FilterToggleButtonStyle.xaml", UriKind.Relative);
+            this.Resources.MergedDictionaries.Add(FilterToggleButtonStyle);
 
             ResourceDictionary GardavanPushButtonStyle = new ResourceDictionary();
             GardavanPushButtonStyle.Source = new Uri("Theme/GardavanPushButtonStyle.xaml", UriKind.Relative);
@@ -93,8 +93,7 @@ namespace Dravovex.Timeline
             {
 
                 Screen sn = ScreenHelper.GetScreenByIndex(m);
-                System.Drawing.Rectangle r1 = sn.WorkingArea;
-                if (r1 == sn.Bounds)
+                if (sn.WorkingArea == sn.Bounds)
                 {
                     continue;
                 }
@@ -127,9 +126,9 @@ namespace Dravovex.Timeline
         {
             // Matches "/name" or "/name:value"; $1 is the option name and $2 its value, for
             // example "/c:fr-FR" sets both cultures to fr-FR.
-            System.Text.RegularExpressions.Regex reg = new System.Text.RegularExpressions.Regex("^/(?<culture>[a-zA-Z]+):?(?<para>[a-zA-Z-]+)?");
+            System.Text.RegularExpressions.Regex reg = new System.Text.RegularExpressions.Regex("^/(?<option>[a-zA-Z]+):?(?<para>[a-zA-Z-]+)?");
             System.Text.RegularExpressions.Match ma;
-            string culture;
+            string option;
             string para;
 
             foreach (string param in args)
@@ -137,9 +136,9 @@ namespace Dravovex.Timeline
                 ma = reg.Match(param);
                 if (null != ma && ma.Success)
                 {
-                    culture = ma.Result("$1");
+                    option = ma.Result("$1");
                     para = ma.Result("$2");
-                    switch (culture.ToLower())
+                    switch (option.ToLower())
                     {
                         case "c":
                         case "cu":
@@ -200,7 +199,7 @@ namespace Dravovex.Timeline
                     // during that work; the home command starts with no splash.
                     if (!htPara.Contains(AppStartupCommand.HOME))
                     {
-                        ShowPlayer();
+                        ShowSplash();
                     }
 
                     // Initialise the logger factory and thereby the logger
@@ -319,20 +318,18 @@ namespace Dravovex.Timeline
 
         #region Process Display
 
-        static void ShowPlayer()
+        static void ShowSplash()
         {
             System.Diagnostics.ProcessStartInfo psInfo = new System.Diagnostics.ProcessStartInfo();
             string path = System.IO.Path.GetDirectoryName(System.Diagnostics.Process.GetCurrentProcess().MainModule.FileName);
             psInfo.FileName = System.IO.Path.Combine(path, "GardavanRTSplashScreen.exe");
             if (System.IO.File.Exists(psInfo.FileName))
             {
-                proShow = System.Diagnostics.Process.Start(psInfo);
+                splashProcess = System.Diagnostics.Process.Start(psInfo);
             }
         }
 
-        static System.Diagnostics.Process proShow = null;
-
-        private static System.Threading.ThreadStart ag = null;
+        static System.Diagnostics.Process splashProcess = null;
 
         /// <summary>
         /// When main window initialized, close startupwin.
@@ -341,23 +338,23 @@ namespace Dravovex.Timeline
         {
             // Waits until the splash process can receive messages, so that its window can be
             // found.
-            if (proShow != null)
+            if (splashProcess != null)
             {
                 try
                 {
-                    proShow.WaitForInputIdle();
+                    splashProcess.WaitForInputIdle();
                 }
                 catch (InvalidOperationException)
                 {
                     // The splash has already exited; its window, if any, is looked for below.
                 }
             }
-            IntPtr it = FindWindow("SplashScreenClass", "SplashScreenTitle");
-            if (!it.Equals(System.IntPtr.Zero))
+            IntPtr hWndSplash = FindWindow("SplashScreenClass", "SplashScreenTitle");
+            if (!hWndSplash.Equals(System.IntPtr.Zero))
             {
-                // proShow is cleared only when the window was found, so a later call tries again.
-                SendMessage(it, WM_CLOSE, IntPtr.Zero, IntPtr.Zero);
-                proShow = null;
+                // splashProcess is cleared only when the window was found, so a later call tries again.
+                SendMessage(hWndSplash, WM_CLOSE, IntPtr.Zero, IntPtr.Zero);
+                splashProcess = null;
             }
         }
 

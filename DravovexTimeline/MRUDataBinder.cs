@@ -25,7 +25,7 @@ namespace Dravovex.Timeline
         /// these are null, all service calls are skipped.
         /// </summary>
         static IMRUDataService clientDataService = null;
-        static RemoteEventProxy removeEventProxy = null;
+        static RemoteEventProxy remoteEventProxy = null;
         System.Runtime.Remoting.Channels.Ipc.IpcChannel clientChannel;
 
         System.Windows.Threading.DispatcherTimer autoSaveTimer;
@@ -118,8 +118,7 @@ namespace Dravovex.Timeline
                     // catch, and Start returns false.
                     ChannelServices.RegisterChannel(clientChannel, true);                                      
 
-                    string endpointAddress = "";
-                    endpointAddress = "ipc://" + System.Environment.UserName + "_TimelineDataServer/MRUDataService.rem";
+                    string endpointAddress = "ipc://" + System.Environment.UserName + "_TimelineDataServer/MRUDataService.rem";
 
                     // 获取Server对象的引用。                  
                     clientDataService = Activator.GetObject(typeof(IMRUDataService), endpointAddress, null) as IMRUDataService;                    
@@ -178,8 +177,7 @@ namespace Dravovex.Timeline
                     {
                         if (key != null)
                         {
-                            object obj = null;
-                            obj = key.GetValue("AutoSavingTime");
+                            object obj = key.GetValue("AutoSavingTime");
                             if (obj != null)
                             {
                                 saveTimeInRegistry = obj.ToString();
@@ -253,8 +251,8 @@ namespace Dravovex.Timeline
             {
                 try
                 {
-                    removeEventProxy = new RemoteEventProxy(this);
-                    clientDataService.SetEventProxy(removeEventProxy);
+                    remoteEventProxy = new RemoteEventProxy(this);
+                    clientDataService.SetEventProxy(remoteEventProxy);
                 }
                 catch (Exception ex)
                 {
@@ -294,12 +292,12 @@ namespace Dravovex.Timeline
                 }
                 else
                 {
-                    string OldData = APIHelper.GetThePersetdataPath();
-                    if (File.Exists(OldData))
+                    string presetDataPath = APIHelper.GetPresetDataPath();
+                    if (File.Exists(presetDataPath))
                     {
                         try
                         {
-                            m_MRULocalFileCollection.LoadFromFile(OldData, true);
+                            m_MRULocalFileCollection.LoadFromFile(presetDataPath, true);
                         }
                         catch (Exception ex)
                         {

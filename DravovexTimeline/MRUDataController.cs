@@ -161,12 +161,12 @@ namespace Dravovex.Timeline
         {
             this.m_FilterList.Clear();
         }
-        public void CurrentFilter(MRUFilter mruFillter)
+        public void AddFilter(MRUFilter mruFilter)
         {
 
             // Filters add up: an item must pass every filter in the list, and nothing removes one
             // filter alone, only ClearFilter or setting DefaultFilter.
-            m_FilterList.Add(mruFillter);
+            m_FilterList.Add(mruFilter);
 
             if (m_ViewSource.View != null)
             {
@@ -177,7 +177,7 @@ namespace Dravovex.Timeline
             //this used to clear the wait queue to improve the performance during fast type
             DynaPreviewContentExtractor.ClearWaitQueue();
 
-            m_PreviousFilter = mruFillter;
+            m_PreviousFilter = mruFilter;
         }
 
         public void SortViewSource(string sortLimitation, ListSortDirection direction)
@@ -225,7 +225,7 @@ namespace Dravovex.Timeline
             // A null item is left with the Accepted value the event arrived with.
             if (entity != null)
             {
-                bool bMatchFilter = false;;
+                bool bMatchFilter = false;
                 
                 for (int i = 0; i < m_FilterList.Count; i++)
                 {

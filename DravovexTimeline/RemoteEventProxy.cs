@@ -1,6 +1,4 @@
 using System;
-using mix = System.Windows;
-using thd = System.Threading;
 
 using Dravovex.Timeline.UICommon;
 using Dravovex.DataProcess;

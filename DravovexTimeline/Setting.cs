@@ -34,7 +34,7 @@ namespace Dravovex.Timeline
         public static readonly double  TimelineItemMinScaleRatio    = 0.47;
         public static readonly Duration TimelineScrollDuration      = new Duration(TimeSpan.FromMilliseconds(500));
         public static readonly Duration MainWinShowHideAnimationDuration = new Duration(TimeSpan.FromSeconds(0.3));
-        public static readonly TimeSpan MainWinIdelToHideTimespan   = TimeSpan.FromSeconds(5.0d);
+        public static readonly TimeSpan MainWinIdleToHideTimespan   = TimeSpan.FromSeconds(5.0d);
         public static readonly Duration TimelineItemOpenAnimDuration= new Duration(TimeSpan.FromSeconds(0.2));
         public static readonly double   TimelineItemOpenAnimMinAlpha= 0.1;
         public static readonly double   TimelineItemOpenAnimMaxScale= 1.4;
@@ -52,7 +52,7 @@ namespace Dravovex.Timeline
         public static readonly double   FilterListExpanderWidthRatio = 0.04;
         public static readonly double   FilterListLabelWidthRatio  = 0.8;
         public static          double   FilterImageWidthAndHeight  = 20;
-        public static readonly double   FilterExpandeLabelrWidth   = 100;
+        public static readonly double   FilterExpanderLabelWidth   = 100;
         public static          double   AppFileItemWidthAndHeight  = 32;
         public static readonly double   MaxNumberOfComboBoxItem    = 16;
 
@@ -79,16 +79,16 @@ namespace Dravovex.Timeline
         }
 
         public static string m_InvalidFilter = "InvalidFilterExt";
-        private static Brush      m_FilterItemSelectedLabelBrushVeriable = null;
-        private static Brush      m_FilterItemExpanderSelectedBrushVeriable = null;
-        private static Brush      m_FilterItemExpanderHoverBrushVeriable = null;
-        private static Brush      m_FilterItemExpanderNormalBrushVeriable = null;
-        private static Style      m_FilterItemLabelStyleVeriable = null;
-        private static Style      m_FilterItemImageTooltipStyleVeriable = null;
+        private static Brush      m_FilterItemLabelSelectedBrush = null;
+        private static Brush      m_FilterItemExpanderSelectedBrush = null;
+        private static Brush      m_FilterItemExpanderHoverBrush = null;
+        private static Brush      m_FilterItemExpanderNormalBrush = null;
+        private static Style      m_FilterItemLabelStyle = null;
+        private static Style      m_FilterItemImageTooltipStyle = null;
         private static Style      m_FilterItemNormalStyle = null;
         private static Style      m_FilterItemHoverStyle = null;
         private static Style      m_FilterItemSelectedStyle = null;
-        private static Style      m_FileterItemNormalStyleWithExpander = null;
+        private static Style      m_FilterItemNormalStyleWithExpander = null;
 
         public static Style FilterItemNormalStyle
         {
@@ -98,7 +98,7 @@ namespace Dravovex.Timeline
                 {
                     if (m_FilterItemNormalStyle == null)
                     {
-                        m_FilterItemNormalStyle = Application.Current.TryFindResource("JalvaLix") as Style;
+                        m_FilterItemNormalStyle = Application.Current.TryFindResource("FilterItemButtonStyle") as Style;
                     }
                     return m_FilterItemNormalStyle;
                 }
@@ -136,7 +136,7 @@ namespace Dravovex.Timeline
                 {
                     if (m_FilterItemSelectedStyle == null)
                     {
-                        m_FilterItemSelectedStyle = Application.Current.TryFindResource("JalvaLix") as Style;
+                        m_FilterItemSelectedStyle = Application.Current.TryFindResource("FilterItemButtonStyle") as Style;
                     }
                     return m_FilterItemSelectedStyle;
                 }
@@ -147,17 +147,17 @@ namespace Dravovex.Timeline
             }
         }
 
-        public static Style FileterItemNormalStyleWithExpander
+        public static Style FilterItemNormalStyleWithExpander
         {
             get
             {
                 try
                 {
-                    if (m_FileterItemNormalStyleWithExpander == null)
+                    if (m_FilterItemNormalStyleWithExpander == null)
                     {
-                        m_FileterItemNormalStyleWithExpander = Application.Current.TryFindResource("JalvaLix") as Style;
+                        m_FilterItemNormalStyleWithExpander = Application.Current.TryFindResource("FilterItemButtonStyle") as Style;
                     }
-                    return m_FileterItemNormalStyleWithExpander;
+                    return m_FilterItemNormalStyleWithExpander;
                 }
                 catch (Exception)
                 {
@@ -166,17 +166,17 @@ namespace Dravovex.Timeline
             }
         }
 
-        public static Brush m_FilterItemLabelSelectedBrush
+        public static Brush FilterItemLabelSelectedBrush
         {
             get
             {
                 try
                 {
-                    if (m_FilterItemSelectedLabelBrushVeriable == null)
+                    if (m_FilterItemLabelSelectedBrush == null)
                     {
-                        m_FilterItemSelectedLabelBrushVeriable = Application.Current.TryFindResource("BrushLabelFilterItem.Selected") as Brush;
+                        m_FilterItemLabelSelectedBrush = Application.Current.TryFindResource("BrushLabelFilterItem.Selected") as Brush;
                     }
-                    return m_FilterItemSelectedLabelBrushVeriable;
+                    return m_FilterItemLabelSelectedBrush;
                 }
                 catch (Exception)
                 {
@@ -184,17 +184,17 @@ namespace Dravovex.Timeline
                 }
             }
         }
-        public static Style m_FilterItemLabelStyle
+        public static Style FilterItemLabelStyle
         {
             get
             {
                 try
                 {
-                    if (m_FilterItemLabelStyleVeriable == null)
+                    if (m_FilterItemLabelStyle == null)
                     {
-                        m_FilterItemLabelStyleVeriable = Application.Current.TryFindResource("StyleFilterControlFilterItem.Label") as Style;
+                        m_FilterItemLabelStyle = Application.Current.TryFindResource("StyleFilterControlFilterItem.Label") as Style;
                     }
-                    return m_FilterItemLabelStyleVeriable;
+                    return m_FilterItemLabelStyle;
                 }
                 catch (Exception)
                 {
@@ -203,17 +203,17 @@ namespace Dravovex.Timeline
             }
         }
 
-        public static Style m_FilterItemImageTooltipStyle
+        public static Style FilterItemImageTooltipStyle
         {
             get
             {
                 try
                 {
-                    if (m_FilterItemImageTooltipStyleVeriable == null)
+                    if (m_FilterItemImageTooltipStyle == null)
                     {
-                        m_FilterItemImageTooltipStyleVeriable = Application.Current.TryFindResource("ApplicationFilter.Tooltip") as Style;
+                        m_FilterItemImageTooltipStyle = Application.Current.TryFindResource("ApplicationFilter.Tooltip") as Style;
                     }
-                    return m_FilterItemImageTooltipStyleVeriable;
+                    return m_FilterItemImageTooltipStyle;
                 }
                 catch (Exception)
                 {
@@ -228,11 +228,11 @@ namespace Dravovex.Timeline
             {
                 try
                 {
-                    if (m_FilterItemExpanderSelectedBrushVeriable == null)
+                    if (m_FilterItemExpanderSelectedBrush == null)
                     {
-                        m_FilterItemExpanderSelectedBrushVeriable = Application.Current.TryFindResource("BrushExpanderFilterItem.Selected") as Brush;
+                        m_FilterItemExpanderSelectedBrush = Application.Current.TryFindResource("BrushExpanderFilterItem.Selected") as Brush;
                     }
-                    return m_FilterItemExpanderSelectedBrushVeriable;
+                    return m_FilterItemExpanderSelectedBrush;
                 }
                 catch (Exception)
                 {
@@ -247,11 +247,11 @@ namespace Dravovex.Timeline
             {
                 try
                 {
-                    if (m_FilterItemExpanderNormalBrushVeriable == null)
+                    if (m_FilterItemExpanderNormalBrush == null)
                     {
-                        m_FilterItemExpanderNormalBrushVeriable = Application.Current.TryFindResource("BrushExpanderFilterItem.Normal") as Brush;
+                        m_FilterItemExpanderNormalBrush = Application.Current.TryFindResource("BrushExpanderFilterItem.Normal") as Brush;
                     }
-                    return m_FilterItemExpanderNormalBrushVeriable;
+                    return m_FilterItemExpanderNormalBrush;
                 }
                 catch (Exception)
                 {
@@ -266,11 +266,11 @@ namespace Dravovex.Timeline
             {
                 try
                 {
-                    if (m_FilterItemExpanderHoverBrushVeriable == null)
+                    if (m_FilterItemExpanderHoverBrush == null)
                     {
-                        m_FilterItemExpanderHoverBrushVeriable = Application.Current.TryFindResource("BrushExpanderFilterItem.Hover") as Brush;
+                        m_FilterItemExpanderHoverBrush = Application.Current.TryFindResource("BrushExpanderFilterItem.Hover") as Brush;
                     }
-                    return m_FilterItemExpanderHoverBrushVeriable;
+                    return m_FilterItemExpanderHoverBrush;
                 }
                 catch (Exception)
                 {
@@ -351,7 +351,7 @@ namespace Dravovex.Timeline
         public static ModifierKeys Bring2FrontHotkeyModifier        = ModifierKeys.Windows;
         public static int    CloseHotkeyID                          = 2;
         public static char   CloseHotkey                            = 'C';
-        public static ModifierKeys CloseHotkeyIDModifier            = ModifierKeys.Windows;
+        public static ModifierKeys CloseHotkeyModifier              = ModifierKeys.Windows;
 
         // filter list
         // Development team decide not to merge document, text and html.
@@ -368,50 +368,50 @@ namespace Dravovex.Timeline
         public static TimeSpan      FileTimelength                  = new TimeSpan(365, 0, 0, 0);
         public static int           nday                            = FileTimelength.Days;
         #region Time Span
-        private static Dictionary<TimeSpan, string> timespan2TimlineDescriptionDictionaryInstance = null;
-        public static Dictionary<TimeSpan, string> Timespan2TimlineDescriptionDictionary
+        private static Dictionary<TimeSpan, string> timespan2TimelineDescriptionDictionaryInstance = null;
+        public static Dictionary<TimeSpan, string> Timespan2TimelineDescriptionDictionary
         {
             get
             {
-                if (timespan2TimlineDescriptionDictionaryInstance == null)
+                if (timespan2TimelineDescriptionDictionaryInstance == null)
                 {
-                    timespan2TimlineDescriptionDictionaryInstance = new Dictionary<TimeSpan, string>();
-                    // Keys must be added in descending order because GetTrimedTimespan returns the
+                    timespan2TimelineDescriptionDictionaryInstance = new Dictionary<TimeSpan, string>();
+                    // Keys must be added in descending order because GetTrimmedTimespan returns the
                     // first key that is not above the span. Adding a key out of order would shadow
                     // the smaller keys after it.
-                    timespan2TimlineDescriptionDictionaryInstance.Add(TimeSpan.FromDays(729), Application.Current.TryFindResource("strLongAgo") as string);
-                    timespan2TimlineDescriptionDictionaryInstance.Add(TimeSpan.FromDays(365), Application.Current.TryFindResource("str1Year") as string);
-                    timespan2TimlineDescriptionDictionaryInstance.Add(TimeSpan.FromDays(180), Application.Current.TryFindResource("str6Month") as string);
-                    timespan2TimlineDescriptionDictionaryInstance.Add(TimeSpan.FromDays(150), Application.Current.TryFindResource("str5Month") as string);
-                    timespan2TimlineDescriptionDictionaryInstance.Add(TimeSpan.FromDays(120), Application.Current.TryFindResource("str4Month") as string);
-                    timespan2TimlineDescriptionDictionaryInstance.Add(TimeSpan.FromDays(90), Application.Current.TryFindResource("str3Month") as string);
-                    timespan2TimlineDescriptionDictionaryInstance.Add(TimeSpan.FromDays(60), Application.Current.TryFindResource("str2Month") as string);
-                    timespan2TimlineDescriptionDictionaryInstance.Add(TimeSpan.FromDays(30), Application.Current.TryFindResource("str1Month") as string);
-                    timespan2TimlineDescriptionDictionaryInstance.Add(TimeSpan.FromDays(21), Application.Current.TryFindResource("str3Week") as string);
-                    timespan2TimlineDescriptionDictionaryInstance.Add(TimeSpan.FromDays(14), Application.Current.TryFindResource("str2Week") as string);
-                    timespan2TimlineDescriptionDictionaryInstance.Add(TimeSpan.FromDays(7), Application.Current.TryFindResource("str1Week") as string);
-                    timespan2TimlineDescriptionDictionaryInstance.Add(TimeSpan.FromDays(6), Application.Current.TryFindResource("str6Day") as string);
-                    timespan2TimlineDescriptionDictionaryInstance.Add(TimeSpan.FromDays(5), Application.Current.TryFindResource("str5Day") as string);
-                    timespan2TimlineDescriptionDictionaryInstance.Add(TimeSpan.FromDays(4), Application.Current.TryFindResource("str4Day") as string);
-                    timespan2TimlineDescriptionDictionaryInstance.Add(TimeSpan.FromDays(3), Application.Current.TryFindResource("str3Day") as string);
-                    timespan2TimlineDescriptionDictionaryInstance.Add(TimeSpan.FromDays(2), Application.Current.TryFindResource("str2Day") as string);
-                    timespan2TimlineDescriptionDictionaryInstance.Add(TimeSpan.FromDays(1), Application.Current.TryFindResource("str1Day") as string);
-                    timespan2TimlineDescriptionDictionaryInstance.Add(TimeSpan.FromHours(18), Application.Current.TryFindResource("str18Hour") as string);
-                    timespan2TimlineDescriptionDictionaryInstance.Add(TimeSpan.FromHours(12), Application.Current.TryFindResource("str12Hour") as string);
-                    timespan2TimlineDescriptionDictionaryInstance.Add(TimeSpan.FromHours(6), Application.Current.TryFindResource("str6Hour") as string);
-                    timespan2TimlineDescriptionDictionaryInstance.Add(TimeSpan.FromMinutes(60), Application.Current.TryFindResource("str1Hour") as string);
-                    timespan2TimlineDescriptionDictionaryInstance.Add(TimeSpan.FromMinutes(45), Application.Current.TryFindResource("str45Min") as string);
-                    timespan2TimlineDescriptionDictionaryInstance.Add(TimeSpan.FromMinutes(30), Application.Current.TryFindResource("str30Min") as string);
-                    timespan2TimlineDescriptionDictionaryInstance.Add(TimeSpan.FromMinutes(15), Application.Current.TryFindResource("str15Min") as string);
-                    timespan2TimlineDescriptionDictionaryInstance.Add(TimeSpan.FromMinutes(10), Application.Current.TryFindResource("str10Min") as string);
-                    timespan2TimlineDescriptionDictionaryInstance.Add(TimeSpan.FromMinutes(5), Application.Current.TryFindResource("str5Min") as string);
-                    timespan2TimlineDescriptionDictionaryInstance.Add(TimeSpan.FromSeconds(60), Application.Current.TryFindResource("str1Min") as string);
-                    timespan2TimlineDescriptionDictionaryInstance.Add(TimeSpan.FromSeconds(30), Application.Current.TryFindResource("str30Sec") as string);
+                    timespan2TimelineDescriptionDictionaryInstance.Add(TimeSpan.FromDays(729), Application.Current.TryFindResource("strLongAgo") as string);
+                    timespan2TimelineDescriptionDictionaryInstance.Add(TimeSpan.FromDays(365), Application.Current.TryFindResource("str1Year") as string);
+                    timespan2TimelineDescriptionDictionaryInstance.Add(TimeSpan.FromDays(180), Application.Current.TryFindResource("str6Month") as string);
+                    timespan2TimelineDescriptionDictionaryInstance.Add(TimeSpan.FromDays(150), Application.Current.TryFindResource("str5Month") as string);
+                    timespan2TimelineDescriptionDictionaryInstance.Add(TimeSpan.FromDays(120), Application.Current.TryFindResource("str4Month") as string);
+                    timespan2TimelineDescriptionDictionaryInstance.Add(TimeSpan.FromDays(90), Application.Current.TryFindResource("str3Month") as string);
+                    timespan2TimelineDescriptionDictionaryInstance.Add(TimeSpan.FromDays(60), Application.Current.TryFindResource("str2Month") as string);
+                    timespan2TimelineDescriptionDictionaryInstance.Add(TimeSpan.FromDays(30), Application.Current.TryFindResource("str1Month") as string);
+                    timespan2TimelineDescriptionDictionaryInstance.Add(TimeSpan.FromDays(21), Application.Current.TryFindResource("str3Week") as string);
+                    timespan2TimelineDescriptionDictionaryInstance.Add(TimeSpan.FromDays(14), Application.Current.TryFindResource("str2Week") as string);
+                    timespan2TimelineDescriptionDictionaryInstance.Add(TimeSpan.FromDays(7), Application.Current.TryFindResource("str1Week") as string);
+                    timespan2TimelineDescriptionDictionaryInstance.Add(TimeSpan.FromDays(6), Application.Current.TryFindResource("str6Day") as string);
+                    timespan2TimelineDescriptionDictionaryInstance.Add(TimeSpan.FromDays(5), Application.Current.TryFindResource("str5Day") as string);
+                    timespan2TimelineDescriptionDictionaryInstance.Add(TimeSpan.FromDays(4), Application.Current.TryFindResource("str4Day") as string);
+                    timespan2TimelineDescriptionDictionaryInstance.Add(TimeSpan.FromDays(3), Application.Current.TryFindResource("str3Day") as string);
+                    timespan2TimelineDescriptionDictionaryInstance.Add(TimeSpan.FromDays(2), Application.Current.TryFindResource("str2Day") as string);
+                    timespan2TimelineDescriptionDictionaryInstance.Add(TimeSpan.FromDays(1), Application.Current.TryFindResource("str1Day") as string);
+                    timespan2TimelineDescriptionDictionaryInstance.Add(TimeSpan.FromHours(18), Application.Current.TryFindResource("str18Hour") as string);
+                    timespan2TimelineDescriptionDictionaryInstance.Add(TimeSpan.FromHours(12), Application.Current.TryFindResource("str12Hour") as string);
+                    timespan2TimelineDescriptionDictionaryInstance.Add(TimeSpan.FromHours(6), Application.Current.TryFindResource("str6Hour") as string);
+                    timespan2TimelineDescriptionDictionaryInstance.Add(TimeSpan.FromMinutes(60), Application.Current.TryFindResource("str1Hour") as string);
+                    timespan2TimelineDescriptionDictionaryInstance.Add(TimeSpan.FromMinutes(45), Application.Current.TryFindResource("str45Min") as string);
+                    timespan2TimelineDescriptionDictionaryInstance.Add(TimeSpan.FromMinutes(30), Application.Current.TryFindResource("str30Min") as string);
+                    timespan2TimelineDescriptionDictionaryInstance.Add(TimeSpan.FromMinutes(15), Application.Current.TryFindResource("str15Min") as string);
+                    timespan2TimelineDescriptionDictionaryInstance.Add(TimeSpan.FromMinutes(10), Application.Current.TryFindResource("str10Min") as string);
+                    timespan2TimelineDescriptionDictionaryInstance.Add(TimeSpan.FromMinutes(5), Application.Current.TryFindResource("str5Min") as string);
+                    timespan2TimelineDescriptionDictionaryInstance.Add(TimeSpan.FromSeconds(60), Application.Current.TryFindResource("str1Min") as string);
+                    timespan2TimelineDescriptionDictionaryInstance.Add(TimeSpan.FromSeconds(30), Application.Current.TryFindResource("str30Sec") as string);
                     // The zero entry is the floor: any non-negative span matches at least this
                     // key.
-                    timespan2TimlineDescriptionDictionaryInstance.Add(TimeSpan.FromSeconds(0), Application.Current.TryFindResource("strNow") as string);
+                    timespan2TimelineDescriptionDictionaryInstance.Add(TimeSpan.FromSeconds(0), Application.Current.TryFindResource("strNow") as string);
                 }
-                return timespan2TimlineDescriptionDictionaryInstance;
+                return timespan2TimelineDescriptionDictionaryInstance;
             }
         }
 
@@ -420,9 +420,9 @@ namespace Dravovex.Timeline
         /// key not above the span is the nearest lower bucket. For example, 40 days passes 729,
         /// 365, 180, 150, 120, 90 and 60, then stops at 30 days and gives the one-month label.
         /// </summary>
-        public static TimeSpan GetTrimedTimespan(TimeSpan timespan)
+        public static TimeSpan GetTrimmedTimespan(TimeSpan timespan)
         {
-            foreach (TimeSpan timelineTimespan in Timespan2TimlineDescriptionDictionary.Keys)
+            foreach (TimeSpan timelineTimespan in Timespan2TimelineDescriptionDictionary.Keys)
             {
                 if (timelineTimespan <= timespan)
                 {
@@ -434,13 +434,12 @@ namespace Dravovex.Timeline
             return TimeSpan.FromDays(0);
         }
 
-        public static string GetTrimedTimespanString(DateTime time)
+        public static string GetTrimmedTimespanString(DateTime time)
         {
             // A time in the future gives a negative span; that falls through to zero and reads as
             // "now".
-            TimeSpan displayTimespan = GetTrimedTimespan(DateTime.Now - time);
-            string retString = Timespan2TimlineDescriptionDictionary[displayTimespan];
-            return retString;
+            TimeSpan displayTimespan = GetTrimmedTimespan(DateTime.Now - time);
+            return Timespan2TimelineDescriptionDictionary[displayTimespan];
         }
         #endregion
 
@@ -614,10 +613,9 @@ namespace Dravovex.Timeline
                         string dir = reader.GetAttribute(@"DockDirection");
                         if (!string.IsNullOrEmpty(dir))
                         {
-                            string tDir = dir.Trim().ToLower();
                             // Any value other than "top", including "left" or "right", falls back
                             // to docking at the bottom.
-                            switch (tDir)
+                            switch (dir.Trim().ToLower())
                             {
                                 case @"top":
                                     DockDir = Dock.Top;
@@ -693,7 +691,7 @@ namespace Dravovex.Timeline
                                     }
                                     // Anything other than "true" in any case, including typos,
                                     // reads as not selected.
-                                    isSelectedBool = isSelected.Equals("true", StringComparison.CurrentCultureIgnoreCase) ? true : false;
+                                    isSelectedBool = isSelected.Equals("true", StringComparison.CurrentCultureIgnoreCase);
 
                                     TypeFilterItemData typeFilterItemData = new TypeFilterItemData(name, filter, isSelectedBool);
                                     // The constructor copies the filter into the default; this
@@ -716,17 +714,17 @@ namespace Dravovex.Timeline
 
             // Load 'key->value' from registry
             {
-                RegistryKey readClsid = null;
+                RegistryKey reelTimeKey = null;
                 object tempObject;
                 try
                 {
                     // Opened with default read access, independently of the earlier capacity
                     // lookup.
-                    readClsid = Registry.LocalMachine.OpenSubKey(@"Software\SOLVIMEX\ReelTime");
-                    if (readClsid != null)
+                    reelTimeKey = Registry.LocalMachine.OpenSubKey(@"Software\SOLVIMEX\ReelTime");
+                    if (reelTimeKey != null)
                     {
                         // A missing value keeps the current step.
-                        tempObject = readClsid.GetValue(@"MouseWheelDelta", SlidingDelta);
+                        tempObject = reelTimeKey.GetValue(@"MouseWheelDelta", SlidingDelta);
                         if (tempObject != null)
                         {
                             Int32.TryParse(tempObject.ToString(), out SlidingDelta);
@@ -743,27 +741,27 @@ namespace Dravovex.Timeline
                         }
                         // Passing the current field as the fallback means a missing value keeps
                         // the value already loaded.
-                        tempObject = readClsid.GetValue(@"VegaLayout", VegaLayout);
+                        tempObject = reelTimeKey.GetValue(@"VegaLayout", VegaLayout);
                         if (tempObject != null)
                         {
                             Int32.TryParse(tempObject.ToString(), out VegaLayout);
                         }
-                        tempObject = readClsid.GetValue(@"ReelTimeLogo", ReelTimeLogo);
+                        tempObject = reelTimeKey.GetValue(@"ReelTimeLogo", ReelTimeLogo);
                         if (tempObject != null)
                         {
                             Int32.TryParse(tempObject.ToString(), out ReelTimeLogo);
                         }
-                        tempObject = readClsid.GetValue(@"LaunchOperation", LaunchOperation);
+                        tempObject = reelTimeKey.GetValue(@"LaunchOperation", LaunchOperation);
                         if (tempObject != null)
                         {
                             Int32.TryParse(tempObject.ToString(), out LaunchOperation);
                         }
-                        tempObject = readClsid.GetValue(@"PreviewOperation", PreviewOperation);
+                        tempObject = reelTimeKey.GetValue(@"PreviewOperation", PreviewOperation);
                         if (tempObject != null)
                         {
                             Int32.TryParse(tempObject.ToString(), out PreviewOperation);
                         }
-                        tempObject = readClsid.GetValue(@"DoubleTapInterval", DoubleTapInterval);
+                        tempObject = reelTimeKey.GetValue(@"DoubleTapInterval", DoubleTapInterval);
                         if (tempObject != null)
                         {
                             Int32.TryParse(tempObject.ToString(), out DoubleTapInterval);
@@ -776,9 +774,9 @@ namespace Dravovex.Timeline
                 }
                 finally
                 {
-                    if (readClsid != null)
+                    if (reelTimeKey != null)
                     {
-                        readClsid.Dispose();
+                        reelTimeKey.Dispose();
                     }
                 }
 

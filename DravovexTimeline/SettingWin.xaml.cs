@@ -47,7 +47,7 @@ namespace Dravovex.Timeline
 
         #region 属性和函数
 
-        public bool BSettingWinInPorcess
+        public bool BSettingWinInProcess
         {
             get
             {
@@ -2180,7 +2180,7 @@ namespace Dravovex.Timeline
             // While the flag is set, closing only hides the window and the instance is kept for
             // GetInstance. Otherwise settingWin is cleared so the next GetInstance builds a new
             // window.
-            if (BSettingWinInPorcess)
+            if (BSettingWinInProcess)
             {
                 this.Hide();
                 e.Cancel = true;

@@ -77,18 +77,18 @@ namespace Dravovex.Timeline
 
         public Size CurrentSize = new Size();
 
-        public double AnimationDistans
+        public double AnimationDistance
         {
             get
             {
-                return (this == null) ? 0 : _mainHeight;
+                return _mainHeight;
             }
         }
 
         //close
         bool ClosingNeedConfirm = true;
         private double _menuHeight = 50;
-        private double _bourdHeight = 180;
+        private double _boardHeight = 180;
         private double _mainHeight = 230;
 
         public bool IsEndAnim = true;
@@ -159,7 +159,7 @@ namespace Dravovex.Timeline
             TimelineMainWin thisWin = Application.Current.MainWindow as TimelineMainWin;
             if (thisWin != null)
             {
-                thisWin.ShowInTaskbar = (Setting.UseHomeCommand == true) ? false : true;
+                thisWin.ShowInTaskbar = !Setting.UseHomeCommand;
                 thisWin.LazyShowing();
             }
 #endif
@@ -256,7 +256,7 @@ namespace Dravovex.Timeline
             }
             else if (ScreenHelper.IsVegaLayoutEnable() && ScreenHelper.IsAllowDisplayOnTwoScreens())
             {
-                Screen targetScreen = ScreenHelper.GetLowwerScreen();
+                Screen targetScreen = ScreenHelper.GetLowerScreen();
                 Setting.ScreenIndex = ScreenHelper.FindScreenIndex(targetScreen);
                 ResetUIByScreen(targetScreen);
             }
@@ -285,18 +285,18 @@ namespace Dravovex.Timeline
                 RECT rcClient = ScreenHelper.GetAppropriatedRect();
 
                 App.GetTaskBarState();
-                System.Windows.Forms.Screen tempScreen = ScreenHelper.GetScreenOfTaskbar();
+                System.Windows.Forms.Screen taskbarScreen = ScreenHelper.GetScreenOfTaskbar();
                 switch (Setting.DockDir)
                 {
                     case Dock.Top:
                         this.Height = _mainHeight * rcClient.Width / 1280 / dpiScale.Height;
-                        Top = ScreenHelper.GetWorkingArea(tempScreen).Top / dpiScale.Height;
+                        Top = ScreenHelper.GetWorkingArea(taskbarScreen).Top / dpiScale.Height;
                         Left = rcClient.left / dpiScale.Height;
                         this.Width = (rcClient.Width / dpiScale.Width);
 
                         MainWinLayoutGrid.RowDefinitions[0].Height = new GridLength(0, GridUnitType.Pixel);
                         MainWinLayoutGrid.RowDefinitions[1].Height = new GridLength(_menuHeight, GridUnitType.Pixel);
-                        MainWinLayoutGrid.RowDefinitions[2].Height = new GridLength(_bourdHeight, GridUnitType.Pixel);
+                        MainWinLayoutGrid.RowDefinitions[2].Height = new GridLength(_boardHeight, GridUnitType.Pixel);
 
                         Grid.SetRow(timelineBoard, 2);
                         Grid.SetColumn(MenuCtl, 0);
@@ -305,11 +305,11 @@ namespace Dravovex.Timeline
 
                     case Dock.Bottom:
                         this.Height = _mainHeight * rcClient.Width / 1280 / dpiScale.Height;
-                        Top = ScreenHelper.GetWorkingArea(tempScreen).Bottom / dpiScale.Height - this.Height;
+                        Top = ScreenHelper.GetWorkingArea(taskbarScreen).Bottom / dpiScale.Height - this.Height;
                         Left = rcClient.left / dpiScale.Height;
                         this.Width = (rcClient.Width / dpiScale.Width);
 
-                        MainWinLayoutGrid.RowDefinitions[0].Height = new GridLength(_bourdHeight, GridUnitType.Pixel);
+                        MainWinLayoutGrid.RowDefinitions[0].Height = new GridLength(_boardHeight, GridUnitType.Pixel);
                         MainWinLayoutGrid.RowDefinitions[1].Height = new GridLength(_menuHeight, GridUnitType.Pixel);
                         MainWinLayoutGrid.RowDefinitions[2].Height = new GridLength(0, GridUnitType.Star);
 
@@ -332,7 +332,7 @@ namespace Dravovex.Timeline
                     Left = ScreenHelper.GetWorkingArea(screen).Left / dpiScale.Height;
                     this.Width = ScreenHelper.GetWorkingArea(screen).Width / dpiScale.Height;
 
-                    MainWinLayoutGrid.RowDefinitions[0].Height = new GridLength(_bourdHeight, GridUnitType.Pixel);
+                    MainWinLayoutGrid.RowDefinitions[0].Height = new GridLength(_boardHeight, GridUnitType.Pixel);
                     MainWinLayoutGrid.RowDefinitions[1].Height = new GridLength(_menuHeight, GridUnitType.Pixel);
                     MainWinLayoutGrid.RowDefinitions[2].Height = new GridLength(0, GridUnitType.Star);
 
@@ -350,7 +350,7 @@ namespace Dravovex.Timeline
 
                     MainWinLayoutGrid.RowDefinitions[0].Height = new GridLength(0, GridUnitType.Pixel);
                     MainWinLayoutGrid.RowDefinitions[1].Height = new GridLength(_menuHeight, GridUnitType.Pixel);
-                    MainWinLayoutGrid.RowDefinitions[2].Height = new GridLength(_bourdHeight, GridUnitType.Pixel);
+                    MainWinLayoutGrid.RowDefinitions[2].Height = new GridLength(_boardHeight, GridUnitType.Pixel);
 
                     Grid.SetRow(timelineBoard, 2);
                     Grid.SetColumn(MenuCtl, 0);
@@ -526,7 +526,7 @@ namespace Dravovex.Timeline
             }
             SetWin = SettingWin.GetInstance();
             SetSetWinPos();
-            SetWin.BSettingWinInPorcess = true;             // 经过机
+            SetWin.BSettingWinInProcess = true;             // 经过机
             try
             {
                 SetWin.LoadData();
@@ -540,7 +540,7 @@ namespace Dravovex.Timeline
             }
             finally
             {
-                SetWin.BSettingWinInPorcess = false;        // 经过机
+                SetWin.BSettingWinInProcess = false;        // 经过机
             }
         }
 
@@ -550,7 +550,7 @@ namespace Dravovex.Timeline
         private void TimelineWin_ContextMenu_About(object sender, RoutedEventArgs e)
         {
             AbWin = AboutWin.GetInstance();         //单实例
-            AbWin.BWinInPoress = true;              // 经过机
+            AbWin.BWinInProcess = true;              // 经过机
             try
             {
                 AbWin.ShowDialog();
@@ -561,7 +561,7 @@ namespace Dravovex.Timeline
             }
             finally
             {
-                AbWin.BWinInPoress = false;        // 经过机
+                AbWin.BWinInProcess = false;        // 经过机
             }
         }
 
@@ -609,8 +609,8 @@ namespace Dravovex.Timeline
             if (Setting.VegaLayout == 1)
             {
                 _menuHeight = 59;
-                _bourdHeight = 300;
-                _mainHeight = _menuHeight + _bourdHeight;
+                _boardHeight = 300;
+                _mainHeight = _menuHeight + _boardHeight;
             }
 
 
@@ -622,7 +622,7 @@ namespace Dravovex.Timeline
                 new PowerModeChangedEventHandler(SystemEvents_PowerModeChanged);
 
 #if MAINWIN_SHOW_HIDE_ANIMATION
-            mainWinShowHideAnimator = new MainWinShowHideAnimator(DispatcherPriority.Normal, Setting.MainWinShowHideAnimationDuration, Setting.MainWinIdelToHideTimespan);
+            mainWinShowHideAnimator = new MainWinShowHideAnimator(DispatcherPriority.Normal, Setting.MainWinShowHideAnimationDuration, Setting.MainWinIdleToHideTimespan);
             mainWinDragingDockOperator = new MainWinDragingDockOperator();
             mainWinmultitouchAnimator = new TimelineMultiTouchAnimator();
             mainWinShowHideAnimator.Attach(this);
@@ -667,10 +667,10 @@ namespace Dravovex.Timeline
         private void AlertStartTrack()
         {
             bool blStartTrackProgs = false;
-            bool blStartTrackkDocs = false;
-            CheckStartTrack(ref blStartTrackProgs, ref blStartTrackkDocs);
+            bool blStartTrackDocs = false;
+            CheckStartTrack(ref blStartTrackProgs, ref blStartTrackDocs);
             string strMsg = "";
-            if (!blStartTrackProgs || !blStartTrackkDocs)
+            if (!blStartTrackProgs || !blStartTrackDocs)
             {
                 string strNotOpen = Application.Current.TryFindResource("strApp.Wrong1") as string;
                 strMsg += (strNotOpen + "\r\n");    // 关闭了。
@@ -680,12 +680,12 @@ namespace Dravovex.Timeline
                 string strSubNotOpen = Application.Current.TryFindResource("strApp.Wrong2") as string;
                 strMsg += "  " + strSubNotOpen;  // “启动跟踪程序”没开（默认是开启的）
             }
-            if (!blStartTrackkDocs)
+            if (!blStartTrackDocs)
             {
                 string strSubSubNotOpen = Application.Current.TryFindResource("strApp.Wrong3") as string;
                 strMsg += ("\r\n  " + strSubSubNotOpen);  // “启动跟踪文档”没开（默认是开启的）
             }
-            if (!blStartTrackProgs || !blStartTrackkDocs)
+            if (!blStartTrackProgs || !blStartTrackDocs)
             {
                 Activate();
                 Focus();
@@ -699,10 +699,10 @@ namespace Dravovex.Timeline
         /// <summary>
         /// 检测2个值
         /// </summary>
-        private static void CheckStartTrack(ref bool blStartTrackProgs, ref bool blStartTrackkDocs)
+        private static void CheckStartTrack(ref bool blStartTrackProgs, ref bool blStartTrackDocs)
         {
             blStartTrackProgs = false;
-            blStartTrackkDocs = false;
+            blStartTrackDocs = false;
             RegistryKey key = null;
             try
             {
@@ -717,7 +717,7 @@ namespace Dravovex.Timeline
                 obj = (null == key) ? null : key.GetValue("Start_TrackDocs");
                 if (null == obj || "1" == obj.ToString().Trim())
                 {
-                    blStartTrackkDocs = true;
+                    blStartTrackDocs = true;
                 }
             }
 
@@ -758,8 +758,7 @@ namespace Dravovex.Timeline
             // 调整前置窗口的相应
             if (hwnd == winHelper.Handle && NativeMethodsHelper.WM_SYSCOMMAND == msg)
             {
-                int iMsgType = wParam.ToInt32();
-                switch (iMsgType)
+                switch (wParam.ToInt32())
                 {
                     // SC_MINIMIZE is swallowed
                     case 0xF020:
@@ -773,7 +772,7 @@ namespace Dravovex.Timeline
                         {
                             this.Dispatcher.BeginInvoke(DispatcherPriority.Normal, (ThreadStart)(() =>
                             {
-                                this.ShowInTaskbar = (Setting.UseHomeCommand == true) ? false : true;
+                                this.ShowInTaskbar = !Setting.UseHomeCommand;
 
                                 mainWinShowHideAnimator.StartShowAnimation();
                             }));
@@ -784,7 +783,7 @@ namespace Dravovex.Timeline
 
                     // SC_CLOSE
                     case 0xF060:
-                        if (((IntPtr)lParam).ToInt32() != 0xF060)
+                        if (lParam.ToInt32() != 0xF060)
                         {
                             return IntPtr.Zero;
                         }
@@ -805,8 +804,8 @@ namespace Dravovex.Timeline
             {
                 Size dpiScale = GetScaleValueByDPI();
 
-                int width = (int)((long)((IntPtr)lParam) >> 16);      // HIGWORD of lParam
-                int height = (int)((long)((IntPtr)lParam) & 0x0000FFFF);  // LOWORD of lParam
+                int width = (int)((long)lParam >> 16);      // HIWORD of lParam
+                int height = (int)((long)lParam & 0x0000FFFF);  // LOWORD of lParam
 
 
                 float fNorRatio = ((float)width) / ((float)height);
@@ -837,8 +836,7 @@ namespace Dravovex.Timeline
 
             if (NativeMethodsHelper.WM_DWMSENDICONICLIVEPREVIEWBITMAP == msg)
             {
-                Bitmap bmpPreview = mainWinShowHideAnimator.PreviewBitmap;
-                APIHelper.SetIconicLivePreviewBitmap(HWnd, bmpPreview);
+                APIHelper.SetIconicLivePreviewBitmap(HWnd, mainWinShowHideAnimator.PreviewBitmap);
 
                 handled = true;
                 return IntPtr.Zero;

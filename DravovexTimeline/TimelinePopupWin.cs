@@ -54,8 +54,8 @@ namespace Dravovex.Timeline
             dcw.imgMsg.Source = imageSource;
             if (buttons == MessageBoxButton.OK)
             {
-                dcw.btnCanel.IsEnabled = false;
-                dcw.btnCanel.Visibility = Visibility.Hidden;
+                dcw.btnCancel.IsEnabled = false;
+                dcw.btnCancel.Visibility = Visibility.Hidden;
                 dcw.btnOK.HorizontalAlignment = HorizontalAlignment.Center;
             }
 

@@ -26,7 +26,7 @@ namespace Dravovex.Timeline.UICommon
         private bool hasInitialized;
 
         private Image image = null;
-        private VeldeVio button = null;
+        private FilterToggleButton button = null;
 
         private MRUEntity mruEntity;
         private FiltersList filtersList;
@@ -98,7 +98,7 @@ namespace Dravovex.Timeline.UICommon
                 this.mruEntity = mruEntity;
                 this.appFileName = mruEntity.FileName;
                 this.accessCount = mruEntity.AccessCount;
-                this.button = new VeldeVio();
+                this.button = new FilterToggleButton();
 
                 // Restores the saved selection by case-insensitive path match so the choice
                 // survives the control being rebuilt.
@@ -175,7 +175,7 @@ namespace Dravovex.Timeline.UICommon
                 this.image.Height = Setting.FilterImageWidthAndHeight;
                
                 ToolTip toolTip = new ToolTip();
-                toolTip.Style = Setting.m_FilterItemImageTooltipStyle;
+                toolTip.Style = Setting.FilterItemImageTooltipStyle;
 
                 toolTip.Placement = Setting.DockDir == Dock.Bottom ? PlacementMode.Top : PlacementMode.Bottom;
                 toolTip.VerticalOffset = Setting.DockDir == Dock.Bottom ? -2 : 2;

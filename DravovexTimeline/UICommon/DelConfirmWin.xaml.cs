@@ -11,7 +11,7 @@ namespace Dravovex.Timeline.UICommon
 		public DelConfirmWin()
 		{
 			this.InitializeComponent();
-			this.btnCanel.Click += new RoutedEventHandler(this.btnCancel_Click);
+			this.btnCancel.Click += new RoutedEventHandler(this.btnCancel_Click);
 			this.btnOK.Click += new RoutedEventHandler(this.btnOk_Click);
 			// Focus starts on OK, so Enter confirms straight away.
 			this.btnOK.Focus();
@@ -39,8 +39,8 @@ namespace Dravovex.Timeline.UICommon
             DelConfirmWin dcw = new DelConfirmWin();
             if (buttontype == MessageBoxButton.OK)
             {
-                dcw.btnCanel.IsEnabled = false;
-                dcw.btnCanel.Visibility = Visibility.Hidden;
+                dcw.btnCancel.IsEnabled = false;
+                dcw.btnCancel.Visibility = Visibility.Hidden;
                 dcw.btnOK.HorizontalAlignment = HorizontalAlignment.Center;
             }
             dcw.txtMsg.Text = strMsg;

@@ -139,7 +139,7 @@ namespace Dravovex.Timeline.UICommon
         /// returns the first non-primary screen found. The last probe is returned as it is, which
         /// may be the primary screen.
         /// </summary>
-        public static Screen GetLowwerScreen()
+        public static Screen GetLowerScreen()
         {
             Screen secondScreen = null;
             secondScreen = Screen.FromPoint(new Point(1, Screen.PrimaryScreen.Bounds.Height + 1));

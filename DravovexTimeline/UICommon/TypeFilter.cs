@@ -18,7 +18,7 @@ namespace Dravovex.Timeline.UICommon
         private int index;
         private bool hasInitialized;
 
-        private VeldeVio button = null;
+        private FilterToggleButton button = null;
         private Label label = null;
 
         private FiltersList parentFilterList;
@@ -80,9 +80,9 @@ namespace Dravovex.Timeline.UICommon
             if (this.button != null)
             {
                 this.button.IsSelected = isSelected;
-                if (isSelected && (Setting.m_FilterItemLabelSelectedBrush != null))
+                if (isSelected && (Setting.FilterItemLabelSelectedBrush != null))
                 {
-                    this.label.Foreground = Setting.m_FilterItemLabelSelectedBrush;
+                    this.label.Foreground = Setting.FilterItemLabelSelectedBrush;
                 }
                 else
                 {
@@ -99,11 +99,11 @@ namespace Dravovex.Timeline.UICommon
             if (!hasInitialized)
             {
                 this.label = new Label();
-                this.label.Style = Setting.m_FilterItemLabelStyle;
+                this.label.Style = Setting.FilterItemLabelStyle;
                 // The text follows the string resource, so a change of language shows at once.
                 this.label.SetResourceReference(ContentControl.ContentProperty, filterUINameKey);
 
-                this.button = new VeldeVio();
+                this.button = new FilterToggleButton();
                 this.button.Content = this.label;
                 this.button.Style = Setting.FilterItemNormalStyle;
                 this.button.Click += new RoutedEventHandler(this.TypeFilterButton_Click);

@@ -26,7 +26,7 @@ namespace Dravovex.Timeline.UICommon
         /// <summary>
         /// When true, closing only hides the window, so the instance can be shown again.
         /// </summary>
-        public bool BWinInPoress
+        public bool BWinInProcess
         {
             get
             {
@@ -72,7 +72,7 @@ namespace Dravovex.Timeline.UICommon
         /// <param name="e"></param>
         private void AboutWin_Closing(object sender, System.ComponentModel.CancelEventArgs e)
         {
-            if (BWinInPoress)
+            if (BWinInProcess)
             {
                 Hide();
                 // Cancelling keeps the window alive; without it the hidden instance would be

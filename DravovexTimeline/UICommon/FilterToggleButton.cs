@@ -6,9 +6,9 @@ namespace Dravovex.Timeline.UICommon
     /// <summary>
     /// Toggle button with IsNotify and IsSelected flags, separate from IsChecked.
     /// </summary>
-    public class VeldeVio : ToggleButton
+    public class FilterToggleButton : ToggleButton
     {
-        public static readonly DependencyProperty IsNotifyProperty = DependencyProperty.RegisterAttached("IsNotify", typeof(bool), typeof(VeldeVio), new PropertyMetadata(false));
+        public static readonly DependencyProperty IsNotifyProperty = DependencyProperty.RegisterAttached("IsNotify", typeof(bool), typeof(FilterToggleButton), new PropertyMetadata(false));
         public bool IsNotify
         {
             get
@@ -23,7 +23,7 @@ namespace Dravovex.Timeline.UICommon
 
         public static readonly DependencyProperty IsSelectedProperty = DependencyProperty.RegisterAttached("IsSelected", 
             typeof(bool), 
-            typeof(VeldeVio),
+            typeof(FilterToggleButton),
             new FrameworkPropertyMetadata(false, FrameworkPropertyMetadataOptions.AffectsRender));
         public bool IsSelected
         {
@@ -37,12 +37,12 @@ namespace Dravovex.Timeline.UICommon
             }
         }
 
-        public VeldeVio()
+        public FilterToggleButton()
         {
             // Clicking does not take keyboard focus.
             this.Focusable = false;
         }
-        public void onNortfySwitch(bool b)
+        public void onNotifySwitch(bool b)
         {
             IsNotify = b;
         }
